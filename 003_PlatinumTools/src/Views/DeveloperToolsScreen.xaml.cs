@@ -1,0 +1,76 @@
+using System.Windows;
+using ZenvoVo.Dongle;
+using ZenvoVo.Platinum;
+using ZenvoVo.Platinum.Protocol;
+
+namespace PlatinumTools.Views;
+
+public partial class DeveloperToolsScreen : AbstractScreen
+{
+    /// <summary>
+    /// Initializes a new instance of the <see cref="DeveloperToolsScreen"/> class.
+    /// </summary>
+    public DeveloperToolsScreen()
+    {
+        // No view model or DataContext is set, so this screen's XAML binds to nothing here; its
+        // only action is the bootloader button.
+        InitializeComponent();
+    }
+
+    /// <summary>
+    /// Gets the title of the screen.
+    /// </summary>
+    public override string Title => "Developer"; 
+
+    /// <summary>
+    /// Gets a value indicating whether the default button should be shown.
+    /// </summary>
+    public override bool ShowDefaultButton => false;
+
+    /// <summary>
+    /// Gets a value indicating whether the apply button should be shown.
+    /// </summary>
+    public override bool ShowApplyButton => false;
+
+    /// <summary>
+    /// Gets a value indicating whether the read button should be shown.
+    /// </summary>
+    public override bool ShowReadButton => false;
+
+    /// <summary>
+    /// Gets a value indicating whether the screen can be read-only.
+    /// </summary>
+    public override bool CanBeReadonly => false;
+
+    /// <summary>
+    /// Gets a value indicating whether the use last config button should be shown.
+    /// </summary>
+    public override bool ShowUseLastConfigButton => false;
+
+    /// <summary>
+    /// Gets the required permission level to use this screen.
+    /// </summary>
+    public override ToolsModes RequiredPermissionLevel => ToolsModes.Dev;
+
+    /// <summary>
+    /// Gets the supported application modes for this screen.
+    /// </summary>
+    public override AppModes SupportedAppModes => AppModes.Application | AppModes.Bootloader; 
+
+    /// <summary>
+    /// An empty Revlev acts as no firmware requirement, which matters because the screen is also
+    /// offered in bootloader mode.
+    /// </summary>
+    public override Revlev MinimumFirmware => new();
+
+    private void EnterBootloader_Clicked(object sender, RoutedEventArgs e)
+    {
+        // With no selected device both calls below are skipped through the null-conditional, and
+        // nothing is shown to the user.
+        IPlatinumAcceptor? device = ConnectionManager.Instance.SelectedDevice?.GetDevice();
+        // The RAM-flag write is not awaited, so Reboot can be issued before it completes; the
+        // target combines the Acceptor and Bootloader flags with a value of 0.
+        device?.SetRamFlagsAsync(RamFlagTarget.Acceptor | RamFlagTarget.Bootloader, 0);
+        device?.Reboot();
+    }
+}
