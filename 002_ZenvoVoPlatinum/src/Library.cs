@@ -1,4 +1,3 @@
-using ZenvoVo.Core.Hid;
 using ZenvoVo.Core.Logging;
 using ZenvoVo.Platinum.Protocol;
 using System;

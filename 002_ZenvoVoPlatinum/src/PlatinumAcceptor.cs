@@ -988,6 +988,12 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
         return await configClient.ReadBootloaderRevisionAsync() ?? new Revlev();
     }
 
+    /// <summary>
+    /// Raw bootloader commands exist only in bootloader mode (<see cref="PlatinumBootloader"/>);
+    /// in application mode there is no reply, so this returns default.
+    /// </summary>
+    public T Write<T>(byte cmd, params byte[] args) where T : IParseable => default;
+
     public async Task<string> ReadUniqueIdAsync()
     {
         // A null hardware info or a null UUID both give an empty string.

@@ -4,7 +4,6 @@ using ZenvoVo.Core.Flashing;
 using ZenvoVo.Core.Logging;
 using ZenvoVo.Platinum.Configuration;
 using ZenvoVo.Platinum.ConnectionManager;
-using ZenvoVo.Platinum.Extensions;
 using ZenvoVo.Platinum.IO;
 using ZenvoVo.Platinum.Protocol;
 using ZenvoVo.Platinum.Serializers;

@@ -7,7 +7,6 @@ using ZenvoVo.Platinum.Configuration;
 using ZenvoVo.Platinum.Internal;
 using ZenvoVo.Platinum.IO;
 using ZenvoVo.Platinum.Protocol;
-using Revlev = ZenvoVo.Platinum.Client.UsbApp.ReadBootloaderRevision.Revlev;
 
 namespace ZenvoVo.Platinum.Client;
 
@@ -48,7 +47,7 @@ internal class ConfigClient : BaseBulkClient
         Ensure.IsValid(nameof(configFile), !configFile.Empty);
 
         var app = new WriteConfiguration(Device, Sync, configFile, Timeout, Retries);
-        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app);
+        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app, ReturnCode.ExceptionRaised);
     }
 
     public Task<ReturnCode> UploadFileAsync(BinaryFile file)
@@ -57,7 +56,7 @@ internal class ConfigClient : BaseBulkClient
         Ensure.IsValid(nameof(file), !file.Empty);
 
         var app = new UploadFirmware(Device, Sync, file, Timeout, Retries);
-        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app);
+        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app, ReturnCode.ExceptionRaised);
     }
 
     public Task<string> GetSerialNumberAsync()
@@ -70,7 +69,7 @@ internal class ConfigClient : BaseBulkClient
     public Task<ReturnCode> SetSerialNumberAsync(string serialNumber)
     {
         var app = new SetSerialNumber(Device, serialNumber, Sync, Timeout, Retries);
-        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app);
+        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app, ReturnCode.ExceptionRaised);
     }
 
     public Task RebootAsync()
@@ -82,13 +81,13 @@ internal class ConfigClient : BaseBulkClient
     public Task<ReturnCode> SetRamFlagsAsync(RamFlagTarget target, RamFlags flags)
     {
         var app = new SetRamFlags(Device, target, flags, Sync, Timeout, Retries);
-        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app);
+        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app, ReturnCode.ExceptionRaised);
     }
 
     public Task<ReturnCode> ClearRamFlagsAsync()
     {
         var app = new ClearRamFlags(Device, Sync, Timeout, Retries);
-        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app);
+        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app, ReturnCode.ExceptionRaised);
     }
 
     public Task<TableInformation> ReadTableInfoAsync()
@@ -112,7 +111,7 @@ internal class ConfigClient : BaseBulkClient
     {
         // The auth code is passed on as given; this method does not check it for null or length.
         var app = new EnableCliCommand(Device, Sync, Timeout, Retries, authCode);
-        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app);
+        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app, ReturnCode.ExceptionRaised);
     }
 
 
@@ -154,7 +153,7 @@ internal class ConfigClient : BaseBulkClient
     public Task<ReturnCode> SetBillDisableList(IEnumerable<BillIdEnableMask> billEnableMasks)
     {
         var app = new SetBillDisableList(Device, Sync, Timeout, Retries, billEnableMasks);
-        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app);
+        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app, ReturnCode.ExceptionRaised);
     }
 
     /// <summary>
@@ -222,7 +221,7 @@ internal class ConfigClient : BaseBulkClient
         // The entitlement type argument is not passed to the app; only the entitlement object is
         // sent.
         var app = new WriteEntitlement(Device, Sync, Timeout, Retries, entitlement);
-        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app);
+        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app, ReturnCode.ExceptionRaised);
     }
 
     /// <summary>
@@ -234,6 +233,6 @@ internal class ConfigClient : BaseBulkClient
     {
         // Deletion is keyed by entitlement type alone.
         var app = new DeleteEntitlement(Device, Sync, Timeout, Retries, entitlementType);
-        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app);
+        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app, ReturnCode.ExceptionRaised);
     }
 }

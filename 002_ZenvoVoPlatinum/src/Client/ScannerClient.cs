@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using ZenvoVo.Core;
 using ZenvoVo.Core.Logging;
-using ZenvoVo.Platinum.Client.Notify;
 using ZenvoVo.Platinum.Client.UsbApp;
 using ZenvoVo.Platinum.Internal;
 using ZenvoVo.Platinum.IO;

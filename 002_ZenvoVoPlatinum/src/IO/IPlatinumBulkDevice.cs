@@ -10,7 +10,7 @@ namespace ZenvoVo.Platinum.IO
     /// </summary>
     public interface IPlatinumBulkDevice : IUsbBulkDevice, IDisposable
         {
-        ServerResponse ReadServerResponse(TimeSpan? timeOut);
+        ServerResponse ReadServerResponse(TimeSpan? timeOut = null);
 
         BootloaderResponse ReadBootloaderResponse(TimeSpan readTimeout);
         }

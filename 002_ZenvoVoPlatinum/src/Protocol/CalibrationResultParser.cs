@@ -1,6 +1,5 @@
 using System.Text;
 using ZenvoVo.Core;
-using ZenvoVo.Platinum.HW;
 
 namespace ZenvoVo.Platinum.Protocol;
 

@@ -131,6 +131,7 @@ namespace ZenvoVo.Platinum.Protocol
     [Flags]
     public enum RamFlags
         {
+        None = 0,
         BootloaderCheckForUpdate = 1,
         ApplicationCheckForUpdate = 2,
         }

@@ -193,3 +193,23 @@ public class Cal : BaseEvent
     {
     }
 }
+
+/// <summary>
+/// A sensor monitor sample; the payload holds the readings.
+/// </summary>
+public class SensorMon : BaseEvent
+{
+    public SensorMon(ushort eventId, byte[] payload) : base(Publishers.SensorMon, eventId, payload)
+    {
+    }
+}
+
+/// <summary>
+/// A system log event; the payload holds its data.
+/// </summary>
+public class SysLog : BaseEvent
+{
+    public SysLog(ushort eventId, byte[] payload) : base(Publishers.SysLog, eventId, payload)
+    {
+    }
+}

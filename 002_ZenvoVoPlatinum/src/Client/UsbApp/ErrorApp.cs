@@ -1,3 +1,4 @@
+using ZenvoVo.Core;
 using ZenvoVo.Platinum.IO;
 using ZenvoVo.Platinum.Protocol;
 using ZenvoVo.Platinum.Internal;

@@ -15,7 +15,7 @@ namespace ZenvoVo.Platinum.Client.UsbApp
         public ForceDcBillInsertApp(IPlatinumBulkDevice device, AsyncLock asyncLock, TimeSpan? timeout, int? retries) : base(device, asyncLock, timeout, retries) {
 
             AddCommand(() => {
-                var appCommand = new AppCommand(ModuleId) { AppId = (short)AppMode.ForceDcBillInsert, State = ProtoState.Idle, Payload = null };
+                var appCommand = new AppCommand(ModuleId) { AppId = (short)AppMode.ForceDcModeBillInsert, State = ProtoState.Idle, Payload = null };
                 return Execute(appCommand);
             });
 

@@ -14,7 +14,7 @@ namespace ZenvoVo.Platinum.Client.UsbApp
             var payload = ((ushort)tachs).ToBytesLe(); // Keep as unsigned 16 bit.
 
             AddCommand(() => {
-                var appCommand = new AppCommand(ModuleId) { AppId = (short)AppMode.MoveStackEntries, State = ProtoState.Idle, Payload = payload };
+                var appCommand = new AppCommand(ModuleId) { AppId = (short)AppMode.MoveTachs, State = ProtoState.Idle, Payload = payload };
                 return Execute(appCommand);
             });
 

@@ -193,7 +193,7 @@ namespace ZenvoVo.Platinum.Client.UsbApp
         public GetTpackClassCount(IPlatinumBulkDevice device, AsyncLock asyncLock, TimeSpan? timeout, int? retries) : base(device, asyncLock, timeout, retries) {
 
             AddCommand(() => {
-                var appCommand = new AppCommand(ModuleId) { AppId = (short)AppMode.GetTPackClass, State = ProtoState.Idle, Payload = null };
+                var appCommand = new AppCommand(ModuleId) { AppId = (short)AppMode.GetTpackClassCount, State = ProtoState.Idle, Payload = null };
                 return Execute(appCommand);
             });
 
@@ -251,7 +251,7 @@ namespace ZenvoVo.Platinum.Client.UsbApp
         public CycleStackerMotor(IPlatinumBulkDevice device, AsyncLock asyncLock, TimeSpan? timeout, int? retries) : base(device, asyncLock, timeout, retries) {
 
             AddCommand(() => {
-                var appCommand = new AppCommand(ModuleId) { AppId = (short)AppMode.CycleStacker, State = ProtoState.Idle, Payload = null };
+                var appCommand = new AppCommand(ModuleId) { AppId = (short)AppMode.CycleStackerMotor, State = ProtoState.Idle, Payload = null };
                 return Execute(appCommand);
             });
 
@@ -272,7 +272,7 @@ namespace ZenvoVo.Platinum.Client.UsbApp
             var payload = toggleVal.Concat(leds).ToArray();
 
             AddCommand(() => {
-                var appCommand = new AppCommand(ModuleId) { AppId = (short)AppMode.VALLed, State = ProtoState.Idle, Payload = payload };
+                var appCommand = new AppCommand(ModuleId) { AppId = (short)AppMode.ToggleValId, State = ProtoState.Idle, Payload = payload };
                 return Execute(appCommand);
             });
 

@@ -1,0 +1,101 @@
+using ZenvoVo.Core;
+using ZenvoVo.Platinum;
+using ZenvoVo.Platinum.Configuration;
+using ZenvoVo.Platinum.Protocol;
+using Newtonsoft.Json;
+
+namespace PlatinumTools.Tests;
+
+/// <summary>
+/// The rules the device jobs rest on: the parser registry, revisions, and the byte and text
+/// layouts the library reads and writes.
+/// </summary>
+public class ProtocolTests
+{
+    public ProtocolTests() => Library.Init();
+
+    [Fact]
+    public void RegistryHandsOutTheRegisteredParserAndRefusesUnknownTypes()
+    {
+        var revlev = ParserFactory.Instance.Create<Revlev>().Parse([1, 0, 121, 0, 3, 0, 0, 0]);
+        Assert.Equal("1.121.3", revlev.ToString());
+
+        var error = Assert.Throws<InvalidOperationException>(() => ParserFactory.Instance.Create<ProtocolTests>());
+        Assert.Contains(nameof(ProtocolTests), error.Message);
+    }
+
+    [Fact]
+    public void RevisionsOrderByPartsWhateverTheirForm()
+    {
+        Assert.True(new Revlev(0, 132, 0) > new Revlev("0.103.0"));
+        Assert.True(Revlev.From("0.121.0") < new Revlev(0, 121, 1));
+        Assert.True(Revlev.From("1.0") >= new Revlev(1, 0, 0));
+        Assert.True(Revlev.From("1.0") <= new Revlev(1, 0, 0));
+        Assert.True(null < new Revlev());
+        Assert.False(new Revlev(0, 1, 0) <= null);
+        Assert.True(new Revlev().IsDefault());
+        Assert.False(Revlev.From("0.0.1").IsDefault());
+    }
+
+    [Fact]
+    public void ConfigurationBlobReadsBackWhatItWrites()
+    {
+        var blob = new ConfigurationBlob
+        {
+            Revision = 14,
+            SerialNumber = "PT1234567",
+            BarcodeEnabled = true,
+            FirmCountryBuildEnum = 3,
+            StandardPulseAssertMs = 50,
+            PunchHomeTimeoutMs = 1200,
+            Use30PinIO = true,
+            BillDisableList = Enumerable.Range(1, 24)
+                .Select(i => new BillIdEnableMask { Denom = (byte)i, Version = 1, RuDisabled = i % 2 == 0, RdDisabled = i == 3 })
+                .ToList()
+        };
+        blob.Stacking.CashboxCapacity = 500;
+        blob.Mdb.CurrencyCode = 840;
+        blob.CcTalk.EncryptionKey = "K3Y";
+        blob.Pulse.PulseTimes = ConfigurationBlob.PulseOptions.Timing.SlowArray;
+
+        var bytes = blob.Serialize();
+        var parsed = ParserFactory.Instance.Create<ConfigurationBlob>().Parse(bytes);
+
+        Assert.Equal(bytes.Length, parsed.Size);
+        blob.Size = bytes.Length;
+        Assert.Equal(JsonConvert.SerializeObject(blob), JsonConvert.SerializeObject(parsed));
+    }
+
+    [Fact]
+    public void CalibrationReportIniBecomesTypedSections()
+    {
+        const string report = "[global]\r\nglobal_status=pass\r\ncalibration_count=4\r\nsn=PT1234567\r\n" +
+                              "[pass_fail]\r\npunch=fail\r\nlever=pass\r\n[punch]\r\nthreshold=40\r\n";
+
+        var result = ParserFactory.Instance.Create<CalibrationResult>().Parse(System.Text.Encoding.ASCII.GetBytes(report));
+
+        Assert.True(result.Global.IsCalibrationOkay);
+        Assert.Equal(4, result.Global.CalibrationCount);
+        Assert.Equal("PT1234567", result.Global.SerialNumber);
+        Assert.False(result.PassFail.Punch);
+        Assert.True(result.PassFail.Lever);
+        Assert.Equal(40, result.Punch.Threshold);
+        Assert.Contains("\r\n", result.RawIni);
+        Assert.Null(ParserFactory.Instance.Create<CalibrationResult>().Parse([]));
+    }
+
+    [Fact]
+    public void ServerResponseFrameIsHeaderThenPayload()
+    {
+        byte[] frame = [0xAA, (byte)PayloadType.Raw, 0x05, 0x00, 3, 0, 1, 2, 3];
+
+        var response = ParserFactory.Instance.Create<ServerResponse>().Parse(frame);
+
+        Assert.Equal(PlatinumAcks.Ack, response.PlatinumAck);
+        Assert.Equal(PayloadType.Raw, response.PayloadType);
+        Assert.Equal(5, response.MessageCode);
+        Assert.Equal([1, 2, 3], response.Payload);
+        Assert.Equal(frame, response.Serialize());
+        Assert.Equal(default, ParserFactory.Instance.Create<ServerResponse>().Parse([0xAA, 0, 0]));
+    }
+}
