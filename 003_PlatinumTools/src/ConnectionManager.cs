@@ -52,11 +52,11 @@ public class ConnectionManager : ZenvoVo.Platinum.ConnectionManager.ConnectionMa
         get => _selectedDevice;
         private set
         {
-            // Setting null publishes Disconnected for the previous selection, and setting a device
+            // Setting null publishes Detached for the previous selection, and setting a device
             // publishes Selected. Nothing is sent when the device lacks a serial number or path.
-            DeviceEventType deviceEvent = value is null ? DeviceEventType.Disconnected : DeviceEventType.Selected;
+            DeviceEventType deviceEvent = value is null ? DeviceEventType.Detached : DeviceEventType.Selected;
 
-            // The old selection must be read before the field is overwritten, or a Disconnected
+            // The old selection must be read before the field is overwritten, or a Detached
             // event would have no device to name.
             BindableDevice? bindable = value ?? _selectedDevice;
             _selectedDevice = value;
@@ -105,12 +105,12 @@ public class ConnectionManager : ZenvoVo.Platinum.ConnectionManager.ConnectionMa
                     // acceptor on the same channels.
                     _disconnectedDevices.Add(sn, (dataIdx, eventIdx));
 
-                    DeviceNotificationEvent @event = new(DeviceEventType.Disconnected, sn, SelectedDevice.DevicePath);
+                    DeviceNotificationEvent @event = new(DeviceEventType.Detached, sn, SelectedDevice.DevicePath);
                     PubSubManager.Instance.Notify(@event);
                 }
 
                 a.Dispose();
-                // Clearing the selection publishes its own Disconnected event through the setter.
+                // Clearing the selection publishes its own Detached event through the setter.
                 SelectedDevice = null;
             }
         }
@@ -148,12 +148,12 @@ public class ConnectionManager : ZenvoVo.Platinum.ConnectionManager.ConnectionMa
             // Set the target as the wrapped acceptor
             device.Device.SetTarget(a);
 
-            // Selecting publishes Selected, and Connected follows below.
+            // Selecting publishes Selected, and Attached follows below.
             SelectedDevice = device;
             // Removed so a later request does not rebuild the acceptor again.
             _ = _disconnectedDevices.Remove(sn);
 
-            DeviceNotificationEvent @event = new(DeviceEventType.Connected, sn, device.DevicePath);
+            DeviceNotificationEvent @event = new(DeviceEventType.Attached, sn, device.DevicePath);
             PubSubManager.Instance.Notify(@event);
 
             Log.Debug("Device {Device} has been manually connected", SelectedDevice);
@@ -170,7 +170,7 @@ public class ConnectionManager : ZenvoVo.Platinum.ConnectionManager.ConnectionMa
             Revlev rev = await p.GetFirmwareRevisionAsync();
             string sn = await p.GetSerialNumberAsync();
 
-            DeviceNotificationEvent @event = new(DeviceEventType.Connected, sn, args.DevicePath);
+            DeviceNotificationEvent @event = new(DeviceEventType.Attached, sn, args.DevicePath);
 
             Log.Info("Device detected: FW {Revelev} SN={SerialNumber}", rev, sn);
 
@@ -191,7 +191,7 @@ public class ConnectionManager : ZenvoVo.Platinum.ConnectionManager.ConnectionMa
                     _ = _deviceUpdateSem.Release();
                 }
 
-                // Added after selection, so Selected is published before Connected.
+                // Added after selection, so Selected is published before Attached.
                 AvailableDevices.Add(device);
 
                 // Once available states have been updated, notify subscribers

@@ -266,7 +266,7 @@ public partial class TabContainerControl : global::System.Windows.Controls.UserC
     {
         // The app mode is updated for every notification type, not only connects.
         _viewModel.DetermineAppMode();
-        if (eventData.EventType is DeviceEventType.Connected or DeviceEventType.Reconnected)
+        if (eventData.EventType is DeviceEventType.Attached)
         {
             // The read is not awaited, so this returns before the screen has read from the device.
             Task.Run(ReadScreen);

@@ -287,7 +287,7 @@ public class FlashUpdateScreenViewModel : ObservableModel, IProgressMonitor, ISu
 
 	public void Receive(DeviceNotificationEvent eventData)
 	{
-		if (eventData.EventType == DeviceEventType.Connection)
+		if (eventData.EventType == DeviceEventType.Attached)
 		{
 			// Runs off the UI thread; results are marshalled back through SetDeviceState.
 			Task.Run(this.ReadFirmwareInformation);

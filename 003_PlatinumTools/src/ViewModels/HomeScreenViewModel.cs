@@ -78,9 +78,9 @@ public class HomeScreenViewModel : ObservableModel
 	{
 		Ensure.IsNotNull(container);
 
-		// Every state change, including disconnect, publishes ConnectionStarted before the UI
+		// Every state change, including disconnect, publishes Updated before the UI
 		// update.
-		DeviceEventType eventType = DeviceEventType.ConnectionStarted;
+		DeviceEventType eventType = DeviceEventType.Updated;
 		DeviceNotificationEvent info = new(eventType, string.Empty, string.Empty);
 		PubSubManager.Instance.Notify(info);
 

@@ -113,19 +113,15 @@ public class StatusBarControlViewModel
         Log.Debug("received device notification event");
         switch (eventData.EventType)
         {
-            case DeviceEventType.Connect:
+            case DeviceEventType.Attached:
                 // Arrival does several awaited device reads, so it runs off the calling thread.
                 // The results reach the bound properties through SetDeviceState.
                 Task.Run(ProcessDeviceArrival);
                 break;
-            case DeviceEventType.Disconnect:
+            case DeviceEventType.Detached:
                 ProcessDeviceRemoval();
                 break;
-            case DeviceEventType.UpgradeComplete:
-                // Upgrade completion leaves the status bar as it is. A later Connect or
-                // QueryInformation event refreshes it.
-                break;
-            case DeviceEventType.QueryInformation:
+            case DeviceEventType.Updated:
                 Task.Run(ProcessDeviceArrival);
                 break;
         }

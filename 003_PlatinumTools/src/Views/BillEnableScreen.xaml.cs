@@ -1,7 +1,6 @@
 using System.CodeDom.Compiler;
 using System.Windows;
 using System.Windows.Controls;
-using PlatinumTools.Core.Rs232;
 using PlatinumTools.Models;
 using PlatinumTools.Properties;
 using PlatinumTools.ViewModels;

@@ -199,19 +199,19 @@ namespace PlatinumTools.Models.Configuration
                     "150",
                     blob => (CashboxCapacities)blob.Stacking.CashboxCapacity switch
                     {
-                        CashboxCapacities.Small => "150",
-                        CashboxCapacities.Large => "500",
+                        CashboxCapacities.C150 => "150",
+                        CashboxCapacities.C500 => "500",
                         _ => "Default"
                     },
                     (blob, value) =>
                     {
-                        // "Default" or any unknown label stores Unset. Reading any capacity other
-                        // than Small or Large shows "Default".
+                        // "Default" or any unknown label stores CUnknown. Reading any capacity other
+                        // than C150 or C500 shows "Default".
                         blob.Stacking.CashboxCapacity = value switch
                         {
-                            "150" => (ushort)CashboxCapacities.Small,
-                            "500" => (ushort)CashboxCapacities.Large,
-                            _ => (ushort)CashboxCapacities.Unset
+                            "150" => (ushort)CashboxCapacities.C150,
+                            "500" => (ushort)CashboxCapacities.C500,
+                            _ => (ushort)CashboxCapacities.CUnknown
                         };
                         return blob;
                     }
@@ -228,9 +228,9 @@ namespace PlatinumTools.Models.Configuration
                     "68mm",
                     blob => (RailSizes)blob.Stacking.RailSizeMm switch
                     {
-                        RailSizes.Size68Mm => "68mm",
-                        RailSizes.Size72Mm => "72mm",
-                        RailSizes.Size78Mm => "78mm",
+                        RailSizes.B68 => "68mm",
+                        RailSizes.B72 => "72mm",
+                        RailSizes.B78 => "78mm",
                         _ => "Unknown"
                     },
                     (blob, value) =>
