@@ -928,6 +928,12 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
         return await configClient.GetMriBySlot(slot);
     }
 
+    public Task<ReturnCode> SetBabAcceptanceMask(byte index, ushort mask)
+    {
+        var configClient = new ConfigClient(_streamDevice, _streamLock);
+        return configClient.SetBabAcceptanceMask(index, mask);
+    }
+
     public async Task<BillId> GetBillIdBySlot(byte slot)
     {
         var configClient = new ConfigClient(_streamDevice, _streamLock);

@@ -116,7 +116,7 @@ public class ConnectionManager : ZenvoVo.Platinum.ConnectionManager.ConnectionMa
         }
     }
 
-    public void ConnectTo(BindableDevice? device)
+    public void ConnectTo(BindableDevice? device = null)
     {
         Log.Info("Manual device connection requested for: {Device}", device);
 

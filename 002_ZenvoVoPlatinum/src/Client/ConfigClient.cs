@@ -189,6 +189,15 @@ internal class ConfigClient : BaseBulkClient
         return ExecuteUnwrappedAsync<PacketedString, string>(app, string.Empty);
     }
 
+    /// <summary>
+    /// Sets the 16-bit bill acceptance mask of one interface.
+    /// </summary>
+    public Task<ReturnCode> SetBabAcceptanceMask(byte index, ushort mask)
+    {
+        var app = new SetBabAcceptanceMask(Device, Sync, Timeout, Retries, index, mask);
+        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app, ReturnCode.ExceptionRaised);
+    }
+
     public Task<BillId> GetBillIdBySlot(byte slot)
     {
         var app = new ReadBillIdBySlot(Device, Sync, Timeout, Retries, slot);

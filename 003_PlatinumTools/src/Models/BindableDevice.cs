@@ -103,7 +103,7 @@ namespace PlatinumTools.Models {
         private void DeviceOnOnPubSubEvent(object? sender, BaseEvent e) {
             // Forwarding stops as soon as the flag is cleared, even while still subscribed.
             if (this.AreEventsEnabled) {
-                _ = PubSubManager.Instance.Notify<AcceptorEvent>(new AcceptorEvent(e));
+                PubSubManager.Instance.Notify<AcceptorEvent>(new AcceptorEvent(e));
             }
         }
 

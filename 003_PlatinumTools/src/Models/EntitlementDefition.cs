@@ -16,7 +16,7 @@ namespace PlatinumTools.Models
         public static IEnumerable<EntitlementDefition> GetEntitlementDefitions() =>
             (from register in new List<EntitlementDefition>
             {
-                new EntitlementDefition.Numeric(new CommonEntitlement("Change Country Firmware", "This entitlement allows the user to change the country of the device, it displays the number of usages left.", -1, 100, ToolsModes.Default, new Revlev(0, 132, 0), ShowInUI: true, EntitlementType: EntitlementTypes.ChangeCountry, IsReadOnly: false), 0,x=>x.CanChangeCountry.EntitlementBaseStruct.UsagesLeft)
+                new EntitlementDefition.Numeric(new CommonEntitlement("Change Country Firmware", "This entitlement allows the user to change the country of the device, it displays the number of usages left.", -1, 100, ToolsModes.Default, new Revlev(0, 132, 0), ShowInUI: true, EntitlementType: EntitlementTypes.UpdateAnyCountry, IsReadOnly: false), 0,x=>x.CanChangeCountry.EntitlementBaseStruct.UsagesLeft)
             }
              select register).ToList();
         /// <summary>

@@ -20,7 +20,7 @@ namespace PlatinumTools.Models
         /// </summary>
         public async Task LoadEntitlements(PlatinumAcceptor platinumAcceptor)
         {
-            CanChangeCountry = await platinumAcceptor.ReadEntitlementAsync(EntitlementTypes.ChangeCountry);
+            CanChangeCountry = await platinumAcceptor.ReadEntitlementAsync(EntitlementTypes.UpdateAnyCountry);
         }
         /// <summary>
         /// SaveEntitlements writes only what this list returns.
@@ -63,7 +63,7 @@ namespace PlatinumTools.Models
         {
             switch (entitlementType)
             {
-                case EntitlementTypes.ChangeCountry:
+                case EntitlementTypes.UpdateAnyCountry:
                     // Changes only the in-memory copy; other types are ignored.
                     CanChangeCountry.EntitlementBaseStruct.UsagesLeft = value;
                     break;

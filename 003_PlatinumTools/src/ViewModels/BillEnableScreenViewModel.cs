@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using System.IO.Ports;
 using System.Text.Json;
 using NLog;
 using PlatinumTools.Models;

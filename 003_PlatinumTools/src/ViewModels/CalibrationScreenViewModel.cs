@@ -10,7 +10,6 @@ using PlatinumTools.Models;
 using PlatinumTools.Properties;
 using PlatinumTools.Services;
 using ZenvoVo.Core;
-using ZenvoVo.Core.Builders;
 using ZenvoVo.Dongle;
 using ZenvoVo.Platinum;
 using ZenvoVo.Platinum.Configuration;
@@ -341,18 +340,18 @@ public class CalibrationScreenViewModel : ObservableModel
                 !calResult.Global.IsCalibrationOkay));
     }
 
-    private string GetLabel(CalibrationAnalyzer.NumericCheck.CalGroup key)
+    private string GetLabel(NumericCheck.CalGroup key)
     {
         return key switch
         {
-            CalibrationAnalyzer.NumericCheck.CalGroup.Calibration => "Callibration Profile",
-            CalibrationAnalyzer.NumericCheck.CalGroup.StartSensor0 => "Start Sensor 0",
-            CalibrationAnalyzer.NumericCheck.CalGroup.StartSensor1 => "Start Sensor 1",
-            CalibrationAnalyzer.NumericCheck.CalGroup.MotorForWithCashbox => "Motor Forward With Cashbox",
-            CalibrationAnalyzer.NumericCheck.CalGroup.MotorReverseWithCashbox => "Motor Reverse With Cashbox",
-            CalibrationAnalyzer.NumericCheck.CalGroup.MotorForwardWithoutCashbox =>
+            NumericCheck.CalGroup.CalProfile => "Callibration Profile",
+            NumericCheck.CalGroup.StartSensor0 => "Start Sensor 0",
+            NumericCheck.CalGroup.StartSensor1 => "Start Sensor 1",
+            NumericCheck.CalGroup.MotorFwdWithCash => "Motor Forward With Cashbox",
+            NumericCheck.CalGroup.MotorRevWithCash => "Motor Reverse With Cashbox",
+            NumericCheck.CalGroup.MotorFwdWithoutCash =>
                 "Motor Forward Without Cashbox",
-            CalibrationAnalyzer.NumericCheck.CalGroup.MotorReverseWithoutCashbox =>
+            NumericCheck.CalGroup.MotorRevWithoutCash =>
                 "Motor Reverse Without Cashbox",
             _ => key.ToString()
         };

@@ -84,7 +84,7 @@ public class HomeScreenViewModel : ObservableModel
 		DeviceNotificationEvent info = new(eventType, string.Empty, string.Empty);
 		PubSubManager.Instance.Notify(info);
 
-		_ = this.DoOnUiThread(() =>
+		this.DoOnUiThread(() =>
 		{
 			this.ImageUri = container.ImageUri;
 			// The list is cleared and refilled so stale errors from a previous query never remain.

@@ -4,7 +4,6 @@ using ZenvoVo.Core;
 using ZenvoVo.Platinum.Protocol;
 using System.Windows;
 using System.Windows.Controls;
-using PlatinumTools.Extensions;
 using PlatinumTools.Models;
 using PlatinumTools.Properties;
 using Newtonsoft.Json;

@@ -1,8 +1,9 @@
 using LiveCharts;
 using LiveCharts.Wpf;
-using NLog.Fluent;
+using NLog;
 using PlatinumTools.Models;
 using System.ComponentModel;
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using static ZenvoVo.Platinum.Extensions;
@@ -13,7 +14,7 @@ using ZenvoVo.Platinum;
 using ZenvoVo.Platinum.Pubsub;
 using ZenvoVo.Platinum.Protocol;
 using Environment = System.Environment;
-using static PlatinumTools.Models.ServiceCenter;
+using PlatinumTools.Models.ServiceCenter;
 
 namespace PlatinumTools.ViewModels
 {
@@ -23,6 +24,8 @@ namespace PlatinumTools.ViewModels
     /// </summary>
     public class ServiceCenterViewModel : ObservableModel, INotifyPropertyChanged
     {
+        private static readonly NLog.Logger Log = LogManager.GetCurrentClassLogger();
+
         /// <summary>
         /// Guards the monitor running flag and the listen thread; the listen loop and
         /// StopMonitorAsync both take this lock.
@@ -134,11 +137,10 @@ namespace PlatinumTools.ViewModels
 
                 if (_currentTestBlob.TestType == TestType.MOTOR)
                 {
-                    // For a cycle-stacker run this value is the ReturnCode cast to int, not a time
-                    // or tach count, although the dialogs label it that way.
+                    // The device's reply: the time a stacker cycle took, or the tachs a move read.
                     int iterations = await RunMotorAsync();
                     
-                    if (_currentTestBlob.MotorType == MotorType.CYCLE_STACKER)
+                    if (_currentTestBlob.MotorType == MotorType.STACKER)
                     {
                         PubSubManager.Instance.Notify(
                             new ShowModalMessageEvent(
@@ -207,9 +209,9 @@ namespace PlatinumTools.ViewModels
         {
             PlatinumAcceptor acceptor = (PlatinumAcceptor)ConnectionManager.Instance.SelectedDevice.GetDevice()!;
 
-            if (_currentTestBlob.MotorType == MotorType.CYCLE_STACKER)
+            if (_currentTestBlob.MotorType == MotorType.STACKER)
             {
-                ReturnCode result = await acceptor.CycleStackerMotorAsync();
+                uint result = await acceptor.CycleStackerMotorAsync();
                 return (int)result;
             }
 
@@ -220,8 +222,8 @@ namespace PlatinumTools.ViewModels
                 tachCount *= -1;
             }
 
-            ReturnCode returnCode = await acceptor.MoveTachsAsync(tachCount);
-            return (int)returnCode;
+            uint tachsRead = await acceptor.MoveTachsAsync(tachCount);
+            return (int)tachsRead;
         }
 
         private async Task StartMonitorAsync()

@@ -218,9 +218,9 @@ public abstract class BaseConfigurationScreen : AbstractScreen
         {
             PlatinumInterfaces.Pulse => ConfigurationGroups.Pulse,
             PlatinumInterfaces.MDB => ConfigurationGroups.Mdb,
-            PlatinumInterfaces.Pog => ConfigurationGroups.Pog,
-            PlatinumInterfaces.CCTalk => ConfigurationGroups.CcTalk,
-            PlatinumInterfaces.Serial432439 => ConfigurationGroups.Rs232,
+            PlatinumInterfaces.POG => ConfigurationGroups.Pog,
+            PlatinumInterfaces.CCtalk => ConfigurationGroups.CcTalk,
+            PlatinumInterfaces.RS232 => ConfigurationGroups.Rs232,
             _ => ConfigurationGroups.None
         };
 
@@ -229,19 +229,19 @@ public abstract class BaseConfigurationScreen : AbstractScreen
             .ToList();
 
         // In pulse mode, settings tagged "Multipulse Only" are hidden unless the mode is
-        // PulseMulti or VaultMulti.
+        // MultiHost or MultiAlways.
         if (Blob.Common.Interface == PlatinumInterfaces.Pulse
-            && Blob.Pulse.PlatinumPulseMode is not (PlatinumPulseModes.PulseMulti or PlatinumPulseModes.VaultMulti))
+            && Blob.Pulse.PlatinumPulseMode is not (PlatinumPulseModes.MultiHost or PlatinumPulseModes.MultiAlways))
         {
             configurableDefinitions = configurableDefinitions
                 .Where(x => x.Common.Tags == null || !x.Common.Tags.Contains("Multipulse Only"))
                 .ToList();
         }
 
-        // Settings tagged "Standard Pulse Only" are hidden unless the mode is Route or
-        // PulseSingle. Interfaces other than pulse keep both tagged sets.
+        // Settings tagged "Standard Pulse Only" are hidden unless the mode is Host or
+        // Always. Interfaces other than pulse keep both tagged sets.
         if (Blob.Common.Interface == PlatinumInterfaces.Pulse
-            && Blob.Pulse.PlatinumPulseMode is not (PlatinumPulseModes.Route or PlatinumPulseModes.PulseSingle))
+            && Blob.Pulse.PlatinumPulseMode is not (PlatinumPulseModes.Host or PlatinumPulseModes.Always))
         {
             configurableDefinitions = configurableDefinitions
                 .Where(x => x.Common.Tags == null || !x.Common.Tags.Contains("Standard Pulse Only"))

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using NLog;
 using PlatinumTools.Utilities;
 using PlatinumTools.ViewModels;
-using ZenvoVo.Core.Platinum.Entitlements;
 using ZenvoVo.Dongle;
 using ZenvoVo.Platinum;
 using static System.Windows.SystemParameters;

@@ -69,8 +69,9 @@ public partial class DeveloperToolsScreen : AbstractScreen
         // nothing is shown to the user.
         IPlatinumAcceptor? device = ConnectionManager.Instance.SelectedDevice?.GetDevice();
         // The RAM-flag write is not awaited, so Reboot can be issued before it completes; the
-        // target combines the Acceptor and Bootloader flags with a value of 0.
-        device?.SetRamFlagsAsync(RamFlagTarget.Acceptor | RamFlagTarget.Bootloader, 0);
+        // target Arbiter | Bootloader (32 | 33) is the bootloader target, as the flash update sends,
+        // with a value of 0.
+        device?.SetRamFlagsAsync(RamFlagTarget.Arbiter | RamFlagTarget.Bootloader, 0);
         device?.Reboot();
     }
 }

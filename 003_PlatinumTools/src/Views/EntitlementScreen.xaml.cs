@@ -8,7 +8,6 @@ using PlatinumTools.Core.Events;
 using PlatinumTools.Models;
 using PlatinumTools.ViewModels;
 using ZenvoVo.Core;
-using ZenvoVo.Core.Platinum.Entitlements;
 using ZenvoVo.Dongle;
 using ZenvoVo.Platinum;
 using ZenvoVo.Platinum.Protocol;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 
 using MahApps.Metro.Controls;
 
-using PlatinumTools.Models.Tools;
 using PlatinumTools.ViewModels;
 
 using ZenvoVo.Dongle;

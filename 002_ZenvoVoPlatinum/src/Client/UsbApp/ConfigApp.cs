@@ -128,6 +128,7 @@ internal abstract class ConfigApp<T> : UsbApp<T>
         GetBillIdBySlot,
         ReadEntitlement,
         WriteEntitlement,
-        DeleteEntitlement
+        DeleteEntitlement,
+        SetBabAcceptanceMask
     }
 }

@@ -33,7 +33,7 @@ namespace PlatinumTools.Models.Configuration
             // Each distinct denomination's index in its own sorted list, which is always 0..n-1,
             // where n is the number of distinct denominations. For denominations [1, 1, 5, 20]
             // this gives [0, 1, 2].
-            var billIndexes = distinctGroups.Select(distinctGroups.IndexOf).ToList();
+            var billIndexes = distinctGroups.Select(x => distinctGroups.IndexOf(x)).ToList();
 
             // The part of each Mri before its first '.', deduplicated in first-appearance order.
             // Empty when billInfo is null.
@@ -106,22 +106,22 @@ namespace PlatinumTools.Models.Configuration
                     blob => blob.Common.Interface switch
                     {
                         PlatinumInterfaces.Pulse => "Pulse",
-                        PlatinumInterfaces.Rs232 => "RS232",
-                        PlatinumInterfaces.Mdb => "MDB",
-                        PlatinumInterfaces.Mars600 => "MARS 600",
+                        PlatinumInterfaces.RS232 => "RS232",
+                        PlatinumInterfaces.MDB => "MDB",
+                        PlatinumInterfaces.POG => "MARS 600",
                         _ => "Unknown"
                     },
                     (blob, value) =>
                     {
                         // Labels must match the choice labels exactly. Any other string stores
-                        // Unset, which reads back as "Unknown".
+                        // None, which reads back as "Unknown".
                         blob.Common.Interface = value switch
                         {
                             "Pulse" => PlatinumInterfaces.Pulse,
-                            "RS232" => PlatinumInterfaces.Rs232,
-                            "MDB" => PlatinumInterfaces.Mdb,
-                            "MARS 600" => PlatinumInterfaces.Mars600,
-                            _ => PlatinumInterfaces.Unset
+                            "RS232" => PlatinumInterfaces.RS232,
+                            "MDB" => PlatinumInterfaces.MDB,
+                            "MARS 600" => PlatinumInterfaces.POG,
+                            _ => PlatinumInterfaces.None
                         };
                         return blob;
                     }
@@ -136,17 +136,17 @@ namespace PlatinumTools.Models.Configuration
                     "Solid On",
                     blob => blob.Common.BezelMode switch
                     {
-                        PlatinumBezelModes.AlwaysOn => "Solid On",
-                        PlatinumBezelModes.Pulsing => "Flashing",
+                        PlatinumBezelModes.Solid => "Solid On",
+                        PlatinumBezelModes.Flash => "Flashing",
                         _ => "Unknown"
                     },
                     (blob, value) =>
                     {
                         blob.Common.BezelMode = value switch
                         {
-                            "Solid On" => PlatinumBezelModes.AlwaysOn,
-                            "Flashing" => PlatinumBezelModes.Pulsing,
-                            _ => PlatinumBezelModes.Unset
+                            "Solid On" => PlatinumBezelModes.Solid,
+                            "Flashing" => PlatinumBezelModes.Flash,
+                            _ => PlatinumBezelModes.None
                         };
                         return blob;
                     }
@@ -217,7 +217,7 @@ namespace PlatinumTools.Models.Configuration
                     }
                 ),
                 new Select(
-                    new Common(true, ConfigurationGroups.All, "Bezel Width", "Width of bezel and internal rail system", showInUiWithDongleAccess: ToolsModes.Advanced),
+                    new Common(true, ConfigurationGroups.All, "Bezel Width", "Width of bezel and internal rail system", RequiredDongleAccess: ToolsModes.Advanced),
                     new List<Choice>
                     {
                         new("68mm", "68mm Bezel"),
@@ -296,26 +296,26 @@ namespace PlatinumTools.Models.Configuration
                     "Default",
                     blob => blob.Security.BillSecurity switch
                     {
-                        PlatinumSecurityModes.Normal => "Default",
-                        PlatinumSecurityModes.HighAcceptance => "High Acceptance",
-                        PlatinumSecurityModes.HighSecurity => "High Security",
+                        PlatinumSecurityModes.Default => "Default",
+                        PlatinumSecurityModes.Low => "High Acceptance",
+                        PlatinumSecurityModes.High => "High Security",
                         _ => "Unknown"
                     },
                     (blob, value) =>
                     {
                         blob.Security.BillSecurity = value switch
                         {
-                            "Default" => PlatinumSecurityModes.Normal,
-                            "High Acceptance" => PlatinumSecurityModes.HighAcceptance,
-                            "High Security" => PlatinumSecurityModes.HighSecurity,
-                            _ => PlatinumSecurityModes.Unset
+                            "Default" => PlatinumSecurityModes.Default,
+                            "High Acceptance" => PlatinumSecurityModes.Low,
+                            "High Security" => PlatinumSecurityModes.High,
+                            _ => PlatinumSecurityModes.None
                         };
 
                         return blob;
                     }
                 ),
                 new Select(
-                    new Common(true, ConfigurationGroups.All, "OAS Security", "Control acceptance security by providing more strict control over mechanical fraud attempts.", showInUiWithDongleAccess: ToolsModes.AdvancedPlus),
+                    new Common(true, ConfigurationGroups.All, "OAS Security", "Control acceptance security by providing more strict control over mechanical fraud attempts.", RequiredDongleAccess: ToolsModes.AdvancedPlus),
                     new List<Choice>
                     {
                         new("Default", "A good balance of acceptance and security"),
@@ -325,26 +325,26 @@ namespace PlatinumTools.Models.Configuration
                     "Default",
                     blob => blob.Security.OasSecurity switch
                     {
-                        PlatinumSecurityModes.Normal => "Default",
-                        PlatinumSecurityModes.HighAcceptance => "High Acceptance",
-                        PlatinumSecurityModes.HighSecurity => "High Security",
+                        PlatinumSecurityModes.Default => "Default",
+                        PlatinumSecurityModes.Low => "High Acceptance",
+                        PlatinumSecurityModes.High => "High Security",
                         _ => "Unknown"
                     },
                     (blob, value) =>
                     {
                         blob.Security.OasSecurity = value switch
                         {
-                            "Default" => PlatinumSecurityModes.Normal,
-                            "High Acceptance" => PlatinumSecurityModes.HighAcceptance,
-                            "High Security" => PlatinumSecurityModes.HighSecurity,
-                            _ => PlatinumSecurityModes.Unset
+                            "Default" => PlatinumSecurityModes.Default,
+                            "High Acceptance" => PlatinumSecurityModes.Low,
+                            "High Security" => PlatinumSecurityModes.High,
+                            _ => PlatinumSecurityModes.None
                         };
 
                         return blob;
                     }
                 ),
                 new Numeric(
-                    new Common(false, ConfigurationGroups.All, "OAS Sensitivity", "Higher values mean higher sensitivity to fishing attempt detection. 0 means use defaults.", showInUiWithDongleAccess: ToolsModes.Advanced),
+                    new Common(false, ConfigurationGroups.All, "OAS Sensitivity", "Higher values mean higher sensitivity to fishing attempt detection. 0 means use defaults.", RequiredDongleAccess: ToolsModes.Advanced),
                     0, ushort.MaxValue, 0,
                     blob => blob.Security.OasSensitivity,
                     (blob, value) =>
@@ -363,17 +363,17 @@ namespace PlatinumTools.Models.Configuration
                     "All Directions",
                     blob => blob.Security.DirectionsEnabled switch
                     {
-                        PlatinumEnabledDirections.AllDirections => "All Directions",
-                        PlatinumEnabledDirections.LeftUpOnly => "Left Up Only",
+                        PlatinumEnabledDirections.All => "All Directions",
+                        PlatinumEnabledDirections.LeftUp => "Left Up Only",
                         _ => "Unknown"
                     },
                     (blob, value) =>
                     {
                         blob.Security.DirectionsEnabled = value switch
                         {
-                            "All Directions" => PlatinumEnabledDirections.AllDirections,
-                            "Left Up Only" => PlatinumEnabledDirections.LeftUpOnly,
-                            _ => PlatinumEnabledDirections.Unset
+                            "All Directions" => PlatinumEnabledDirections.All,
+                            "Left Up Only" => PlatinumEnabledDirections.LeftUp,
+                            _ => PlatinumEnabledDirections.None
                         };
 
                         return blob;
@@ -391,21 +391,21 @@ namespace PlatinumTools.Models.Configuration
                     "Host Enabled",
                     blob => blob.Pulse.PlatinumPulseMode switch
                     {
-                        PlatinumPulseModes.PulseAlwaysEnabled => "Always Enabled",
-                        PlatinumPulseModes.PulseHostEnabled => "Host Enabled",
-                        PlatinumPulseModes.MultipulseAlwaysEnabled => "Multipulse Always Enabled",
-                        PlatinumPulseModes.MultipulseHostEnabled => "Multipulse Host Enabled",
+                        PlatinumPulseModes.Always => "Always Enabled",
+                        PlatinumPulseModes.Host => "Host Enabled",
+                        PlatinumPulseModes.MultiAlways => "Multipulse Always Enabled",
+                        PlatinumPulseModes.MultiHost => "Multipulse Host Enabled",
                         _ => "Unknown"
                     },
                     (blob, value) =>
                     {
                         var newPlatinumPulseMode = value switch
                         {
-                            "Always Enabled" => PlatinumPulseModes.PulseAlwaysEnabled,
-                            "Host Enabled" => PlatinumPulseModes.PulseHostEnabled,
-                            "Multipulse Always Enabled" => PlatinumPulseModes.MultipulseAlwaysEnabled,
-                            "Multipulse Host Enabled" => PlatinumPulseModes.MultipulseHostEnabled,
-                            _ => PlatinumPulseModes.Unset
+                            "Always Enabled" => PlatinumPulseModes.Always,
+                            "Host Enabled" => PlatinumPulseModes.Host,
+                            "Multipulse Always Enabled" => PlatinumPulseModes.MultiAlways,
+                            "Multipulse Host Enabled" => PlatinumPulseModes.MultiHost,
+                            _ => PlatinumPulseModes.None
                         };
 
                         // This must run before the assignment below, because it compares the mode
@@ -414,9 +414,9 @@ namespace PlatinumTools.Models.Configuration
                         // resets PulseTimes to the fast timing array; every other transition keeps
                         // the existing timings.
                         if (13 > blob.Revision && blob.Pulse.PlatinumPulseMode is
-                                PlatinumPulseModes.MultipulseHostEnabled or PlatinumPulseModes.MultipulseAlwaysEnabled
+                                PlatinumPulseModes.MultiHost or PlatinumPulseModes.MultiAlways
                             && newPlatinumPulseMode is
-                                PlatinumPulseModes.PulseAlwaysEnabled or PlatinumPulseModes.PulseHostEnabled)
+                                PlatinumPulseModes.Always or PlatinumPulseModes.Host)
                         {
                             blob.Pulse.PulseTimes = ConfigurationBlob.PulseOptions.Timing.FastArray;
                         }
@@ -427,7 +427,7 @@ namespace PlatinumTools.Models.Configuration
                     }
                 ),
                 new Numeric(
-                    new Common(true, ConfigurationGroups.Pulse, "Pulses Per Credit", "Count of pulses generated per unit of credit", unsupportedIn: new []{ "Standard Pulse Only"}),
+                    new Common(true, ConfigurationGroups.Pulse, "Pulses Per Credit", "Count of pulses generated per unit of credit", Tags: new []{ "Standard Pulse Only"}),
                     1, 127, 1,
                     blob => blob.Pulse.PulsesPerCredit,
                     (blob, value) =>
@@ -482,7 +482,7 @@ namespace PlatinumTools.Models.Configuration
                     }
                 ),
                 new Select(
-                    new Common(true, ConfigurationGroups.Pulse, "Pulse Speed", "Pulse speed configuration", unsupportedIn: new []{ "Standard Pulse Only"}),
+                    new Common(true, ConfigurationGroups.Pulse, "Pulse Speed", "Pulse speed configuration", Tags: new []{ "Standard Pulse Only"}),
                     new List<Choice>
                     {
                         new("Slow", "Credit pulse is 50ms on, 300ms off"),
@@ -522,7 +522,7 @@ namespace PlatinumTools.Models.Configuration
                     }
                 ),
                 new Numeric(
-                    new Common(true, ConfigurationGroups.Pulse, "Multipulse Speed High", "Time (ms) for high pulse in multipulse mode", unsupportedIn: new []{ "Multipulse Only"}),
+                    new Common(true, ConfigurationGroups.Pulse, "Multipulse Speed High", "Time (ms) for high pulse in multipulse mode", Tags: new []{ "Multipulse Only"}),
                     20, 1000, 300,
                     blob => blob.Pulse.PulseTimes?.FirstOrDefault()?.MsDeAssert ?? -1,
                     (blob, value) =>
@@ -537,7 +537,7 @@ namespace PlatinumTools.Models.Configuration
                     }
                 ),
                 new Numeric(
-                    new Common(true, ConfigurationGroups.Pulse, "Multipulse Speed Low", "Time (ms) for low pulse in multipulse mode", unsupportedIn: new []{ "Multipulse Only"}),
+                    new Common(true, ConfigurationGroups.Pulse, "Multipulse Speed Low", "Time (ms) for low pulse in multipulse mode", Tags: new []{ "Multipulse Only"}),
                     20, 1000, 20,
                     blob => blob.Pulse.PulseTimes?.FirstOrDefault()?.MsAssert ?? -1,
                     (blob, value) =>
@@ -918,7 +918,7 @@ namespace PlatinumTools.Models.Configuration
                     }
                 ),
                 new Boolean(
-                    new Common(true, ConfigurationGroups.All, "High Uptime Mode", "If a unit is attempting to clear a jam that has passed the lever and can't get the note out, if this configurable is on the unit will attempt to stack the note in order to stay in service. If this configurable is off the unit will go out of service.", showInUiWithDongleAccess: ToolsModes.AdvancedPlus),
+                    new Common(true, ConfigurationGroups.All, "High Uptime Mode", "If a unit is attempting to clear a jam that has passed the lever and can't get the note out, if this configurable is on the unit will attempt to stack the note in order to stay in service. If this configurable is off the unit will go out of service.", RequiredDongleAccess: ToolsModes.AdvancedPlus),
                     "On", "Prefer to stay in service by clearing jams more aggressively", "Off", "Default behavior makes a best effort to clear jam",
                     false,
                     blob => blob.StealIfJamJogOvershotLever,
@@ -940,7 +940,7 @@ namespace PlatinumTools.Models.Configuration
                     }
                 ),
                 new Numeric(
-                    new Common(true, ConfigurationGroups.All, "Punch Home Timeout Ms", "The time in milliseconds added to the empty cashbox punch time for cashbox full detection", new Revlev(0, 133, 0), showInUiWithDongleAccess: ToolsModes.Advanced),
+                    new Common(true, ConfigurationGroups.All, "Punch Home Timeout Ms", "The time in milliseconds added to the empty cashbox punch time for cashbox full detection", new Revlev(0, 133, 0), RequiredDongleAccess: ToolsModes.Advanced),
                     0, 5000, 0,
                     blob => (int)blob.PunchHomeTimeoutMs,
                     (blob, value) =>
@@ -962,7 +962,7 @@ namespace PlatinumTools.Models.Configuration
                     }
                 ),
                 new Boolean(
-                    new Common(true, ConfigurationGroups.All, "Use 30pin I/O", "Internal command to turn on and off the 30pin I/O port", new Revlev(0, 136, 0), showInUiWithDongleAccess: ToolsModes.Advanced),
+                    new Common(true, ConfigurationGroups.All, "Use 30pin I/O", "Internal command to turn on and off the 30pin I/O port", new Revlev(0, 136, 0), RequiredDongleAccess: ToolsModes.Advanced),
                     "On", "Use 30pin I/O port", "Off", "Do not use 30pin I/O port",
                     false,
                     blob => blob.Use30PinIO,
@@ -992,7 +992,7 @@ namespace PlatinumTools.Models.Configuration
             {
                 var itemNumeric = new Numeric(
                     new Common(true, ConfigurationGroups.Pulse, $"{x} Pulse Count",
-                        $"Set the pulse count for {x}", unsupportedIn: new []{ "Multipulse Only"}),
+                        $"Set the pulse count for {x}", Tags: new []{ "Multipulse Only"}),
                     1, 65535, i * 10,
                     blob =>
                     {
@@ -1031,7 +1031,7 @@ namespace PlatinumTools.Models.Configuration
 
                 var itemEnum = new Select(
                     new Common(currencies.Count > 1, ConfigurationGroups.Pulse, $"{x} Pulse Channel",
-                        $"Set the pulse channel for {x}", new Revlev(0, 135, 0), unsupportedIn: new []{ "Multipulse Only"}),
+                        $"Set the pulse channel for {x}", new Revlev(0, 135, 0), Tags: new []{ "Multipulse Only"}),
                     new List<Choice>
                     {
                         new("A", "Use Channel A (0)"), new("B", "Use Channel B (1)"),

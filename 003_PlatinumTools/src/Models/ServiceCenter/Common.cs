@@ -1,4 +1,3 @@
-using PlatinumTools.Interfaces;
 using ZenvoVo.Dongle;
 
 namespace PlatinumTools.Models.ServiceCenter

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZenvoVo.Platinum.Protocol.SensorMonitor;
-using PlatinumTools.ViewModels.TestConfigViewModels;
+using static ZenvoVo.Platinum.Protocol.SensorMonitor;
 using PlatinumTools.Models;
-using PlatinumTools.Models.ConfigurablesModel;
 
 namespace PlatinumTools.Models.ServiceCenter;
 
@@ -28,10 +26,10 @@ public record ServiceCenterConfigurable(Common Common)
         // The types of tests that can be possible to run.
         Configurables.Add(new Select(
             new Common(
-                CanBeConfigured: true,
-                TestType: TestType.NEITHER,
-                Name: "Test Type",
-                Description: "Select the type of test you would like to run"),
+                ShowInUi: true,
+                ShowWith: TestType.NEITHER,
+                SettingsListLabel: "Test Type",
+                HelpText: "Select the type of test you would like to run"),
             Choices: 
             [
                 new TestChoice("Motor"),
@@ -67,10 +65,10 @@ public record ServiceCenterConfigurable(Common Common)
         // The type of motor that can be selected.
         Configurables.Add(new Select(
             new Common(
-                CanBeConfigured: true,
-                TestType: TestType.MOTOR,
-                Name: "Motor Type",
-                Description: "Select the type of motor test"),
+                ShowInUi: true,
+                ShowWith: TestType.MOTOR,
+                SettingsListLabel: "Motor Type",
+                HelpText: "Select the type of motor test"),
             Choices: 
             [
                 new TestChoice("Transport"),
@@ -99,12 +97,11 @@ public record ServiceCenterConfigurable(Common Common)
         // The direction of the motor that can be selected.
         Configurables.Add(new Boolean(
             new Common(
-                CanBeConfigured: true,
-                TestType: TestType.MOTOR,
-                Name: "Motor Direction",
-                Description: "Select the direction of the motor",
-                ShowForAllMotorTypes: false,
-                MotorType: MotorType.TRANSPORT),
+                ShowInUi: true,
+                ShowWith: TestType.MOTOR,
+                SettingsListLabel: "Motor Direction",
+                HelpText: "Select the direction of the motor",
+                motorType: MotorType.TRANSPORT),
             TrueLabel: "Forward",
             TrueHelpText: "Run the motor in the forward direction",
             FalseLabel: "Reverse",
@@ -120,12 +117,11 @@ public record ServiceCenterConfigurable(Common Common)
         // The tach that can be chosen for the motor.
         Configurables.Add(new Numeric(
             new Common(
-                CanBeConfigured: true,
-                TestType: TestType.MOTOR,
-                Name: "Motor Tach",
-                Description: "Select the tach of the motor test",
-                ShowForAllMotorTypes: false,
-                MotorType: MotorType.TRANSPORT),
+                ShowInUi: true,
+                ShowWith: TestType.MOTOR,
+                SettingsListLabel: "Motor Tach",
+                HelpText: "Select the tach of the motor test",
+                motorType: MotorType.TRANSPORT),
             Minimum: 0,
             Maximum: 10_000,
             Default: 50,
@@ -142,10 +138,10 @@ public record ServiceCenterConfigurable(Common Common)
         // The target sensor that can be selected.
         Configurables.Add(new Select(
             new Common(
-                CanBeConfigured: true,
-                TestType: TestType.SENSOR,
-                Name: "Sensor Target",
-                Description: "Select the target sensor"),
+                ShowInUi: true,
+                ShowWith: TestType.SENSOR,
+                SettingsListLabel: "Sensor Target",
+                HelpText: "Select the target sensor"),
             Choices:
             [
                 new TestChoice("OAS"),
@@ -158,12 +154,12 @@ public record ServiceCenterConfigurable(Common Common)
             Default: "OAS",
             Initialize: blob => blob.TargetSensor switch
             {
-                Target.OAS => "OAS",
-                Target.LEVER => "Lever",
-                Target.START => "Start",
-                Target.MCU => "Mcu",
-                Target.CASHBOX => "CashBox",
-                Target.PUNCH => "Punch",
+                Target.Oas => "OAS",
+                Target.Lever => "Lever",
+                Target.Start => "Start",
+                Target.Mcu => "Mcu",
+                Target.CashBox => "CashBox",
+                Target.Punch => "Punch",
                 _ => "Unknown"
             },
             Update: (blob, value) =>
@@ -171,13 +167,13 @@ public record ServiceCenterConfigurable(Common Common)
                 // An unrecognised value falls back to OAS, which is also the default target.
                 blob.TargetSensor = value switch
                 {
-                    "OAS" => Target.OAS,
-                    "Lever" => Target.LEVER,
-                    "Start" => Target.START,
-                    "Mcu" => Target.MCU,
-                    "CashBox" => Target.CASHBOX,
-                    "Punch" => Target.PUNCH,
-                    _ => Target.OAS
+                    "OAS" => Target.Oas,
+                    "Lever" => Target.Lever,
+                    "Start" => Target.Start,
+                    "Mcu" => Target.Mcu,
+                    "CashBox" => Target.CashBox,
+                    "Punch" => Target.Punch,
+                    _ => Target.Oas
                 };
                 return blob;
             }));
@@ -185,10 +181,10 @@ public record ServiceCenterConfigurable(Common Common)
         // The target index that can be selected.
         Configurables.Add(new Numeric(
             new Common(
-                CanBeConfigured: true,
-                TestType: TestType.SENSOR,
-                Name: "Target Index",
-                Description: "Select the target index"),
+                ShowInUi: true,
+                ShowWith: TestType.SENSOR,
+                SettingsListLabel: "Target Index",
+                HelpText: "Select the target index"),
             Minimum: 0,
             Maximum: 15,
             Default: 0,
@@ -204,10 +200,10 @@ public record ServiceCenterConfigurable(Common Common)
         // The sample rate that can be selected.
         Configurables.Add(new Numeric(
             new Common(
-                CanBeConfigured: true,
-                TestType: TestType.SENSOR,
-                Name: "Sample Rate (ms)",
-                Description: "Select the sample rate in milliseconds"),
+                ShowInUi: true,
+                ShowWith: TestType.SENSOR,
+                SettingsListLabel: "Sample Rate (ms)",
+                HelpText: "Select the sample rate in milliseconds"),
             Minimum: 0,
             Maximum: 100_000,
             Default: 10,
@@ -224,10 +220,10 @@ public record ServiceCenterConfigurable(Common Common)
         // The duration that can be selected.
         Configurables.Add(new Numeric(
             new Common(
-                CanBeConfigured: true,
-                TestType: TestType.LED,
-                Name: "Duration (ms)",
-                Description: "Set the LED test duration in milliseconds"),
+                ShowInUi: true,
+                ShowWith: TestType.LED,
+                SettingsListLabel: "Duration (ms)",
+                HelpText: "Set the LED test duration in milliseconds"),
             Minimum: 0,
             Maximum: 5_000,
             Default: 1_000,
@@ -266,10 +262,10 @@ public record ServiceCenterConfigurable(Common Common)
                 
                 Configurables.Add(new Boolean(
                     new Common(
-                        CanBeConfigured: true,
-                        TestType: TestType.LED,
-                        Name: $"{lampLabels[i]}-{j}",
-                        Description: "Select the led to be enabled for testing."),
+                        ShowInUi: true,
+                        ShowWith: TestType.LED,
+                        SettingsListLabel: $"{lampLabels[i]}-{j}",
+                        HelpText: "Select the led to be enabled for testing."),
                     TrueLabel: "Enable",
                     TrueHelpText: $"Enable the {lampLabels[i]} led",
                     FalseLabel: "Disable",
