@@ -19,15 +19,12 @@ public static class UiExtensions
             return;
         }
 
-        if (e.Delta < 0)
+        // The list's own scroll viewer takes the wheel as it would without rows in the way.
+        scrollViewer.RaiseEvent(new MouseWheelEventArgs(e.MouseDevice, e.Timestamp, e.Delta)
         {
-            scrollViewer.MouseWheelDown();
-        }
-        else
-        {
-            scrollViewer.MouseWheelUp();
-        }
-
+            RoutedEvent = UIElement.MouseWheelEvent,
+            Source = scrollViewer
+        });
         e.Handled = true;
     }
 
