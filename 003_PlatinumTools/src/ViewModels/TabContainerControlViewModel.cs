@@ -13,7 +13,7 @@ public class TabContainerControlViewModel : ObservableModel
     private ObservableCollection<AbstractScreen> _screens;
     private AbstractScreen _selectedScreen = null!;
     private ToolsModes _accessMode;
-    private AppModes _appMode;
+    private AppModes _appMode = AppModes.Disconnected;
     private Revlev _deviceRevlev = new Revlev();
 
     public TabContainerControlViewModel()
