@@ -136,6 +136,10 @@ public partial class GeneralInputDialog : INotifyPropertyChanged
 
     private void InputBox_KeyDown(object sender, KeyEventArgs e)
     {
+        // The binding writes the typed text back only on lost focus, so Enter pushes it (and runs
+        // the rule) first; otherwise the previous string would be sent.
+        if (e.Key == Key.Enter)
+            InputBox.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
         if (e.Key == Key.Enter && _noOfErrorsOnScreen == 0)
             HandleAction();
     }

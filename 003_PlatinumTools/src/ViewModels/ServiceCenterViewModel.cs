@@ -186,6 +186,12 @@ namespace PlatinumTools.ViewModels
 
                 return ReturnCode.SUCCESS;
             }
+            catch (OperationCanceledException)
+            {
+                // Stop ends the wait for a motor run and its result; the device still finishes the
+                // move it was sent, since the device call takes no token.
+                return (ReturnCode)(-1);
+            }
             finally
             {
                 // Sets the field directly, so no PropertyChanged is raised for IsRunning.
@@ -211,7 +217,7 @@ namespace PlatinumTools.ViewModels
 
             if (_currentTestBlob.MotorType == MotorType.STACKER)
             {
-                uint result = await acceptor.CycleStackerMotorAsync();
+                uint result = await acceptor.CycleStackerMotorAsync().WaitAsync(_currentTokenSource!.Token);
                 return (int)result;
             }
 
@@ -222,7 +228,7 @@ namespace PlatinumTools.ViewModels
                 tachCount *= -1;
             }
 
-            uint tachsRead = await acceptor.MoveTachsAsync(tachCount);
+            uint tachsRead = await acceptor.MoveTachsAsync(tachCount).WaitAsync(_currentTokenSource!.Token);
             return (int)tachsRead;
         }
 
@@ -434,13 +440,15 @@ namespace PlatinumTools.ViewModels
         }
 
         /// <summary>
-        /// Returns one list item per stored device error, showing its message; this throws if no
-        /// device is selected.
+        /// Returns one list item per stored device error, showing its message; the list is empty
+        /// when no acceptor is selected.
         /// </summary>
         public async Task<IEnumerable<ListBoxItem>> GetErrors()
         {
-            PlatinumAcceptor platinumAcceptor =
-                (PlatinumAcceptor)ConnectionManager.Instance.SelectedDevice!.GetDevice()!;
+            if (ConnectionManager.Instance.SelectedDevice?.GetDevice() is not PlatinumAcceptor platinumAcceptor)
+            {
+                return Enumerable.Empty<ListBoxItem>();
+            }
             IEnumerable<ErrorReport> errorReports = await platinumAcceptor.GetErrorsAsync();
             List<ListBoxItem> listBoxItems = new List<ListBoxItem>();
             
