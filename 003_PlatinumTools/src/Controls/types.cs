@@ -269,7 +269,9 @@ public partial class TabContainerControl : global::System.Windows.Controls.UserC
         if (eventData.EventType is DeviceEventType.Attached)
         {
             // The read is not awaited, so this returns before the screen has read from the device.
-            Task.Run(ReadScreen);
+            // It runs on the UI thread, as from the Read button, because screens fill their
+            // controls while reading.
+            Dispatcher.InvokeAsync(ReadScreen);
         }
     }
 
