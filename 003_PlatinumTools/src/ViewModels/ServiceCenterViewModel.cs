@@ -135,6 +135,12 @@ namespace PlatinumTools.ViewModels
                 // A fresh token source per run, which StopTestAsync cancels for motor tests.
                 _currentTokenSource = new CancellationTokenSource();
 
+                // Every test runs on an acceptor; with none selected (or a bootloader) nothing runs.
+                if (ConnectionManager.Instance.SelectedDevice?.GetDevice() is not PlatinumAcceptor)
+                {
+                    return (ReturnCode)(-1);
+                }
+
                 if (_currentTestBlob.TestType == TestType.MOTOR)
                 {
                     // The device's reply: the time a stacker cycle took, or the tachs a move read.
