@@ -84,48 +84,11 @@ namespace IniParser
             return iniData;
         }
 
-        /// <summary>Handles a "key = value" line; returns false when the line is not a property.</summary>
-        protected virtual bool ProcessProperty(StringBuffer currentLine, IniData iniData)
-        {
-            if (currentLine.Count <= 0)
-                return false;
-            var assignment = currentLine.FindSubstring(Scheme.PropertyAssigmentString, 0);
-            if (assignment.IsEmpty)
-                return false;
-
-            var key = currentLine.Substring(StringBuffer.Range.WithIndexes(0, assignment.start - 1));
-            var value = currentLine.Substring(
-                StringBuffer.Range.FromIndexWithSize(assignment.end + 1, currentLine.Count - assignment.end - 1));
-            if (Configuration.TrimProperties)
-            {
-                key.Trim();
-                value.Trim();
-            }
-
-            if (key.IsEmpty)
-            {
-                if (Configuration.SkipInvalidLines)
-                    return false;
-                throw new ParsingException("Found property without key.", _currentLineNumber,
-                                           currentLine.DiscardChanges().ToString());
-            }
-
-            if (string.IsNullOrEmpty(_currentSectionNameTemp))
-            {
-                if (!Configuration.AllowKeysWithoutSection)
-                    throw new ParsingException("Properties must be contained inside a section.", _currentLineNumber,
-                                               currentLine.DiscardChanges().ToString());
-                AddKeyToKeyValueCollection(key.ToString(), value.ToString(), iniData.Global, "global");
-            }
-            else
-            {
-                AddKeyToKeyValueCollection(key.ToString(), value.ToString(),
-                                           iniData.Sections.FindByName(_currentSectionNameTemp).Properties,
-                                           _currentSectionNameTemp);
-            }
-
-            return true;
-        }
+        /// <summary>
+        /// Handles a "key = value" line; returns false when the line is not a property. The
+        /// project's parsers (BaseIniParser) bring their own; this base knows no properties.
+        /// </summary>
+        protected virtual bool ProcessProperty(StringBuffer currentLine, IniData iniData) => false;
 
         // Called by BaseIniParser through reflection. A repeated key keeps the last value.
         // sectionName is only part of the signature the caller invokes.
