@@ -37,11 +37,13 @@ public enum ReturnCode
 }
 
 /// <summary>
-/// Message code a device puts in bytes 2-3 of its reply header.
+/// Message code a device puts in bytes 2-3 of its reply header. Code 0 is none of these: it is the
+/// code of the replies the library makes up itself for a missing reply (timeout) or a failed
+/// write, whose meaning then comes from their ack byte alone.
 /// </summary>
 public enum MessageCodes : ushort
 {
-    Ack = 0x00,
+    Ack = 0x01,
     Fault,
     InvalidParameter,
     ResponseOverflow,

@@ -7,6 +7,7 @@ using ZenvoVo.Platinum.ConnectionManager;
 using ZenvoVo.Platinum.Internal;
 using ZenvoVo.Platinum.Pubsub;
 using ZenvoVo.Platinum.Configuration;
+using ZenvoVo.Platinum.Serializers;
 
 namespace ZenvoVo.Platinum;
 
@@ -61,6 +62,10 @@ public static class Library
             ParserFactory.Instance.Register<ServerResponse, ServerResponseParser>();
 
             // register values that will be parsable
+            ParserFactory.Instance.Register<PacketedString, PacketedStringParser>();
+            ParserFactory.Instance.Register<PacketedByte, PacketedByteParser>();
+            ParserFactory.Instance.Register<PacketedShort, PacketedShortParser>();
+            ParserFactory.Instance.Register<PacketedIntegerLe, PacketedIntegerLeParser>();
             ParserFactory.Instance.Register<DataCollectionConfig, DataCollectionConfigParser>();
             ParserFactory.Instance.Register<CalProfile, CalProfileParser>();
             ParserFactory.Instance.Register<SensorProfile, SensorProfileParser>();
@@ -72,6 +77,8 @@ public static class Library
             ParserFactory.Instance.Register<BootloaderPacket, BootloaderPacketParser>();
             ParserFactory.Instance.Register<BootloaderResponse, BootloaderResponseParser>();
             ParserFactory.Instance.Register<BootloaderCrcRanges, BootloaderCrcRangesParser>();
+            ParserFactory.Instance.Register<PacketedHexString, PacketedHexStringParser>();
+            ParserFactory.Instance.Register<ParseableReturnCode, ParseableReturnCodeParser>();
 
             // at speed
             ParserFactory.Instance.Register<SensorMonitor, SensorMonitorParser>();

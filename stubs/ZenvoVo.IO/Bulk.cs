@@ -48,7 +48,7 @@ public class UsbBulkDevice : IUsbBulkDevice, IDisposable
     /// <exception cref="PTIException">no interface has this index, or it is already open</exception>
     public UsbBulkDevice(int deviceIndex)
     {
-        _interface = UsbBulkManager.Instance.Open(deviceIndex);
+        _interface = UsbBulkManager.Instance.Open(deviceIndex, this);
         _interface.Removed += (_, _) => OnRemove?.Invoke(this, EventArgs.Empty);
     }
 
@@ -90,9 +90,29 @@ public class UsbBulkManager
 {
     private readonly HashSet<(int Vid, int Pid)> _allowed = [];
 
+    private static EventHandler<UsbBulkDeviceEventArgs> _notification;
+
     public static UsbBulkManager Instance { get; } = new();
 
-    public static event EventHandler<UsbBulkDeviceEventArgs> OnDeviceNotification;
+    /// <summary>
+    /// Arrival and removal of interfaces. As the Windows driver does, a new listener there is told
+    /// of the allowed interfaces already present, just after it subscribed; elsewhere the present
+    /// ones are found with <see cref="GetAvailableDeviceList"/>.
+    /// </summary>
+    public static event EventHandler<UsbBulkDeviceEventArgs> OnDeviceNotification
+    {
+        add
+        {
+            _notification += value;
+            if (OperatingSystem.IsWindows())
+                _ = Task.Delay(50).ContinueWith(_ =>
+                {
+                    foreach (var index in Instance.GetAvailableDeviceList())
+                        value(Instance, new UsbBulkDeviceEventArgs(UsbBulkDeviceEvent.Arrived, index));
+                });
+        }
+        remove => _notification -= value;
+    }
 
     public void AddAllowedDeviceItem(int vid, int pid)
     {
@@ -109,13 +129,13 @@ public class UsbBulkManager
             return UsbBus.Interfaces.Where(i => _allowed.Contains((i.Vid, i.Pid))).Select(i => i.Index).ToList();
     }
 
-    internal UsbInterface Open(int index)
+    internal UsbInterface Open(int index, UsbBulkDevice device)
     {
         var usbInterface = UsbBus.Interfaces.FirstOrDefault(i => i.Index == index)
                            ?? throw new PTIException($"No USB interface at index {index}");
-        return usbInterface.TryOpen() ? usbInterface : throw new PTIException($"USB interface {index} is already open");
+        return usbInterface.TryOpen(device) ? usbInterface : throw new PTIException($"USB interface {index} is already open");
     }
 
     internal static void Notify(UsbBulkDeviceEvent occurred, int index)
-        => OnDeviceNotification?.Invoke(Instance, new UsbBulkDeviceEventArgs(occurred, index));
+        => _notification?.Invoke(Instance, new UsbBulkDeviceEventArgs(occurred, index));
 }

@@ -1,5 +1,6 @@
 // Stand-in for the USB bus behind the maker's bulk transport: the interfaces that are plugged in,
-// each a pair of byte streams between the host and a simulated device.
+// each a pair of byte streams between the host and a simulated device. The simulated acceptor
+// (SimulatedAcceptor.cs) is plugged in from the start.
 using ZenvoVo.IO.Bulk;
 
 namespace ZenvoVo.IO;
@@ -11,7 +12,7 @@ namespace ZenvoVo.IO;
 internal class UsbInterface(int index, int interfaceNo, string deviceName, string productName, string serialNumber)
 {
     private readonly Queue<byte> _toHost = new();
-    private object _owner;
+    private UsbBulkDevice _owner;
 
     public int Index { get; } = index;
     public int InterfaceNo { get; } = interfaceNo;
@@ -26,12 +27,18 @@ internal class UsbInterface(int index, int interfaceNo, string deviceName, strin
 
     public event EventHandler Removed;
 
-    public bool TryOpen()
+    /// <summary>True once the host has read everything the device sent.</summary>
+    public bool Drained
+    {
+        get { lock (_toHost) return _toHost.Count == 0; }
+    }
+
+    public bool TryOpen(UsbBulkDevice device)
     {
         lock (_toHost)
         {
             if (_owner != null) return false;
-            _owner = new object();
+            _owner = device;
             _toHost.Clear();
             return true;
         }
@@ -40,7 +47,7 @@ internal class UsbInterface(int index, int interfaceNo, string deviceName, strin
     public bool IsOpenedBy(UsbBulkDevice device)
     {
         lock (_toHost)
-            return _owner != null && (_owner == device || _owner is not UsbBulkDevice && (_owner = device) == device);
+            return _owner == device;
     }
 
     public void Close(UsbBulkDevice device)
@@ -103,6 +110,13 @@ internal class UsbInterface(int index, int interfaceNo, string deviceName, strin
 internal static class UsbBus
 {
     private static readonly List<UsbInterface> Present = [];
+    private static int _nextIndex;
+
+    // The acceptor was plugged in before the program ran, so it is present without an arrival.
+    static UsbBus() => Present.AddRange(new SimulatedAcceptor().Boot());
+
+    /// <summary>Each interface that arrives gets a new index, as on a real bus.</summary>
+    public static int NextIndex() => Interlocked.Increment(ref _nextIndex) - 1;
 
     public static IReadOnlyList<UsbInterface> Interfaces
     {
@@ -115,13 +129,13 @@ internal static class UsbBus
         foreach (var usbInterface in interfaces) UsbBulkManager.Notify(UsbBulkDeviceEvent.Arrived, usbInterface.Index);
     }
 
+    /// <summary>
+    /// The removal is announced first, then each open handle learns that its interface is gone.
+    /// </summary>
     public static void Unplug(params UsbInterface[] interfaces)
     {
         lock (Present) Present.RemoveAll(interfaces.Contains);
-        foreach (var usbInterface in interfaces)
-        {
-            usbInterface.Remove();
-            UsbBulkManager.Notify(UsbBulkDeviceEvent.Removed, usbInterface.Index);
-        }
+        foreach (var usbInterface in interfaces) UsbBulkManager.Notify(UsbBulkDeviceEvent.Removed, usbInterface.Index);
+        foreach (var usbInterface in interfaces) usbInterface.Remove();
     }
 }

@@ -6,6 +6,7 @@ using ZenvoVo.Platinum.Client.Command;
 using ZenvoVo.Platinum.Client.UsbApp;
 using ZenvoVo.Platinum.IO;
 using ZenvoVo.Platinum.Internal;
+using ZenvoVo.Platinum.Protocol;
 
 namespace ZenvoVo.Platinum.Client
 {
@@ -48,8 +49,10 @@ namespace ZenvoVo.Platinum.Client
         {
             var response = await app.ExecuteAsync().ConfigureAwait(false);
 
-            // A missing response becomes the caller's default; otherwise the parsed value must
-            // implement IPacketedValue<U>, or the cast throws.
+            // A plain device reply stands for the app's decoded result code. A missing response
+            // becomes the caller's default; otherwise the parsed value must implement
+            // IPacketedValue<U>, or the cast throws.
+            if (response.Value is ServerResponse) return (U)(object)response.Result;
             return response.Value == null
                 ? defaultValue
                 : ((IPacketedValue<U>)response.Value).Value;

@@ -130,9 +130,9 @@ internal class EventListener : IDisposable
                     var message = _device.ReadServerResponse(readTimeout);
                     if (message.PlatinumAck == PlatinumAcks.Evt)
                     {
-                        // The event payload starts with a 2-byte subscription id and a 2-byte
-                        // event id; a payload shorter than 4 bytes throws here and is logged
-                        // below.
+                        // The event payload starts with a 2-byte subscription (publisher) id and
+                        // a 2-byte event id; a payload shorter than 4 bytes throws here and is
+                        // logged below.
                         var subId = BitConverter.ToUInt16(message.Payload, 0);
                         var eventId = BitConverter.ToUInt16(message.Payload, 2);
                         var payload = Array.Empty<byte>();
@@ -142,7 +142,7 @@ internal class EventListener : IDisposable
                             payload = message.Payload.Skip(4).ToArray();
                         }
 
-                        var baseEvent = BaseEvent.New(eventId, subId, payload);
+                        var baseEvent = BaseEvent.New(subId, eventId, payload);
                         if (baseEvent is not null)
                         {
                             // Handlers run on the polling thread while the stream lock is held, so

@@ -290,12 +290,14 @@ public class ConnectionManager : IConnectionManager, IDisposable
         // -1 means every known device. Dispose uses it.
         if (deviceIndex == -1)
         {
+            foreach (var handle in _partialDevices.Values) handle.Dispose();
             _partialDevices.Clear();
             foreach (var ev in DeviceMap.Values)
             {
                 // Cancel the device's token before listeners are notified.
                 if (!ev.Cts.IsCancellationRequested) ev.Cts.Cancel();
                 DeviceRemoved(ev);
+                ev.Device?.Dispose();
             }
 
             DeviceMap.Clear();
@@ -343,7 +345,11 @@ public class ConnectionManager : IConnectionManager, IDisposable
     {
         // Repeated calls do nothing.
         if (_disposed) return;
-        if (disposing) Shutdown(-1);
+        if (disposing)
+        {
+            UsbBulkManager.OnDeviceNotification -= DeviceAdded;
+            Shutdown(-1);
+        }
         _disposed = true;
     }
 

@@ -3,9 +3,11 @@ using ZenvoVo.Core;
 
 namespace ZenvoVo.Platinum.Internal;
 
-public struct PacketedU64Le : IParseable
+public struct PacketedU64Le : IParseable, IPacketedValue<ulong>
 {
     public ulong? Value { get; set; }
+
+    ulong IPacketedValue<ulong>.Value => Value.GetValueOrDefault();
 
     /// <summary>
     /// A null Value serialises to no bytes at all.

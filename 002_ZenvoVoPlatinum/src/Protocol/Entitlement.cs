@@ -89,9 +89,11 @@ public class EntitlementParser : BaseModelParser<Entitlement>
         using (MemoryStream memoryStream = new MemoryStream(data))
         {
             using BinaryReader binaryReader = new BinaryReader(memoryStream);
+            // Same order as Serialize: digest, base struct, data.
+            var hmacDigest = binaryReader.ReadBytes(32);
             var baseStruct = new BaseEntitlement(binaryReader.ReadBytes(12));
             var entitlementData = binaryReader.ReadBytes(data.Length - 32 - 12);
-            return new Entitlement() { HMACDigest = [], EntitlementBaseStruct = baseStruct, EntitlementData = entitlementData };
+            return new Entitlement() { HMACDigest = hmacDigest, EntitlementBaseStruct = baseStruct, EntitlementData = entitlementData };
         }
     }
 }

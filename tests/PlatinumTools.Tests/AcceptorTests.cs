@@ -1,0 +1,301 @@
+using System.Text;
+using ZenvoVo.Core;
+using ZenvoVo.Platinum;
+using ZenvoVo.Platinum.ConnectionManager;
+using ZenvoVo.Platinum.Protocol;
+
+namespace PlatinumTools.Tests;
+
+/// <summary>
+/// The device tests share the one simulated acceptor, so they run one at a time.
+/// </summary>
+[CollectionDefinition("Simulated acceptor", DisableParallelization = true)]
+public class SimulatedAcceptorCollection;
+
+/// <summary>
+/// Each acceptor job, found through the connection manager and run by the library against the
+/// simulated acceptor, whose own values are those of stubs/ZenvoVo.IO/SimulatedAcceptor.txt.
+/// </summary>
+[Collection("Simulated acceptor")]
+public class AcceptorTests : IDisposable
+{
+    private readonly ConnectionManager _connectionManager;
+
+    public AcceptorTests()
+    {
+        Library.Init();
+        _connectionManager = new ConnectionManager();
+    }
+
+    public void Dispose() => _connectionManager.Dispose();
+
+    private async Task<PlatinumAcceptor> AcceptorAsync()
+    {
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+        return (PlatinumAcceptor)(await _connectionManager.WaitForDevice(DeviceType.Acceptor, timeout.Token)).Device;
+    }
+
+    [Fact]
+    public async Task PingReportsTheFirmware()
+    {
+        var acceptor = await AcceptorAsync();
+
+        Assert.Equal(ReturnCode.Success, await acceptor.PingAsync());
+        var info = await acceptor.GetFirmwareInfoAsync();
+        Assert.Equal((2, "USA", "RELEASE 2026-11-02"), (info.Model, info.Iso, info.StatString));
+        Assert.Equal("0.122.20", (await acceptor.GetFirmwareRevisionAsync()).ToString());
+        Assert.True(await acceptor.IsRevisionAtLeastAsync(Revlev.From("0.122.17")));
+    }
+
+    [Fact]
+    public async Task SerialNumberReadsBackWhatWasWritten()
+    {
+        var acceptor = await AcceptorAsync();
+
+        Assert.Equal("PT0001234", await acceptor.GetSerialNumberAsync());
+        Assert.Equal(ReturnCode.Success, await acceptor.SetSerialNumberAsync("PT7654321"));
+        Assert.Equal("PT7654321", await acceptor.GetSerialNumberAsync());
+        Assert.Equal(ReturnCode.TransientError, await acceptor.SetSerialNumberAsync("PT-TOO-LONG-1"));
+    }
+
+    [Fact]
+    public async Task IdentityRecordsParse()
+    {
+        var acceptor = await AcceptorAsync();
+
+        var hardware = await acceptor.ReadHardwareInfoAsync();
+        Assert.Equal(('B', 'A', (ushort)500, (ushort)72), (hardware.UpperRevision, hardware.LowerRevision, hardware.CashboxCapacity, hardware.RailSizeMm));
+        Assert.Equal("3F2A9C0E71B84D55A0C6E1D2B3F40718", await acceptor.ReadUniqueIdAsync());
+        var table = await acceptor.ReadTableInfoAsync();
+        Assert.Equal(("USD-2013-A", "1.4.0"), (table.Name, table.FileRevision.ToString()));
+        Assert.Equal("0.4.2", (await acceptor.GetBootloaderRevisionAsync()).ToString());
+    }
+
+    [Fact]
+    public async Task ConfigurationUploadIsReadBackAndABadSizeIsRefused()
+    {
+        var acceptor = await AcceptorAsync();
+
+        var configuration = await acceptor.ReadConfigurationAsync();
+        Assert.Equal((14, "PT0001234", (ushort)500, 7), (configuration.Revision, configuration.SerialNumber,
+            configuration.Stacking.CashboxCapacity, configuration.BillDisableList.Count(m => m.Denom != 0)));
+        Assert.Equal("", (await acceptor.ReadDefaultConfigurationAsync()).SerialNumber);
+
+        configuration.Stacking.CashboxCapacity = 150;
+        configuration.Security.LockoutSeconds = 30;
+        Assert.Equal(ReturnCode.Success, await acceptor.WriteConfigurationAsync(configuration));
+        var written = await acceptor.ReadConfigurationAsync();
+        Assert.Equal(((ushort)150, (ushort)30), (written.Stacking.CashboxCapacity, written.Security.LockoutSeconds));
+
+        Assert.Equal(ReturnCode.Error, await acceptor.WriteConfigurationAsync(BinaryFile.From(new byte[100])));
+        Assert.Equal((ushort)150, (await acceptor.ReadConfigurationAsync()).Stacking.CashboxCapacity);
+        Assert.Equal(ReturnCode.Success, await acceptor.UploadFileAsync(BinaryFile.From(new byte[1300])));
+    }
+
+    [Fact]
+    public async Task RebootLeavesTheBusAndTheAcceptorComesBack()
+    {
+        var acceptor = await AcceptorAsync();
+        var removed = new TaskCompletionSource();
+        acceptor.OnDeviceRemoved += (_, _) => removed.TrySetResult();
+
+        Assert.Equal(ReturnCode.Success, await acceptor.SetRamFlagsAsync(RamFlagTarget.Application, RamFlags.ApplicationCheckForUpdate));
+        Assert.Equal(ReturnCode.Success, await acceptor.ClearRamFlagsAsync());
+        Assert.Equal(ReturnCode.Success, await acceptor.Reboot());
+        await removed.Task.WaitAsync(TimeSpan.FromSeconds(5));
+
+        // Removal cancels the old acceptor's connection token.
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => acceptor.SetSerialNumberAsync("PT0000001"));
+        var again = await AcceptorAsync();
+        Assert.NotEqual(acceptor.DataChannelIndex, again.DataChannelIndex);
+        Assert.Equal(ReturnCode.Success, await again.PingAsync());
+    }
+
+    [Fact]
+    public async Task RefusalsAndMissingRepliesAreFailures()
+    {
+        var acceptor = await AcceptorAsync();
+
+        Assert.Equal(ReturnCode.Error, await acceptor.EnableCliAsync(Encoding.ASCII.GetBytes("0000")));
+        // A closed acceptor reads no reply at all, so not even the session opens.
+        acceptor.Dispose();
+        Assert.Equal(ReturnCode.Error, await acceptor.SetSerialNumberAsync("PT0000001"));
+        Assert.Equal(ReturnCode.ERR, await acceptor.PingAsync());
+    }
+
+    [Fact]
+    public async Task BillsSlotsAndTheDisableList()
+    {
+        var acceptor = await AcceptorAsync();
+
+        Assert.Equal(["USD 1", "USD 2", "USD 5", "USD 10", "USD 20", "USD 50", "USD 100"], (await acceptor.ReadBillNamesAsync()).Names);
+        Assert.Equal(7, await acceptor.GetSlotCount());
+        Assert.Equal("USD-005-A", await acceptor.GetMriBySlot(2));
+        var billId = await acceptor.GetBillIdBySlot(4);
+        Assert.Equal((20, 1), (billId.Denom, billId.Version));
+        Assert.Equal("USD-020-A", await acceptor.GetMriFromBillId(billId));
+        Assert.Equal("", await acceptor.GetMriBySlot(9));
+
+        var mask = Assert.Single((await acceptor.GetBillDisableList()).Masks);
+        Assert.Equal((2, 1, false, true), (mask.Denom, mask.Version, mask.LuDisabled, mask.RuDisabled));
+        Assert.Equal(ReturnCode.Success, await acceptor.SetBillDisableList(
+            [new BillIdEnableMask { Denom = 50, Version = 1, RdDisabled = true }, new BillIdEnableMask { Denom = 100, Version = 1, LdDisabled = true }]));
+        var masks = (await acceptor.GetBillDisableList()).Masks;
+        Assert.Equal([(50, true, false), (100, false, true)], masks.Select(m => ((int)m.Denom, m.RdDisabled, m.LdDisabled)));
+    }
+
+    [Fact]
+    public async Task EntitlementIsWrittenReadAndDeleted()
+    {
+        var acceptor = await AcceptorAsync();
+        var entitlement = new Entitlement(EntitlementTypes.UNKNOWN, 0, 3, [1, 2, 3, 4]);
+        entitlement.Validate(await acceptor.ReadUniqueIdAsync(), [9, 9, 9]);
+
+        Assert.Equal(ReturnCode.Success, await acceptor.WriteEntitlementAsync(EntitlementTypes.UpdateAnyCountry, entitlement));
+        var read = await acceptor.ReadEntitlementAsync(EntitlementTypes.UpdateAnyCountry);
+        Assert.Equal(entitlement.Serialize(), read.Serialize());
+        Assert.Equal((1, 1, 3), (read.EntitlementBaseStruct.Type, read.EntitlementBaseStruct.UniqueUsageCounter, read.EntitlementBaseStruct.UsagesLeft));
+
+        Assert.Equal(ReturnCode.Success, await acceptor.DeleteEntitlementAsync(EntitlementTypes.UpdateAnyCountry));
+        Assert.Empty((await acceptor.ReadEntitlementAsync(EntitlementTypes.UpdateAnyCountry)).EntitlementData);
+        Assert.Equal(ReturnCode.TransientError, await acceptor.DeleteEntitlementAsync(EntitlementTypes.UpdateAnyCountry));
+    }
+
+    [Fact]
+    public async Task StoredCalibrationProfileAndReportParse()
+    {
+        var acceptor = await AcceptorAsync();
+
+        var profile = await acceptor.ReadCalProfileAsync();
+        Assert.Equal((CalProfileType.Paper, 3u, true), (profile.ProfileType, profile.Revision, profile.IsChecksumValid()));
+        Assert.Equal(((ushort)512, (ushort)1024, (ushort)2048), (profile.UvData[4][255], profile.RedData[0][0], profile.IrData[2][100]));
+
+        var report = await acceptor.ReadCalibrationResultAsync();
+        Assert.Equal((4, "0.122.20", 40), (report.Global.CalibrationCount, report.Global.FirmwareRevision, report.Punch.Threshold));
+        Assert.False(report.PassFail.Punch);
+        Assert.NotEmpty(report.RunAnalysis()!);
+        Assert.Equal(["Punch Threshold"], report.FailedTests);
+    }
+
+    [Fact]
+    public async Task SensorProfilesAndCalibrationState()
+    {
+        var acceptor = await AcceptorAsync();
+
+        Assert.All((await acceptor.ReadOasProfileAsync(4)).Data, v => Assert.Equal(1000, v));
+        Assert.All((await acceptor.ReadCcsProfileAsync(ConstantCurrentSources.CCS1)).Data, v => Assert.Equal(20000u, v));
+        Assert.Equal(8, (await acceptor.ReadValProfileAsync()).GetGain(SensorName.Sensor4, Wavelength.Ir));
+        var profile = new SensorProfile(Enumerable.Range(1, 15).Select(i => (byte)i), new byte[15]);
+        Assert.Equal(ReturnCode.Success, await acceptor.WriteValProfileAsync(profile));
+        Assert.Equal(profile.GainString, (await acceptor.ReadValProfileAsync()).GainString);
+
+        Assert.True(await acceptor.IsCalibratedAsync());
+        Assert.Equal(ReturnCode.Success, await acceptor.SetCalibrationEnableAsync(false));
+        Assert.False(await acceptor.IsCalibratedAsync());
+        Assert.Equal(ReturnCode.Success, await acceptor.SetCalibrationEnableAsync(true));
+    }
+
+    [Fact]
+    public async Task DataCollectionWaitsForTheScanRetriesAndReadsValidationData()
+    {
+        var acceptor = await AcceptorAsync();
+        Assert.Null(await acceptor.ReadSampleAsync());
+
+        Assert.Equal(ReturnCode.Success, await acceptor.EnableDataCollectionAsync(new DataCollectionConfig { Enabled = true }));
+        Assert.Equal(ReturnCode.Success, await acceptor.ForceDcBillInsertAsync());
+        // The device answers Timeout while the bill is still being scanned; one retry is enough.
+        Assert.Null(await acceptor.ReadSampleAsync());
+        Assert.Equal(ReturnCode.Success, await acceptor.ForceDcBillInsertAsync());
+        var sample = await acceptor.ReadSampleAsync(retries: 1);
+        Assert.Equal((0x100, 0x180, 0x540), (sample[SensorName.Sensor0, Wavelength.Uv, 0], sample[SensorName.Sensor0, Wavelength.Ir, 95], sample[SensorName.Sensor4, Wavelength.Red, 7]));
+
+        var validation = Enumerable.Range(0, 96).Select(i => (ushort)(i * 40)).ToArray();
+        Assert.Equal(ReturnCode.Success, await acceptor.SetValidationData(SensorName.Sensor2, Wavelength.Red, validation));
+        Assert.Equal(validation, (await acceptor.ReadSampleAsync())[SensorName.Sensor2, Wavelength.Red]);
+
+        Assert.Equal(ReturnCode.Success, await acceptor.DisableDataCollectionAsync());
+        Assert.Equal(ReturnCode.Error, await acceptor.ForceDcBillInsertAsync());
+    }
+
+    [Fact]
+    public async Task TransportAndTachLog()
+    {
+        var acceptor = await AcceptorAsync();
+
+        Assert.Equal(25u, await acceptor.MoveTachsAsync(25));
+        Assert.Equal(3u, await acceptor.GetTachLogCountAsync());
+        var entries = (await acceptor.ReadTachLogEntriesAsync(2)).ToList();
+        Assert.Equal(2, entries.Count);
+        Assert.Equal((2.05, 0.81, MotorState.Forward, BillState.Scanning),
+            (entries[1].TimeStamp.TotalMilliseconds, entries[1].TachTime.TotalMilliseconds, entries[1].MotorState, entries[1].BillState));
+        Assert.Equal(TimeSpan.FromMilliseconds(2500), await acceptor.ReadTachLogEpochAsync());
+    }
+
+    [Fact]
+    public async Task ScanRecordsParse()
+    {
+        var acceptor = await AcceptorAsync();
+
+        var barcode = await acceptor.ReadBarcodeValAsync();
+        Assert.Equal((600, 900, 96), (barcode.Lower.Samples[0], barcode.Upper.Samples[95], barcode.Upper.Samples.Length));
+        Assert.Equal([300, 306, 312, 318, 324, 330], (await acceptor.ReadBarcodeTimeAsync()).Samples.Select(s => (int)s));
+        var metrics = await acceptor.ReadScanMetricsAsync();
+        Assert.Equal((612u, 805u, 5000, 120), (metrics.BillLengthTachs, metrics.TachTimeAvgUs, (int)metrics.MonitorVoltages[0], metrics.BarcodeCal.UpperPulseWidth));
+        var detail = Assert.Single((await acceptor.GetErrorDetail()).Details);
+        Assert.Equal((7, 5, 4), (detail.ErrorTotal, detail.Label, detail.SensorErrors[3]));
+        Assert.Equal(12, await acceptor.GetTpackClassCount());
+        Assert.Equal(1, await acceptor.GetResultHistoryCount());
+        var result = await acceptor.GetResultHistory(0);
+        Assert.Equal((true, 5, 9120, 100), (result.IsValid, (int)result.Label, result.Value, result.Limit));
+        Assert.Null(await acceptor.GetResultHistory(1));
+    }
+
+    [Fact]
+    public async Task ScannerSettingsAndActuators()
+    {
+        var acceptor = await AcceptorAsync();
+
+        Assert.Equal(ReturnCode.Success, await acceptor.SetScannerModeAsync(ScannerMode.Manual));
+        Assert.Equal(ReturnCode.Success, await acceptor.SetGhostModeConfigurationAsync(new GhostModeConfiguration { Enabled = true, BillTachLength = 60 }));
+        Assert.Equal(ReturnCode.Success, await acceptor.SetBarcodeValidationData(BarcodeValObservation.Which.Upper, new ushort[96]));
+        Assert.Equal(ReturnCode.Success, await acceptor.PerformMockValidation(60));
+        Assert.Equal(850u, await acceptor.CycleStackerMotorAsync());
+        Assert.Equal(ReturnCode.Success, await acceptor.ToggleValLedsAsync(500, [true, false, true]));
+    }
+
+    [Fact]
+    public async Task TelemetryIsReadClearedAndErased()
+    {
+        var acceptor = await AcceptorAsync();
+
+        var telemetry = await acceptor.ReadTelemetryAsync();
+        Assert.Empty(telemetry.UnparsedData);
+        Assert.Equal((4210u, "PT0001234", 1500u), (telemetry.GetField<uint>("TotalBillsStacked").Value, telemetry.GetField<string>("UnitSN").Value,
+            telemetry.GetField<IList<TelemetryAcceptanceData>>("AcceptanceData").Value[0].TotalValid));
+        Assert.Contains("0.122.20", telemetry.TelemetryMetaJson);
+
+        Assert.Equal(ReturnCode.Success, await acceptor.ClearAcceptanceDataTelemetryAsync());
+        telemetry = await acceptor.ReadTelemetryAsync();
+        Assert.Equal((4210u, 0u), (telemetry.GetField<uint>("TotalBillsStacked").Value,
+            telemetry.GetField<IList<TelemetryAcceptanceData>>("AcceptanceData").Value[0].TotalValid));
+
+        Assert.Equal(ReturnCode.Success, await acceptor.EraseTelemetryAsync());
+        Assert.Equal(0u, (await acceptor.ReadTelemetryAsync()).GetField<uint>("TotalBillsStacked").Value);
+    }
+
+    [Fact]
+    public async Task ErrorAndSystemLogs()
+    {
+        var acceptor = await AcceptorAsync();
+
+        var errors = (await acceptor.GetErrorsAsync()).ToList();
+        Assert.Equal(["Bill jammed in transport", "Cashbox removed while busy", "Lock changed state"], errors.Select(e => e.Message));
+        Assert.Equal((ErrorReport.ErrorPriority.Major, ZenvoVo.Platinum.Pubsub.Publishers.Scan), (errors[0].Priority, errors[0].Reporter));
+
+        var entry = await acceptor.ReadLogEntryAsync();
+        var message = (await acceptor.ReadLogMessageAsync(entry)).Message;
+        Assert.Equal((int)entry.EntrySize, message.Length);
+        Assert.StartsWith("0000012.041 SYS power up", message);
+        Assert.EndsWith("stacked in 812 ms\r", message);
+    }
+}
