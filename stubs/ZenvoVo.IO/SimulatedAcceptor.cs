@@ -14,17 +14,28 @@
 //   answers Timeout. Validation data (Scan 15) replaces the samples of its sensor and wavelength.
 // - The CLI unlock (Cfg 11) knows no code: it refuses every one.
 // - Reboot (Cfg 8) takes effect when its session ends: the device leaves the bus and comes back
-//   after BootTime with new interface indices; RAM flags last until then.
+//   after BootTime with new interface indices, as the bootloader (SimulatedBootloader.cs) when the
+//   RAM flags (Cfg 6, cleared by Cfg 7) name the bootloader as target, else as the acceptor. RAM
+//   flags, the last collected profile and the sensor monitor last until then.
+// - Events go out on interface 1 as reply frames with ack 0xAB and the payload
+//   [publisher u16][event id u16][data], only when asked for: a full calibration (Cal 4) publishes
+//   calibration started, awaiting paper, paper inserted, calibration completed and, when it is to
+//   be saved, save completed; a profile collection (Cal 0xB) publishes profile data ready; an
+//   enabled sensor monitor (Scan 7) publishes a SensorMon event with the samples of its target
+//   every sample period until it is disabled.
 using System.Buffers.Binary;
 using System.Text;
 using ZenvoVo.Core;
 
 namespace ZenvoVo.IO;
 
-internal class SimulatedAcceptor
+internal partial class SimulatedAcceptor
 {
     private const ushort Cfg = 0x0E00, Cal = 0x1100, Scan = 0x0900, Err = 0x0400, SysLog = 0x0300, Tel = 0x0F00, Ping = 0x0B00;
     private const string DeviceName = "PLATINUM:1-1.4:USB#VID_16D0&PID_0E9B#6&2F1A0C&0&1";
+    private const byte BootloaderTarget = 33;
+    private const ushort CalStarted = 0x1100, AwaitingPaper = 0x1103, PaperInserted = 0x1104, CalCompleted = 0x1108,
+        CalSaved = 0x1109, ProfileReady = 0x110C, SensorMon = 0x2400, SensorSample = 0x2401;
     private static readonly TimeSpan ScanTime = TimeSpan.FromMilliseconds(600);
     private static readonly TimeSpan MaxScanWait = TimeSpan.FromMilliseconds(300);
     private static readonly TimeSpan BootTime = TimeSpan.FromMilliseconds(150);
@@ -47,6 +58,7 @@ internal class SimulatedAcceptor
     private int _uploadLength;
     private bool _uploadIsConfiguration, _rebootPending, _dataCollection;
     private DateTime? _scanDone;
+    private CancellationTokenSource _sensorMonitor = new();
     private int _logOffset;
 
     public SimulatedAcceptor()
@@ -71,7 +83,8 @@ internal class SimulatedAcceptor
         lock (_sync)
         {
             (_openModule, _upload, _rebootPending, _dataCollection, _scanDone) = (0, null, false, false, null);
-            (_ramFlagTarget, _ramFlags) = (0, 0);
+            (_ramFlagTarget, _ramFlags, _lastProfile) = (0, 0, null);
+            _sensorMonitor.Cancel();
             _stream = new UsbInterface(UsbBus.NextIndex(), 0, DeviceName, "Platinum", _usbSerial) { HostWrote = OnRequest };
             _events = new UsbInterface(UsbBus.NextIndex(), 1, DeviceName, "Platinum", _usbSerial);
             return [_stream, _events];
@@ -117,7 +130,7 @@ internal class SimulatedAcceptor
                 case 3:
                     _openModule = 0;
                     Reply(MessageCodes.Ack);
-                    if (_rebootPending) _ = Task.Run(RebootAsync);
+                    if (_rebootPending) _ = Task.Run(() => RestartAsync(_ramFlagTarget == BootloaderTarget, _stream, _events));
                     break;
                 case 2 or 4 when module != _openModule:
                     Reply(MessageCodes.InvalidClientState);
@@ -211,7 +224,11 @@ internal class SimulatedAcceptor
                 return offset < 0 || size < 0 || offset + size > profile.Length
                     ? Fail(MessageCodes.InvalidParameter)
                     : Ok(profile.AsSpan(offset, size).ToArray());
-            case 4 when payload.Length == 1: return Ok();
+            case 4 when payload.Length == 1:
+                Publish(Cal, payload[0] == 1
+                    ? [CalStarted, AwaitingPaper, PaperInserted, CalCompleted, CalSaved]
+                    : [CalStarted, AwaitingPaper, PaperInserted, CalCompleted]);
+                return Ok();
             case 5: return Ok(_data["cal-report"]);
             case 6 when payload.Length == 1: return Ok(_data["oas-profile"]);
             case 7 when payload.Length == 1 && payload[0] < 2: return Ok(_data.All("ccs-profile")[payload[0]]);
@@ -223,6 +240,7 @@ internal class SimulatedAcceptor
             case 0xB when payload.Length == 1 && payload[0] < 3:
                 // The collected profile is the device's profile under the magic of the asked type.
                 _lastProfile = [.. _data["cal-profile-magic"].AsSpan(payload[0] * 4, 4), .. _data["cal-profile"][4..]];
+                Publish(Cal, [ProfileReady]);
                 return Ok();
             case 0xD: return Ok([(byte)(_calibrated ? 1 : 0)]);
             case 0xE when payload.Length == 1:
@@ -257,7 +275,13 @@ internal class SimulatedAcceptor
                 _scanDone = DateTime.UtcNow + ScanTime;
                 return Ok();
             case 6: return Fail(MessageCodes.InvalidClientState);
-            case 7 when payload.Length == 8: return Ok();
+            case 7 when payload.Length == 8 && payload[1] < 7:
+                _sensorMonitor.Cancel();
+                _sensorMonitor = new CancellationTokenSource();
+                if (payload[0] == 1)
+                    _ = MonitorAsync(_data.All("sensor-samples")[payload[1]],
+                        TimeSpan.FromMilliseconds(Math.Max(50, BinaryPrimitives.ReadInt32LittleEndian(payload.AsSpan(4)))), _sensorMonitor.Token);
+                return Ok();
             case 8 when payload.Length == 1: return Ok();
             case 9 when payload.Length == 2: return Ok(((uint)BinaryPrimitives.ReadUInt16LittleEndian(payload)).ToBytesLe());
             case 10: return Ok(((uint)tachLog.Count).ToBytesLe());
@@ -352,14 +376,45 @@ internal class SimulatedAcceptor
         }
     }
 
-    private async Task RebootAsync()
+    /// <summary>
+    /// The device goes once the host has its last reply and comes back as asked.
+    /// </summary>
+    private async Task RestartAsync(bool toBootloader, params UsbInterface[] present)
     {
-        var (stream, events) = (_stream, _events);
-        // The device goes once the host has its last reply.
-        for (var wait = 0; !stream.Drained && wait < 100; wait++) await Task.Delay(10);
-        UsbBus.Unplug(stream, events);
+        for (var wait = 0; !present[0].Drained && wait < 100; wait++) await Task.Delay(10);
+        UsbBus.Unplug(present);
         await Task.Delay(BootTime);
-        UsbBus.Plug(Boot());
+        UsbBus.Plug(toBootloader ? BootBootloader() : Boot());
+    }
+
+    /// <summary>Sends the events one after another, as the device goes through its steps.</summary>
+    private void Publish(ushort publisher, ushort[] eventIds)
+    {
+        var events = _events;
+        _ = Task.Run(async () =>
+        {
+            foreach (var eventId in eventIds)
+            {
+                await Task.Delay(100);
+                SendEvent(events, publisher, eventId);
+            }
+        });
+    }
+
+    private async Task MonitorAsync(byte[] samples, TimeSpan period, CancellationToken stop)
+    {
+        var events = _events;
+        while (!stop.IsCancellationRequested)
+        {
+            SendEvent(events, SensorMon, SensorSample, samples);
+            await Task.Delay(period);
+        }
+    }
+
+    private static void SendEvent(UsbInterface events, ushort publisher, ushort eventId, byte[] data = null)
+    {
+        byte[] payload = [.. publisher.ToBytesLe(), .. eventId.ToBytesLe(), .. data ?? []];
+        events.Send([0xAB, 1, 0, 0, .. ((ushort)payload.Length).ToBytesLe(), .. payload]);
     }
 
     private static (MessageCodes, byte[]) Ok(byte[] payload = null) => (MessageCodes.Ack, payload ?? []);

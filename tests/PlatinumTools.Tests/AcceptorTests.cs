@@ -1,8 +1,11 @@
 using System.Text;
 using ZenvoVo.Core;
+using ZenvoVo.Core.Utilities;
 using ZenvoVo.Platinum;
 using ZenvoVo.Platinum.ConnectionManager;
 using ZenvoVo.Platinum.Protocol;
+using ZenvoVo.Platinum.Protocol.CalibrationAnalyzer;
+using ZenvoVo.Platinum.Pubsub;
 
 namespace PlatinumTools.Tests;
 
@@ -33,6 +36,29 @@ public class AcceptorTests : IDisposable
     {
         using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
         return (PlatinumAcceptor)(await _connectionManager.WaitForDevice(DeviceType.Acceptor, timeout.Token)).Device;
+    }
+
+    private async Task<PlatinumBootloader> BootloaderAsync()
+    {
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+        return (PlatinumBootloader)(await _connectionManager.WaitForDevice(DeviceType.Bootloader, timeout.Token)).Device;
+    }
+
+    /// <summary>A firmware image as the simulated bootloader takes it: revision, body, CRC-32.</summary>
+    private static BinaryFile Image(Revlev revision, bool intact = true)
+    {
+        byte[] body = [.. revision.Serialize(), .. Enumerable.Range(0, 1500).Select(i => (byte)i)];
+        return BinaryFile.From([.. body, .. (Crc32.ComputeChecksum(body) ^ (intact ? 0u : 1u)).ToBytesLe()]);
+    }
+
+    private class ProgressMonitor : IProgressMonitor
+    {
+        public List<string> Messages { get; } = [];
+        public List<string> Failures { get; } = [];
+        public List<double> Progress { get; } = [];
+        public void ReportMessage(string format, params object[] args) => Messages.Add(format);
+        public void ReportFailure(string format, params object[] args) => Failures.Add(format);
+        public void ReportProgress(double progress) => Progress.Add(progress);
     }
 
     [Fact]
@@ -297,5 +323,112 @@ public class AcceptorTests : IDisposable
         Assert.Equal((int)entry.EntrySize, message.Length);
         Assert.StartsWith("0000012.041 SYS power up", message);
         Assert.EndsWith("stacked in 812 ms\r", message);
+    }
+
+    [Fact]
+    public async Task AutoCalibrationFollowsTheEvents()
+    {
+        var acceptor = await AcceptorAsync();
+        var seen = new List<ushort>();
+
+        Assert.Equal(ReturnCode.SUCCESS, await acceptor.AutoCalibrateAsync(new CalibrationConfig { DoSave = true }, TimeSpan.FromSeconds(5),
+            (_, e) => seen.Add(e!.EventId)));
+        Assert.Equal([(ushort)CalEvents.CALIBRATION_START, (ushort)CalEvents.INSERT_PAPER, (ushort)CalEvents.INSERTED_PAPER,
+            (ushort)CalEvents.CALIBRATION_COMPLETED, (ushort)CalEvents.CALIBRATION_WRITE_COMPLETED], seen);
+    }
+
+    [Fact]
+    public async Task AutoCalibrationTimesOutWithoutTheSaveEvent()
+    {
+        var acceptor = await AcceptorAsync();
+
+        Assert.Equal(ReturnCode.ERR, await acceptor.AutoCalibrateAsync(new CalibrationConfig { DoSave = false }, TimeSpan.FromSeconds(2)));
+    }
+
+    [Fact]
+    public async Task CollectedProfileIsReadInChunksAndPassesItsChecks()
+    {
+        var acceptor = await AcceptorAsync();
+        Assert.Null(await acceptor.ReadLastCalProfileAsync());
+
+        Assert.Equal(ReturnCode.SUCCESS, await acceptor.CollectCalibrationProfileAsync(CalProfileType.Golden, TimeSpan.FromSeconds(5)));
+        var profile = await acceptor.ReadLastCalProfileAsync();
+        Assert.Equal((CalProfileType.Golden, true), (profile.ProfileType, profile.IsChecksumValid()));
+        var check = new CalProfileCheck(profile);
+        Assert.True(check.Evaluate().IsPassing);
+        Assert.True(check.IsPassingMonotonicCheck);
+        Assert.Equal(ReturnCode.SUCCESS, await acceptor.CalibrateValArrayAsync(true));
+    }
+
+    [Fact]
+    public async Task SensorMonitorPublishesSamplesWhileEnabled()
+    {
+        var acceptor = await AcceptorAsync();
+        var sample = new TaskCompletionSource<ushort[]>();
+        void OnEvent(object _, BaseEvent e)
+        {
+            if (e is SensorMon monitor) sample.TrySetResult(monitor.GetData().DeserializeShort());
+        }
+
+        acceptor.OnPubsubEvent += OnEvent;
+        Assert.Equal(ReturnCode.Success, await acceptor.SetSensorMonitorAsync(
+            new SensorMonitor { Enabled = true, TargetSensor = SensorMonitor.Target.Lever, SamplesInAverage = 8, SampleRateMs = 100 }));
+        Assert.Equal([300, 304, 302, 300, 298, 300, 302, 304], await sample.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+        Assert.Equal(ReturnCode.Success, await acceptor.SetSensorMonitorAsync(new SensorMonitor()));
+        acceptor.OnPubsubEvent -= OnEvent;
+    }
+
+    [Fact]
+    public async Task FlashedFirmwareComesBackWithItsRevision()
+    {
+        foreach (var revision in new[] { new Revlev(0, 123, 1), new Revlev(0, 122, 20) })
+        {
+            var monitor = new ProgressMonitor();
+            Assert.Equal(ReturnCode.Success, await (await AcceptorAsync()).FlashUpdateTargetAsync(Image(revision), _connectionManager, monitor, TimeSpan.FromSeconds(30)));
+            Assert.Equal([0.34, 0.67, 1, 1], monitor.Progress);
+            Assert.Equal("Update Complete", monitor.Messages.Last());
+
+            using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+            var back = await _connectionManager.WaitForDevice(DeviceType.Acceptor, timeout.Token, minFirmware: revision);
+            Assert.Equal(revision.ToString(), (await back.Device.GetFirmwareRevisionAsync()).ToString());
+        }
+    }
+
+    [Fact]
+    public async Task FlashWithoutABootloaderInTimeIsCancelled()
+    {
+        var acceptor = await AcceptorAsync();
+
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() =>
+            acceptor.FlashUpdateTargetAsync(Image(new Revlev(0, 123, 1)), _connectionManager, new ProgressMonitor(), TimeSpan.FromMilliseconds(100)));
+        // The bootloader turns up later; its reboot brings the unchanged acceptor back.
+        Assert.Equal(ReturnCode.Success, await (await BootloaderAsync()).Reboot());
+        Assert.Equal("0.122.20", (await (await AcceptorAsync()).GetFirmwareRevisionAsync()).ToString());
+    }
+
+    [Fact]
+    public async Task RefusedImageLeavesTheBootloaderWhichAnswersAndBootsTheApplication()
+    {
+        var monitor = new ProgressMonitor();
+        Assert.Equal(ReturnCode.Error, await (await AcceptorAsync()).FlashUpdateTargetAsync(Image(new Revlev(0, 123, 1), intact: false),
+            _connectionManager, monitor, TimeSpan.FromSeconds(30)));
+        Assert.StartsWith("Apply upload failed", Assert.Single(monitor.Failures));
+
+        // The flash job has disposed the bootloader it used; a new manager finds it again.
+        using var manager = new ConnectionManager();
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+        var bootloader = (PlatinumBootloader)(await manager.WaitForDevice(DeviceType.Bootloader, timeout.Token)).Device;
+        Assert.Equal("0.4.2", (await bootloader.GetBootloaderRevisionAsync()).ToString());
+        Assert.Equal("3F2A9C0E71B84D55A0C6E1D2B3F40718", await bootloader.GetSerialNumberAsync());
+        Assert.Equal([ReturnCode.Success, ReturnCode.Success, ReturnCode.Success, ReturnCode.Success],
+            [await bootloader.PingAsync(), bootloader.TransmitAesIv(new byte[16]), bootloader.RequestFlashUpdatePermission(0xA000_0000, 0, 504), bootloader.SendFlashBlock(0, new byte[504])]);
+        var range = Assert.Single(bootloader.GetCrcRanges(BootTarget.App).Ranges);
+        Assert.Equal([0xA000_0000, range.Crc, range.Crc, 8, 0x80000, 504, 3000],
+            new[] { range.Start, bootloader.GetExpectedChecksum(BootTarget.App), bootloader.GetActualChecksum(BootTarget.App), bootloader.GetFlashAlignment(),
+                bootloader.GetFlashSize(), bootloader.GetDynamicBlockSize(), bootloader.GetCommTimeout(BootTarget.App) }.Select(v => v!.Value));
+        Assert.Equal(BootTarget.Self, bootloader.GetBootId());
+
+        Assert.Equal(ReturnCode.Success, bootloader.BootToTarget(BootTarget.App));
+        Assert.Equal("0.122.20", (await (await AcceptorAsync()).GetFirmwareRevisionAsync()).ToString());
     }
 }
