@@ -207,7 +207,8 @@ internal partial class SimulatedAcceptor
             case 22 when payload.Length >= 44:
                 _entitlements[BinaryPrimitives.ReadInt32LittleEndian(payload.AsSpan(32))] = payload;
                 return Ok();
-            case >= 1 and <= 23: return Fail(MessageCodes.InvalidParameter);
+            case 24 when payload.Length == 3: return Ok();
+            case >= 1 and <= 24: return Fail(MessageCodes.InvalidParameter);
             default: return Fail(MessageCodes.UnexpectedCommand);
         }
     }

@@ -45,7 +45,7 @@ public class AcceptorTests : IDisposable
     }
 
     /// <summary>A firmware image as the simulated bootloader takes it: revision, body, CRC-32.</summary>
-    private static BinaryFile Image(Revlev revision, bool intact = true)
+    internal static BinaryFile Image(Revlev revision, bool intact = true)
     {
         byte[] body = [.. revision.Serialize(), .. Enumerable.Range(0, 1500).Select(i => (byte)i)];
         return BinaryFile.From([.. body, .. (Crc32.ComputeChecksum(body) ^ (intact ? 0u : 1u)).ToBytesLe()]);
@@ -164,6 +164,7 @@ public class AcceptorTests : IDisposable
 
         var mask = Assert.Single((await acceptor.GetBillDisableList()).Masks);
         Assert.Equal((2, 1, false, true), (mask.Denom, mask.Version, mask.LuDisabled, mask.RuDisabled));
+        Assert.Equal(ReturnCode.Success, await acceptor.SetBabAcceptanceMask(1, 0xFFFF));
         Assert.Equal(ReturnCode.Success, await acceptor.SetBillDisableList(
             [new BillIdEnableMask { Denom = 50, Version = 1, RdDisabled = true }, new BillIdEnableMask { Denom = 100, Version = 1, LdDisabled = true }]));
         var masks = (await acceptor.GetBillDisableList()).Masks;

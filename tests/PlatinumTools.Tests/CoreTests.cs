@@ -1,10 +1,11 @@
 using System.Collections.Concurrent;
-using System.Reflection;
 using PlatinumTools.Core;
 using PlatinumTools.Core.Events;
 using ZenvoVo.Core;
 using ZenvoVo.Core.Flashing;
 using ZenvoVo.Platinum;
+using ZenvoVo.Platinum.ConnectionManager;
+using ZenvoVo.Platinum.Protocol;
 
 namespace PlatinumTools.Tests;
 
@@ -47,41 +48,6 @@ public class CoreTests
     }
 
     [Fact]
-    public async Task DeviceNotificationIsDroppedWhileAFlashRunsAndDeliveredAfter()
-    {
-        var recorder = new Recorder<DeviceNotificationEvent>();
-        PubSubManager.Instance.Subscribe(recorder);
-        var flashing = new TaskCompletionSource<ReturnCode>();
-
-        var flash = Flash(FlashingAcceptor.Create(() => flashing.Task));
-        PubSubManager.Instance.Notify(new DeviceNotificationEvent(DeviceEventType.Attached, "PT1", "usb1"));
-        flashing.SetResult(ReturnCode.Success);
-        await flash;
-        PubSubManager.Instance.Notify(new DeviceNotificationEvent(DeviceEventType.Detached, "PT1", "usb1"));
-
-        Assert.Equal(DeviceEventType.Detached, recorder.Take(1).Single().EventType);
-    }
-
-    [Fact]
-    public async Task FlashHoldsTheLockUntilItSucceedsOrFailsAndRefusesASecondFlash()
-    {
-        var flashing = new TaskCompletionSource<ReturnCode>();
-        var device = FlashingAcceptor.Create(() => flashing.Task);
-
-        var flash = Flash(device);
-        Assert.True(ExclusiveFlashUpdate.Instance.IsLocked);
-        Assert.Equal(ReturnCode.Busy, await Flash(device));
-        flashing.SetResult(ReturnCode.Success);
-        Assert.Equal(ReturnCode.Success, await flash);
-        Assert.False(ExclusiveFlashUpdate.Instance.IsLocked);
-        Assert.Equal(1, ((FlashingAcceptor)(object)device).Flashes);
-
-        var failing = FlashingAcceptor.Create(() => throw new TimeoutException());
-        await Assert.ThrowsAsync<TimeoutException>(() => Flash(failing));
-        Assert.False(ExclusiveFlashUpdate.Instance.IsLocked);
-    }
-
-    [Fact]
     public async Task PeriodicActionRunsItsCountAndStopsWhenCancelled()
     {
         var runs = 0;
@@ -95,16 +61,12 @@ public class CoreTests
         Assert.Equal(2, ticks);
     }
 
-    private static Task<ReturnCode> Flash(IPlatinumAcceptor device) =>
-        ExclusiveFlashUpdate.Instance.FlashUpdateAsync(device, BinaryFile.From([1, 2, 3]), null,
-            new DevNullMonitor(), TimeSpan.FromSeconds(5));
-
     private sealed class Numbered(int n) : EventData
     {
         public int N { get; } = n;
     }
 
-    private sealed class Recorder<T> : ISubscriber<T> where T : EventData
+    internal sealed class Recorder<T> : ISubscriber<T> where T : EventData
     {
         private readonly BlockingCollection<T> _received = new();
         public bool Throws { get; init; }
@@ -120,28 +82,64 @@ public class CoreTests
             .Select(_ => _received.TryTake(out var e, TimeSpan.FromSeconds(5)) ? e : throw new TimeoutException())
             .ToList();
     }
+}
 
-    /// <summary>
-    /// An acceptor whose flash the test controls.
-    /// TODO: switch to the simulated acceptor and bootloader once they are on this branch.
-    /// </summary>
-    public class FlashingAcceptor : DispatchProxy
+/// <summary>
+/// The flash lock around a flash of the simulated acceptor: held while it runs, so a second flash
+/// and device notifications are refused, and released however the flash ends.
+/// </summary>
+[Collection("Simulated acceptor")]
+public class FlashLockTests : IDisposable
+{
+    private readonly ConnectionManager _connectionManager;
+
+    public FlashLockTests()
     {
-        private Func<Task<ReturnCode>> _flash;
-        public int Flashes { get; private set; }
+        Library.Init();
+        _connectionManager = new ConnectionManager();
+    }
 
-        public static IPlatinumAcceptor Create(Func<Task<ReturnCode>> flash)
-        {
-            var device = DispatchProxy.Create<IPlatinumAcceptor, FlashingAcceptor>();
-            ((FlashingAcceptor)(object)device)._flash = flash;
-            return device;
-        }
+    public void Dispose() => _connectionManager.Dispose();
 
-        protected override object Invoke(MethodInfo method, object[] args)
-        {
-            Assert.Equal(nameof(IPlatinumAcceptor.FlashUpdateTargetAsync), method.Name);
-            Flashes++;
-            return _flash();
-        }
+    private async Task<IPlatinumAcceptor> AcceptorAsync()
+    {
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+        return (await _connectionManager.WaitForDevice(DeviceType.Acceptor, timeout.Token)).Device;
+    }
+
+    private Task<ReturnCode> Flash(IPlatinumAcceptor acceptor, bool intact) =>
+        ExclusiveFlashUpdate.Instance.FlashUpdateAsync(acceptor, AcceptorTests.Image(new Revlev(0, 122, 20), intact),
+            _connectionManager, new DevNullMonitor(), TimeSpan.FromSeconds(30));
+
+    [Fact]
+    public async Task FlashHoldsTheLockAndDropsDeviceNotificationsUntilItSucceeds()
+    {
+        var recorder = new CoreTests.Recorder<DeviceNotificationEvent>();
+        PubSubManager.Instance.Subscribe(recorder);
+
+        var acceptor = await AcceptorAsync();
+        var flash = Flash(acceptor, intact: true);
+        Assert.True(ExclusiveFlashUpdate.Instance.IsLocked);
+        Assert.Equal(ReturnCode.Busy, await Flash(acceptor, intact: true));
+        PubSubManager.Instance.Notify(new DeviceNotificationEvent(DeviceEventType.Attached, "PT1", "usb1"));
+        Assert.Equal(ReturnCode.Success, await flash);
+        Assert.False(ExclusiveFlashUpdate.Instance.IsLocked);
+        PubSubManager.Instance.Notify(new DeviceNotificationEvent(DeviceEventType.Detached, "PT1", "usb1"));
+
+        Assert.Equal(DeviceEventType.Detached, recorder.Take(1).Single().EventType);
+        PubSubManager.Instance.Unsubscribe(recorder);
+    }
+
+    [Fact]
+    public async Task RefusedFlashReleasesTheLock()
+    {
+        Assert.Equal(ReturnCode.Error, await Flash(await AcceptorAsync(), intact: false));
+        Assert.False(ExclusiveFlashUpdate.Instance.IsLocked);
+
+        // The refused image leaves the bootloader; booting it brings the acceptor back.
+        using var manager = new ConnectionManager();
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+        var bootloader = (PlatinumBootloader)(await manager.WaitForDevice(DeviceType.Bootloader, timeout.Token)).Device;
+        Assert.Equal(ReturnCode.Success, bootloader.BootToTarget(BootTarget.App));
     }
 }
