@@ -12,8 +12,6 @@ namespace ZenvoVo.Core;
 public class PacketedString : IParseable, IPacketedValue<string>
 {
     public string Value { get; set; }
-
-    public byte[] Serialize() => Encoding.ASCII.GetBytes(Value ?? string.Empty);
 }
 
 public class PacketedStringParser : BaseModelParser<PacketedString>
@@ -30,8 +28,6 @@ public class PacketedByte : IParseable, IPacketedValue<byte>
     public byte? Value { get; set; }
 
     byte IPacketedValue<byte>.Value => Value.GetValueOrDefault();
-
-    public byte[] Serialize() => Value is { } value ? [value] : [];
 }
 
 public class PacketedByteParser : BaseModelParser<PacketedByte>
@@ -45,8 +41,6 @@ public class PacketedByteParser : BaseModelParser<PacketedByte>
 public class PacketedShort : IParseable, IPacketedValue<ushort>
 {
     public ushort Value { get; set; }
-
-    public byte[] Serialize() => Value.ToBytesLe();
 }
 
 public class PacketedShortParser : BaseModelParser<PacketedShort>
@@ -59,7 +53,7 @@ public class PacketedShortParser : BaseModelParser<PacketedShort>
 /// 32-bit number in network (big-endian) order; <see cref="PacketedIntegerLe"/> is the
 /// little-endian form.
 /// </summary>
-public class PacketedInteger : IParseable, IPacketedValue<uint>
+public class PacketedInteger : IParseable
 {
     public uint Value { get; set; }
 
@@ -79,8 +73,6 @@ public class PacketedIntegerLe : IParseable, IPacketedValue<uint>
     public uint? Value { get; set; }
 
     uint IPacketedValue<uint>.Value => Value.GetValueOrDefault();
-
-    public byte[] Serialize() => Value?.ToBytesLe() ?? [];
 }
 
 public class PacketedIntegerLeParser : BaseModelParser<PacketedIntegerLe>
@@ -92,11 +84,7 @@ public class PacketedIntegerLeParser : BaseModelParser<PacketedIntegerLe>
 /// <summary>
 /// One byte, 1 for true.
 /// </summary>
-public class PacketedBool(bool value) : IParseable, IPacketedValue<bool>
+public class PacketedBool(bool value) : IParseable
 {
     public bool? Value { get; set; } = value;
-
-    bool IPacketedValue<bool>.Value => Value.GetValueOrDefault();
-
-    public byte[] Serialize() => Value is { } value ? [(byte)(value ? 1 : 0)] : [];
 }

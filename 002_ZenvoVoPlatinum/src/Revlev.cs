@@ -8,7 +8,7 @@ namespace ZenvoVo.Platinum;
 /// little-endian (see <see cref="RevlevParser"/>). The default, 0.0.0, means "unknown".
 /// Comparisons order by major, minor, then build; null is below every revision.
 /// </summary>
-public class Revlev : IParseable, IComparable<Revlev>
+public class Revlev : IParseable
 {
     public Revlev()
     {
@@ -41,8 +41,6 @@ public class Revlev : IParseable, IComparable<Revlev>
     public bool IsDefault() => Major == 0 && Minor == 0 && Build == 0;
 
     public byte[] Serialize() => Major.ToBytesLe().Concat(Minor.ToBytesLe()).Concat(Build.ToBytesLe());
-
-    public int CompareTo(Revlev other) => Compare(this, other);
 
     private static int Compare(Revlev a, Revlev b)
     {
