@@ -137,7 +137,8 @@ public class StatusBarControlViewModel
             {
                 try
                 {
-                    TableInformation? tableInformation = await acceptor.ReadTableInfoAsync();
+                    // The setter waits for this on the UI thread, so the read must not resume there.
+                    TableInformation? tableInformation = await acceptor.ReadTableInfoAsync().ConfigureAwait(false);
                     if (tableInformation is not null)
                     {
                         TableRevision = $"{tableInformation.Name} {tableInformation.FileRevision}";
