@@ -49,7 +49,6 @@ internal partial class SimulatedAcceptor
     private readonly Dictionary<int, byte[]> _entitlements = [];
     private bool _calibrated;
     private byte _ramFlagTarget;
-    private uint _ramFlags;
 
     // Per boot
     private UsbInterface _stream, _events;
@@ -83,7 +82,7 @@ internal partial class SimulatedAcceptor
         lock (_sync)
         {
             (_openModule, _upload, _rebootPending, _dataCollection, _scanDone) = (0, null, false, false, null);
-            (_ramFlagTarget, _ramFlags, _lastProfile) = (0, 0, null);
+            (_ramFlagTarget, _lastProfile) = (0, null);
             _sensorMonitor.Cancel();
             _stream = new UsbInterface(UsbBus.NextIndex(), 0, DeviceName, "Platinum", _usbSerial) { HostWrote = OnRequest };
             _events = new UsbInterface(UsbBus.NextIndex(), 1, DeviceName, "Platinum", _usbSerial);
@@ -175,10 +174,10 @@ internal partial class SimulatedAcceptor
                 _serialNumber = payload;
                 return Ok();
             case 6 when payload.Length == 5:
-                (_ramFlagTarget, _ramFlags) = (payload[0], BinaryPrimitives.ReadUInt32LittleEndian(payload.AsSpan(1)));
+                _ramFlagTarget = payload[0];
                 return Ok();
             case 7:
-                (_ramFlagTarget, _ramFlags) = (0, 0);
+                _ramFlagTarget = 0;
                 return Ok();
             case 8:
                 _rebootPending = true;

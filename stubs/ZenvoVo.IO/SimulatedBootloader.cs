@@ -32,7 +32,7 @@ internal partial class SimulatedAcceptor
     {
         lock (_sync)
         {
-            (_ramFlagTarget, _ramFlags, _flash) = (0, 0, []);
+            (_ramFlagTarget, _flash) = (0, []);
             _appCrcRange ??= _data["app-crc-range"];
             _bootloader = new UsbInterface(UsbBus.NextIndex(), 0, "PLATINUM:1-1.4:BOOTLOADER", "Platinum Bootloader", _usbSerial)
             {
@@ -66,7 +66,7 @@ internal partial class SimulatedAcceptor
                 _ = Task.Run(() => RestartAsync(_ramFlagTarget == BootloaderTarget, _bootloader));
                 return (0, []);
             case 89 when args.Length == 5 && target is BootloaderTarget or ApplicationTarget:
-                (_ramFlagTarget, _ramFlags) = (target, BinaryPrimitives.ReadUInt32LittleEndian(args.AsSpan(1)));
+                _ramFlagTarget = target;
                 return (0, []);
             case 89 when args.Length == 1 && target is Self or App:
                 if (target == App) _ = Task.Run(() => RestartAsync(false, _bootloader));

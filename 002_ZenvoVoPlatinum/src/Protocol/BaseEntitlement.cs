@@ -8,8 +8,6 @@ namespace ZenvoVo.Platinum.Protocol;
 /// </summary>
 public class BaseEntitlement : IParseable
 {
-    public const int Size = 12;
-
     public BaseEntitlement(EntitlementTypes type, int uniqueUsageCounter, int usagesLeft)
     {
         Type = (byte)type;
