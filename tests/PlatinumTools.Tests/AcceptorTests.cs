@@ -1,5 +1,8 @@
 using System.Text;
+using PlatinumTools.Core;
+using PlatinumTools.Core.Events;
 using ZenvoVo.Core;
+using ZenvoVo.Core.Flashing;
 using ZenvoVo.Core.Utilities;
 using ZenvoVo.Platinum;
 using ZenvoVo.Platinum.ConnectionManager;
@@ -45,7 +48,7 @@ public class AcceptorTests : IDisposable
     }
 
     /// <summary>A firmware image as the simulated bootloader takes it: revision, body, CRC-32.</summary>
-    internal static BinaryFile Image(Revlev revision, bool intact = true)
+    private static BinaryFile Image(Revlev revision, bool intact = true)
     {
         byte[] body = [.. revision.Serialize(), .. Enumerable.Range(0, 1500).Select(i => (byte)i)];
         return BinaryFile.From([.. body, .. (Crc32.ComputeChecksum(body) ^ (intact ? 0u : 1u)).ToBytesLe()]);
@@ -200,6 +203,7 @@ public class AcceptorTests : IDisposable
         var report = await acceptor.ReadCalibrationResultAsync();
         Assert.Equal((4, "0.122.20", 40), (report.Global.CalibrationCount, report.Global.FirmwareRevision, report.Punch.Threshold));
         Assert.False(report.PassFail.Punch);
+        Assert.Contains("\r\n", report.RawIni);
         Assert.NotEmpty(report.RunAnalysis()!);
         Assert.Equal(["Punch Threshold"], report.FailedTests);
     }
@@ -393,6 +397,28 @@ public class AcceptorTests : IDisposable
             var back = await _connectionManager.WaitForDevice(DeviceType.Acceptor, timeout.Token, minFirmware: revision);
             Assert.Equal(revision.ToString(), (await back.Device.GetFirmwareRevisionAsync()).ToString());
         }
+    }
+
+    [Fact]
+    public async Task FlashHoldsTheLockAndDropsDeviceNotificationsUntilItSucceeds()
+    {
+        var recorder = new CoreTests.Recorder<DeviceNotificationEvent>();
+        PubSubManager.Instance.Subscribe(recorder);
+
+        var acceptor = await AcceptorAsync();
+        var flash = Flash();
+        Assert.True(ExclusiveFlashUpdate.Instance.IsLocked);
+        Assert.Equal(ReturnCode.Busy, await Flash());
+        PubSubManager.Instance.Notify(new DeviceNotificationEvent(DeviceEventType.Attached, "PT1", "usb1"));
+        Assert.Equal(ReturnCode.Success, await flash);
+        Assert.False(ExclusiveFlashUpdate.Instance.IsLocked);
+        PubSubManager.Instance.Notify(new DeviceNotificationEvent(DeviceEventType.Detached, "PT1", "usb1"));
+
+        Assert.Equal(DeviceEventType.Detached, recorder.Take(1).Single().EventType);
+        PubSubManager.Instance.Unsubscribe(recorder);
+
+        Task<ReturnCode> Flash() => ExclusiveFlashUpdate.Instance.FlashUpdateAsync(acceptor, Image(new Revlev(0, 122, 20)),
+            _connectionManager, new DevNullMonitor(), TimeSpan.FromSeconds(30));
     }
 
     [Fact]

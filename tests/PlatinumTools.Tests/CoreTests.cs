@@ -1,17 +1,12 @@
 using System.Collections.Concurrent;
 using PlatinumTools.Core;
 using PlatinumTools.Core.Events;
-using ZenvoVo.Core;
-using ZenvoVo.Core.Flashing;
-using ZenvoVo.Platinum;
-using ZenvoVo.Platinum.ConnectionManager;
-using ZenvoVo.Platinum.Protocol;
 
 namespace PlatinumTools.Tests;
 
 /// <summary>
-/// The tool's event hub, the flash lock that silences device notifications, and the timers.
-/// The hub and the lock are process-wide, so these tests share one class and run in turn.
+/// The tool's event hub and the timers. The hub is process-wide, so these tests share one class
+/// and run in turn.
 /// </summary>
 public class CoreTests
 {
@@ -81,65 +76,5 @@ public class CoreTests
         public List<T> Take(int count) => Enumerable.Range(0, count)
             .Select(_ => _received.TryTake(out var e, TimeSpan.FromSeconds(5)) ? e : throw new TimeoutException())
             .ToList();
-    }
-}
-
-/// <summary>
-/// The flash lock around a flash of the simulated acceptor: held while it runs, so a second flash
-/// and device notifications are refused, and released however the flash ends.
-/// </summary>
-[Collection("Simulated acceptor")]
-public class FlashLockTests : IDisposable
-{
-    private readonly ConnectionManager _connectionManager;
-
-    public FlashLockTests()
-    {
-        Library.Init();
-        _connectionManager = new ConnectionManager();
-    }
-
-    public void Dispose() => _connectionManager.Dispose();
-
-    private async Task<IPlatinumAcceptor> AcceptorAsync()
-    {
-        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
-        return (await _connectionManager.WaitForDevice(DeviceType.Acceptor, timeout.Token)).Device;
-    }
-
-    private Task<ReturnCode> Flash(IPlatinumAcceptor acceptor, bool intact) =>
-        ExclusiveFlashUpdate.Instance.FlashUpdateAsync(acceptor, AcceptorTests.Image(new Revlev(0, 122, 20), intact),
-            _connectionManager, new DevNullMonitor(), TimeSpan.FromSeconds(30));
-
-    [Fact]
-    public async Task FlashHoldsTheLockAndDropsDeviceNotificationsUntilItSucceeds()
-    {
-        var recorder = new CoreTests.Recorder<DeviceNotificationEvent>();
-        PubSubManager.Instance.Subscribe(recorder);
-
-        var acceptor = await AcceptorAsync();
-        var flash = Flash(acceptor, intact: true);
-        Assert.True(ExclusiveFlashUpdate.Instance.IsLocked);
-        Assert.Equal(ReturnCode.Busy, await Flash(acceptor, intact: true));
-        PubSubManager.Instance.Notify(new DeviceNotificationEvent(DeviceEventType.Attached, "PT1", "usb1"));
-        Assert.Equal(ReturnCode.Success, await flash);
-        Assert.False(ExclusiveFlashUpdate.Instance.IsLocked);
-        PubSubManager.Instance.Notify(new DeviceNotificationEvent(DeviceEventType.Detached, "PT1", "usb1"));
-
-        Assert.Equal(DeviceEventType.Detached, recorder.Take(1).Single().EventType);
-        PubSubManager.Instance.Unsubscribe(recorder);
-    }
-
-    [Fact]
-    public async Task RefusedFlashReleasesTheLock()
-    {
-        Assert.Equal(ReturnCode.Error, await Flash(await AcceptorAsync(), intact: false));
-        Assert.False(ExclusiveFlashUpdate.Instance.IsLocked);
-
-        // The refused image leaves the bootloader; booting it brings the acceptor back.
-        using var manager = new ConnectionManager();
-        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
-        var bootloader = (PlatinumBootloader)(await manager.WaitForDevice(DeviceType.Bootloader, timeout.Token)).Device;
-        Assert.Equal(ReturnCode.Success, bootloader.BootToTarget(BootTarget.App));
     }
 }

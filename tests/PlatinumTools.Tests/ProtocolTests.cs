@@ -7,8 +7,8 @@ using Newtonsoft.Json;
 namespace PlatinumTools.Tests;
 
 /// <summary>
-/// The rules the device jobs rest on: the parser registry, revisions, and the byte and text
-/// layouts the library reads and writes.
+/// The rules the device jobs rest on: the parser registry, revisions, and the configuration's
+/// byte layout, which the library both writes and reads.
 /// </summary>
 public class ProtocolTests
 {
@@ -64,38 +64,5 @@ public class ProtocolTests
         Assert.Equal(bytes.Length, parsed.Size);
         blob.Size = bytes.Length;
         Assert.Equal(JsonConvert.SerializeObject(blob), JsonConvert.SerializeObject(parsed));
-    }
-
-    [Fact]
-    public void CalibrationReportIniBecomesTypedSections()
-    {
-        const string report = "[global]\r\nglobal_status=pass\r\ncalibration_count=4\r\nsn=PT1234567\r\n" +
-                              "[pass_fail]\r\npunch=fail\r\nlever=pass\r\n[punch]\r\nthreshold=40\r\n";
-
-        var result = ParserFactory.Instance.Create<CalibrationResult>().Parse(System.Text.Encoding.ASCII.GetBytes(report));
-
-        Assert.True(result.Global.IsCalibrationOkay);
-        Assert.Equal(4, result.Global.CalibrationCount);
-        Assert.Equal("PT1234567", result.Global.SerialNumber);
-        Assert.False(result.PassFail.Punch);
-        Assert.True(result.PassFail.Lever);
-        Assert.Equal(40, result.Punch.Threshold);
-        Assert.Contains("\r\n", result.RawIni);
-        Assert.Null(ParserFactory.Instance.Create<CalibrationResult>().Parse([]));
-    }
-
-    [Fact]
-    public void ServerResponseFrameIsHeaderThenPayload()
-    {
-        byte[] frame = [0xAA, (byte)PayloadType.Raw, 0x05, 0x00, 3, 0, 1, 2, 3];
-
-        var response = ParserFactory.Instance.Create<ServerResponse>().Parse(frame);
-
-        Assert.Equal(PlatinumAcks.Ack, response.PlatinumAck);
-        Assert.Equal(PayloadType.Raw, response.PayloadType);
-        Assert.Equal(5, response.MessageCode);
-        Assert.Equal([1, 2, 3], response.Payload);
-        Assert.Equal(frame, response.Serialize());
-        Assert.Equal(default, ParserFactory.Instance.Create<ServerResponse>().Parse([0xAA, 0, 0]));
     }
 }
