@@ -434,12 +434,13 @@ public class AcceptorTests : IDisposable
     }
 
     [Fact]
-    public async Task RefusedImageLeavesTheBootloaderWhichAnswersAndBootsTheApplication()
+    public async Task RefusedImageReleasesTheFlashLockAndLeavesTheBootloaderWhichAnswersAndBootsTheApplication()
     {
         var monitor = new ProgressMonitor();
-        Assert.Equal(ReturnCode.Error, await (await AcceptorAsync()).FlashUpdateTargetAsync(Image(new Revlev(0, 123, 1), intact: false),
-            _connectionManager, monitor, TimeSpan.FromSeconds(30)));
+        Assert.Equal(ReturnCode.Error, await ExclusiveFlashUpdate.Instance.FlashUpdateAsync(await AcceptorAsync(),
+            Image(new Revlev(0, 123, 1), intact: false), _connectionManager, monitor, TimeSpan.FromSeconds(30)));
         Assert.StartsWith("Apply upload failed", Assert.Single(monitor.Failures));
+        Assert.False(ExclusiveFlashUpdate.Instance.IsLocked);
 
         // The flash job has disposed the bootloader it used; a new manager finds it again.
         using var manager = new ConnectionManager();
