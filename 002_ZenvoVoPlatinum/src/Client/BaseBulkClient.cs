@@ -44,13 +44,13 @@ namespace ZenvoVo.Platinum.Client
         }
 
         protected async Task<U> ExecuteUnwrappedAsync<W, U>(
-            UsbApp<W> app, U defaultValue)
+            UsbApp<W> app, U defaultValue = default)
             where W : IParseable, new()
         {
             var response = await app.ExecuteAsync().ConfigureAwait(false);
 
-            // A plain device reply stands for the app's decoded result code. A missing response
-            // becomes the caller's default; otherwise the parsed value must implement
+            // A plain device reply stands for the app's decoded result code, so such callers need
+            // no default. A missing response becomes the caller's default; otherwise the parsed value must implement
             // IPacketedValue<U>, or the cast throws.
             if (response.Value is ServerResponse) return (U)(object)response.Result;
             return response.Value == null

@@ -47,7 +47,7 @@ internal class ConfigClient : BaseBulkClient
         Ensure.IsValid(nameof(configFile), !configFile.Empty);
 
         var app = new WriteConfiguration(Device, Sync, configFile, Timeout, Retries);
-        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app, ReturnCode.ExceptionRaised);
+        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app);
     }
 
     public Task<ReturnCode> UploadFileAsync(BinaryFile file)
@@ -56,7 +56,7 @@ internal class ConfigClient : BaseBulkClient
         Ensure.IsValid(nameof(file), !file.Empty);
 
         var app = new UploadFirmware(Device, Sync, file, Timeout, Retries);
-        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app, ReturnCode.ExceptionRaised);
+        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app);
     }
 
     public Task<string> GetSerialNumberAsync()
@@ -69,7 +69,7 @@ internal class ConfigClient : BaseBulkClient
     public Task<ReturnCode> SetSerialNumberAsync(string serialNumber)
     {
         var app = new SetSerialNumber(Device, serialNumber, Sync, Timeout, Retries);
-        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app, ReturnCode.ExceptionRaised);
+        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app);
     }
 
     public Task RebootAsync()
@@ -81,13 +81,13 @@ internal class ConfigClient : BaseBulkClient
     public Task<ReturnCode> SetRamFlagsAsync(RamFlagTarget target, RamFlags flags)
     {
         var app = new SetRamFlags(Device, target, flags, Sync, Timeout, Retries);
-        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app, ReturnCode.ExceptionRaised);
+        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app);
     }
 
     public Task<ReturnCode> ClearRamFlagsAsync()
     {
         var app = new ClearRamFlags(Device, Sync, Timeout, Retries);
-        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app, ReturnCode.ExceptionRaised);
+        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app);
     }
 
     public Task<TableInformation> ReadTableInfoAsync()
@@ -111,7 +111,7 @@ internal class ConfigClient : BaseBulkClient
     {
         // The auth code is passed on as given; this method does not check it for null or length.
         var app = new EnableCliCommand(Device, Sync, Timeout, Retries, authCode);
-        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app, ReturnCode.ExceptionRaised);
+        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app);
     }
 
 
@@ -153,7 +153,7 @@ internal class ConfigClient : BaseBulkClient
     public Task<ReturnCode> SetBillDisableList(IEnumerable<BillIdEnableMask> billEnableMasks)
     {
         var app = new SetBillDisableList(Device, Sync, Timeout, Retries, billEnableMasks);
-        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app, ReturnCode.ExceptionRaised);
+        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app);
     }
 
     /// <summary>
@@ -195,7 +195,7 @@ internal class ConfigClient : BaseBulkClient
     public Task<ReturnCode> SetBabAcceptanceMask(byte index, ushort mask)
     {
         var app = new SetBabAcceptanceMask(Device, Sync, Timeout, Retries, index, mask);
-        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app, ReturnCode.ExceptionRaised);
+        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app);
     }
 
     public Task<BillId> GetBillIdBySlot(byte slot)
@@ -230,7 +230,7 @@ internal class ConfigClient : BaseBulkClient
         // The entitlement type argument is not passed to the app; only the entitlement object is
         // sent.
         var app = new WriteEntitlement(Device, Sync, Timeout, Retries, entitlement);
-        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app, ReturnCode.ExceptionRaised);
+        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app);
     }
 
     /// <summary>
@@ -242,6 +242,6 @@ internal class ConfigClient : BaseBulkClient
     {
         // Deletion is keyed by entitlement type alone.
         var app = new DeleteEntitlement(Device, Sync, Timeout, Retries, entitlementType);
-        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app, ReturnCode.ExceptionRaised);
+        return ExecuteUnwrappedAsync<ServerResponse, ReturnCode>(app);
     }
 }
