@@ -381,7 +381,14 @@ internal partial class SimulatedAcceptor
     /// </summary>
     private async Task RestartAsync(bool toBootloader, params UsbInterface[] present)
     {
-        for (var wait = 0; !present[0].Drained && wait < 100; wait++) await Task.Delay(10);
+        // The reply to the request that asked for the restart is sent under _sync, after this task
+        // was started: check under the lock, so the reply is out before "drained" can be true.
+        for (var wait = 0; wait < 100; wait++)
+        {
+            lock (_sync)
+                if (present[0].Drained) break;
+            await Task.Delay(10);
+        }
         UsbBus.Unplug(present);
         await Task.Delay(BootTime);
         UsbBus.Plug(toBootloader ? BootBootloader() : Boot());
