@@ -435,9 +435,18 @@ public partial class MainWindow : ISubscriber<ShowModalMessageEvent>
         });
     }
 
-    private void MenuOnOnGhostMode(object sender, bool enabled)
+    /// <summary>
+    /// The checked state goes to the selected acceptor, every other ghost-mode field at its
+    /// default. With no acceptor selected nothing is sent.
+    /// </summary>
+    private async void MenuOnOnGhostMode(object sender, bool enabled)
     {
         Log.Debug("handling ghost mode toggle to state: {State}", enabled);
+        var acceptor = ConnectionManager.Instance.SelectedDevice?.GetPlatinumAcceptor();
+        if (acceptor == null) return;
+
+        var result = await acceptor.SetGhostModeConfigurationAsync(new ZenvoVo.Platinum.Protocol.GhostModeConfiguration { Enabled = enabled });
+        Log.Info("ghost mode set to {State}: {Result}", enabled, result);
     }
 
     private async void MenuOnOnShowDrivers(object sender, EventArgs e)
