@@ -29,7 +29,8 @@ public record ServiceCenterConfigurable(Common Common)
                 ShowInUi: true,
                 ShowWith: TestType.NEITHER,
                 SettingsListLabel: "Test Type",
-                HelpText: "Select the type of test you would like to run"),
+                HelpText: "Select the type of test you would like to run",
+                TriggerReloadOnUpdate: true),
             Choices: 
             [
                 new TestChoice("Motor"),
@@ -68,7 +69,8 @@ public record ServiceCenterConfigurable(Common Common)
                 ShowInUi: true,
                 ShowWith: TestType.MOTOR,
                 SettingsListLabel: "Motor Type",
-                HelpText: "Select the type of motor test"),
+                HelpText: "Select the type of motor test",
+                TriggerReloadOnUpdate: true),
             Choices: 
             [
                 new TestChoice("Transport"),
