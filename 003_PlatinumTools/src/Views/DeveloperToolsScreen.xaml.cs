@@ -63,15 +63,14 @@ public partial class DeveloperToolsScreen : AbstractScreen
     /// </summary>
     public override Revlev MinimumFirmware => new();
 
-    private void EnterBootloader_Clicked(object sender, RoutedEventArgs e)
+    private async void EnterBootloader_Clicked(object sender, RoutedEventArgs e)
     {
-        // With no selected device both calls below are skipped through the null-conditional, and
-        // nothing is shown to the user.
+        // With no selected device nothing is sent, and nothing is shown to the user.
         IPlatinumAcceptor? device = ConnectionManager.Instance.SelectedDevice?.GetDevice();
-        // The RAM-flag write is not awaited, so Reboot can be issued before it completes; the
-        // target Arbiter | Bootloader (32 | 33) is the bootloader target, as the flash update sends,
-        // with a value of 0.
-        device?.SetRamFlagsAsync(RamFlagTarget.Arbiter | RamFlagTarget.Bootloader, 0);
-        device?.Reboot();
+        if (device == null) return;
+        // The RAM-flag write completes before Reboot is issued; the target Arbiter | Bootloader
+        // (32 | 33) is the bootloader target, as the flash update sends, with a value of 0.
+        await device.SetRamFlagsAsync(RamFlagTarget.Arbiter | RamFlagTarget.Bootloader, 0);
+        await device.Reboot();
     }
 }
