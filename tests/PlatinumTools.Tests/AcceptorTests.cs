@@ -1,6 +1,7 @@
 using System.Text;
 using PlatinumTools.Core;
 using PlatinumTools.Core.Events;
+using PlatinumTools.Models;
 using ZenvoVo.Core;
 using ZenvoVo.Core.Flashing;
 using ZenvoVo.Core.Utilities;
@@ -106,8 +107,8 @@ public class AcceptorTests : IDisposable
         var acceptor = await AcceptorAsync();
 
         var configuration = await acceptor.ReadConfigurationAsync();
-        Assert.Equal((14, "PT0001234", (ushort)500, 7), (configuration.Revision, configuration.SerialNumber,
-            configuration.Stacking.CashboxCapacity, configuration.BillDisableList.Count(m => m.Denom != 0)));
+        Assert.Equal((14, "PT0001234", (ushort)500, RailSizes.B72, 7), (configuration.Revision, configuration.SerialNumber,
+            configuration.Stacking.CashboxCapacity, (RailSizes)configuration.Stacking.RailSizeMm, configuration.BillDisableList.Count(m => m.Denom != 0)));
         Assert.Equal("", (await acceptor.ReadDefaultConfigurationAsync()).SerialNumber);
 
         configuration.Stacking.CashboxCapacity = 150;
@@ -206,6 +207,9 @@ public class AcceptorTests : IDisposable
         Assert.Contains("\r\n", report.RawIni);
         Assert.NotEmpty(report.RunAnalysis()!);
         Assert.Equal(["Punch Threshold"], report.FailedTests);
+        // The program's embedded diagnostics list, keyed by the first word of each failed check.
+        var diagnostics = BaseStep.BaseStepLoader.LoadFromJson(Path.Combine(AppContext.BaseDirectory, "Diagnostics.json"));
+        Assert.StartsWith("[Punch] \n The punch sensor readings", report.AnalyzeDiagnostics([.. diagnostics]));
     }
 
     [Fact]
