@@ -414,6 +414,8 @@ public class AcceptorTests : IDisposable
         Assert.True(ExclusiveFlashUpdate.Instance.IsLocked);
         Assert.Equal(ReturnCode.Busy, await Flash());
         PubSubManager.Instance.Notify(new DeviceNotificationEvent(DeviceEventType.Attached, "PT1", "usb1"));
+        await PubSubManager.Instance.DebouncedNotify(new DeviceNotificationEvent(DeviceEventType.Updated, "PT1", "usb1"),
+            TimeSpan.FromMilliseconds(1), BufferedRuleType.KeepFirst);
         Assert.Equal(ReturnCode.Success, await flash);
         Assert.False(ExclusiveFlashUpdate.Instance.IsLocked);
         PubSubManager.Instance.Notify(new DeviceNotificationEvent(DeviceEventType.Detached, "PT1", "usb1"));

@@ -11,13 +11,12 @@ public sealed class PubSubManager
 {
     static readonly ILog Log = LogProvider.For<PubSubManager>();
     /// <summary>
-    /// PublicationOnly may run the constructor on several racing threads, each starting its own
-    /// worker thread, though only one instance is kept.
+    /// ExecutionAndPublication runs the constructor once, so only one worker thread is started.
     /// </summary>
     static readonly Lazy<PubSubManager> Lazy =
         new Lazy<PubSubManager>(
             () => new PubSubManager(),
-            LazyThreadSafetyMode.PublicationOnly
+            LazyThreadSafetyMode.ExecutionAndPublication
         );
 
     public static PubSubManager Instance => Lazy.Value;
@@ -102,23 +101,31 @@ public sealed class PubSubManager
         }
 
         // The entry is stored before awaiting, so concurrent calls for the same type see it and
-        // merge into it.
+        // merge into it; a call that lost the race to store its own merges the same way.
         var bufferedEvent = new BufferedEvent<TEvent>(DelegatedNotify, period, eventData)
         {
             RuleType = ruleType
         };
-        _debouncedEvents[eventType] = bufferedEvent;
+        if (!_debouncedEvents.TryAdd(eventType, bufferedEvent))
+        {
+            await DebouncedNotify(eventData, period, ruleType);
+            return;
+        }
         await bufferedEvent.Execute();
         Log.Trace($"Debounce of {eventType} complete, event pushed");
     }
 
     /// <summary>
     /// Removing the entry after queueing lets the next DebouncedNotify of this type open a new
-    /// period.
+    /// period. A device notification goes through its own overload, which holds it back during a
+    /// flash update.
     /// </summary>
     private void DelegatedNotify<TEvent>(TEvent eventData) where TEvent : EventData
     {
-        Notify(eventData);
+        if (eventData is DeviceNotificationEvent deviceNotification)
+            Notify(deviceNotification);
+        else
+            Notify(eventData);
         var eventType = typeof(TEvent);
         _debouncedEvents.TryRemove(eventType, out _);
     }
@@ -132,16 +139,13 @@ public sealed class PubSubManager
     private IPublisher<TEvent> GetPublisher<TEvent>() where TEvent : EventData
     {
         var type = typeof(TEvent);
-        // Not atomic: two threads may each create a publisher and the later write wins, dropping
-        // subscribers added to the other.
-        if (!_publisherMap.TryGetValue(type, out var publisherObj))
-            // if it doesn't exist than we create it and store it then return it
-            publisherObj = Activator.CreateInstance(typeof(GenericPublisher<>).MakeGenericType(type));
+        // if it doesn't exist than we create it and store it then return it
+        var publisherObj = _publisherMap.GetOrAdd(type,
+            _ => Activator.CreateInstance(typeof(GenericPublisher<>).MakeGenericType(type)));
 
         if (publisherObj is not IPublisher<TEvent> publisher)
             throw new PubSubException($"Cannot convert {publisherObj} to IPublisher<TEvent>");
 
-        _publisherMap[type] = publisher;
         return publisher;
     }
 
