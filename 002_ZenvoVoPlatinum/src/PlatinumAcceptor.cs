@@ -177,12 +177,10 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
             Logger.Debug("Disabling event monitor");
             lock (_eventLock)
             {
-                // The listener is stopped before the handler is detached, so this handler receives
-                // no new event while it is being removed.
-                _eventListener.Stop();
                 _eventListener.OnPubsubEvent -= value;
-                // Removing any handler clears this flag and stops the listener, even if other
-                // handlers are still attached.
+                // The listener stops and the flag clears only when the last handler is removed.
+                if (_eventListener.HasSubscribers) return;
+                _eventListener.Stop();
                 IsPubsubEnabled = false;
             }
         }
@@ -254,8 +252,7 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
         }
         finally
         {
-            // The handler is always detached, including after a timeout. Because removal stops the
-            // listener, this also turns pubsub off for every other subscriber.
+            // The handler is always detached, including after a timeout.
             OnPubsubEvent -= Handler;
         }
 
@@ -595,7 +592,7 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
         finally
         {
             // The handler is detached even after a failure or timeout. This removal also stops the
-            // event listener.
+            // event listener when no other handler is attached.
             OnPubsubEvent -= EventHandler;
         }
 

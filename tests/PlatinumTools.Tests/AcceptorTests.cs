@@ -380,6 +380,10 @@ public class AcceptorTests : IDisposable
         }
 
         acceptor.OnPubsubEvent += OnEvent;
+        // Another subscriber leaving does not stop the events for this one.
+        void Other(object _, BaseEvent e) { }
+        acceptor.OnPubsubEvent += Other;
+        acceptor.OnPubsubEvent -= Other;
         Assert.Equal(ReturnCode.Success, await acceptor.SetSensorMonitorAsync(
             new SensorMonitor { Enabled = true, TargetSensor = SensorMonitor.Target.Lever, SamplesInAverage = 8, SampleRateMs = 100 }));
         Assert.Equal([300, 304, 302, 300, 298, 300, 302, 304], await sample.Task.WaitAsync(TimeSpan.FromSeconds(5)));

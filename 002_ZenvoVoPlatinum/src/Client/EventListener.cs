@@ -35,6 +35,8 @@ internal class EventListener : IDisposable
     /// </summary>
     public event EventHandler<BaseEvent?>? OnPubsubEvent;
 
+    public bool HasSubscribers => OnPubsubEvent != null;
+
     /// <summary>
     /// Creates a new instance.
     /// </summary>
