@@ -366,6 +366,10 @@ public class AcceptorTests : IDisposable
         var check = new CalProfileCheck(profile);
         Assert.True(check.Evaluate().IsPassing);
         Assert.True(check.IsPassingMonotonicCheck);
+        // A curve that drops within a section fails the profile and its monotonic check.
+        profile.IrData[0][100] = 0;
+        Assert.False(check.Evaluate().IsPassing);
+        Assert.False(check.IsPassingMonotonicCheck);
         Assert.Equal(ReturnCode.SUCCESS, await acceptor.CalibrateValArrayAsync(true));
     }
 

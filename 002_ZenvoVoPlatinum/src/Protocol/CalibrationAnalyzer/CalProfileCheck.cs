@@ -9,7 +9,7 @@ namespace ZenvoVo.Platinum.Protocol.CalibrationAnalyzer
     /// <summary>
     /// Checks IR, Red and UV curves. Each 256-point PGA curve must not drop within any 64-point
     /// section and must start at 10 or more and end at 4000 or less. The five curves of a
-    /// wavelength must also have similar minima and maxima. Findings are logged.
+    /// wavelength must also have similar minima and maxima. Findings are logged and returned.
     /// </summary>
     public class CalProfileCheck : IAnalysisCheck
     {
@@ -45,6 +45,7 @@ namespace ZenvoVo.Platinum.Protocol.CalibrationAnalyzer
                     _profile.UvData
                 ];
             List<string> errors = new(24);
+            IsPassingMonotonicCheck = true;
             foreach ((ushort[][] data, int wIndex) in waves.Select((data, index) => (data, index)))
             {
                 // Sized for five PGA curves per wavelength. A sixth curve would index past these
@@ -83,7 +84,9 @@ namespace ZenvoVo.Platinum.Protocol.CalibrationAnalyzer
             }
             
             
-            return AnalysisResult.Passing;
+            return errors.Count == 0
+                ? AnalysisResult.Passing
+                : AnalysisResult.ErrorStrings(errors.Select(e => new CalError { Error = "Cal Profile", Message = e }).ToArray(), Group);
         }
 
         /// <summary>
@@ -121,7 +124,7 @@ namespace ZenvoVo.Platinum.Protocol.CalibrationAnalyzer
                 }
             }
 
-            IsPassingMonotonicCheck = true;
+            IsPassingMonotonicCheck &= errors.Count == 0;
             
             var sb = new StringBuilder(1024);
             // Only the endpoints are range-checked: the first value against the minimum and the
