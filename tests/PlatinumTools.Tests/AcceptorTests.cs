@@ -210,6 +210,13 @@ public class AcceptorTests : IDisposable
         // The program's embedded diagnostics list, keyed by the first word of each failed check.
         var diagnostics = BaseStep.BaseStepLoader.LoadFromJson(Path.Combine(AppContext.BaseDirectory, "Diagnostics.json"));
         Assert.StartsWith("[Punch] \n The punch sensor readings", report.AnalyzeDiagnostics([.. diagnostics]));
+
+        // Limits hold in the report's own units and percentages: a rail 200 mV, a current 1.9 mA (19 %)
+        // and a motor time 200 us past their limits fail; a gain 5 % off its expected value passes.
+        (report.CCS.Rail5V, report.CCS.CcsZero0Ua, report.MotorForward.AccTimeUs, report.AFE.Gain0) =
+            (report.CCS.Max5VRailMv + 200, 11900, report.MotorForward.MaxAccTimeUs + 200, 1050);
+        report.RunAnalysis();
+        Assert.Equal(["Punch Threshold", "Ccs Upper 5v Rail", "Ccs 0 0", "Motor Forward Cashbox Acceleration Time"], report.FailedTests);
     }
 
     [Fact]

@@ -165,14 +165,12 @@ namespace ZenvoVo.Platinum.Protocol
         /// </summary>
         public IEnumerable<AnalysisResult>? RunAnalysis()
         {
-            // Several values are divided by 1000 in integer arithmetic, which truncates before
-            // comparison. For example, a 5v rail of 5120 mV is compared as 5 V against limits of
-            // 4950 mV → 4 and 5250 mV → 5. Motor times in microseconds become whole milliseconds
-            // the same way: 1999 µs becomes 1 ms.
+            // Values are compared in the units the report gives: millivolts, microamps and
+            // microseconds.
             var checks = new List<IAnalysisCheck>()
             {
                 new CalibrationFirmwareRevisionCheck(Global.FirmwareRevision, MinimumSupportingFirmwareVersion),
-                new NumericCheck("Voltage Input", Conditions.InputVoltageMv,"V", NumericCheck.CalGroup.Voltage)
+                new NumericCheck("Voltage Input", Conditions.InputVoltageMv,"mV", NumericCheck.CalGroup.Voltage)
                     .LTEQ(Conditions.VoltMaxMv)
                     .GTEQ(Conditions.VoltMinMv),
                  new NumericCheck("MCU temp", Conditions.McuTempC, "C", NumericCheck.CalGroup.MCU)
@@ -247,21 +245,21 @@ namespace ZenvoVo.Platinum.Protocol
                  new NumericCheck("Afe 255 Noise", AFE.Noise255, null, NumericCheck.CalGroup.AFE)
                     .LTEQ(AFE.NoiseMax),
                  new AfeFlagsCheck("Afe Flags", AFE.ValFlags, NumericCheck.CalGroup.AFE),
-                 new NumericCheck("Ccs Upper 5v Rail", CCS.Rail5V / 1000, "V", NumericCheck.CalGroup.CCS)
-                    .GTEQ(CCS.Min5VRailMv / 1000)
-                    .LTEQ(CCS.Max5VRailMv / 1000),
-                 new NumericCheck("Ccs 0 0", CCS.CcsZero0Ua / 1000, "mA", NumericCheck.CalGroup.CCS)
-                    .WithinToleranceInclusive(CCS.ExpectedUa0 / 1000, CCS.CurrentTolerancePct),
-                 new NumericCheck("Ccs 0 127", CCS.CcsZero127Ua / 1000, "mA", NumericCheck.CalGroup.CCS)
-                    .WithinToleranceInclusive(CCS.ExpectedUa127 / 1000,CCS.CurrentTolerancePct),
-                 new NumericCheck("Ccs 0 255", CCS.CcsZero255Ua / 1000, "mA", NumericCheck.CalGroup.CCS)
-                    .WithinToleranceInclusive(CCS.ExpectedUa0255 / 1000, CCS.CurrentTolerancePct),
-                 new NumericCheck("Ccs 1 0", CCS.CcsOne0Ua / 1000, "mA", NumericCheck.CalGroup.CCS)
-                    .WithinToleranceInclusive(CCS.ExpectedUa0 / 1000, CCS.CurrentTolerancePct),
-                 new NumericCheck("Ccs 1 127", CCS.CcsOne127Ua / 1000, "mA", NumericCheck.CalGroup.CCS)
-                    .WithinToleranceInclusive(CCS.ExpectedUa127 / 1000, CCS.CurrentTolerancePct),
-                 new NumericCheck("Ccs 1 255", CCS.CcsOne255Ua / 1000, "mA", NumericCheck.CalGroup.CCS)
-                    .WithinToleranceInclusive(CCS.ExpectedUa0255 / 1000, CCS.CurrentTolerancePct),
+                 new NumericCheck("Ccs Upper 5v Rail", CCS.Rail5V, "mV", NumericCheck.CalGroup.CCS)
+                    .GTEQ(CCS.Min5VRailMv)
+                    .LTEQ(CCS.Max5VRailMv),
+                 new NumericCheck("Ccs 0 0", CCS.CcsZero0Ua, "uA", NumericCheck.CalGroup.CCS)
+                    .WithinToleranceInclusive(CCS.ExpectedUa0, CCS.CurrentTolerancePct),
+                 new NumericCheck("Ccs 0 127", CCS.CcsZero127Ua, "uA", NumericCheck.CalGroup.CCS)
+                    .WithinToleranceInclusive(CCS.ExpectedUa127,CCS.CurrentTolerancePct),
+                 new NumericCheck("Ccs 0 255", CCS.CcsZero255Ua, "uA", NumericCheck.CalGroup.CCS)
+                    .WithinToleranceInclusive(CCS.ExpectedUa0255, CCS.CurrentTolerancePct),
+                 new NumericCheck("Ccs 1 0", CCS.CcsOne0Ua, "uA", NumericCheck.CalGroup.CCS)
+                    .WithinToleranceInclusive(CCS.ExpectedUa0, CCS.CurrentTolerancePct),
+                 new NumericCheck("Ccs 1 127", CCS.CcsOne127Ua, "uA", NumericCheck.CalGroup.CCS)
+                    .WithinToleranceInclusive(CCS.ExpectedUa127, CCS.CurrentTolerancePct),
+                 new NumericCheck("Ccs 1 255", CCS.CcsOne255Ua, "uA", NumericCheck.CalGroup.CCS)
+                    .WithinToleranceInclusive(CCS.ExpectedUa0255, CCS.CurrentTolerancePct),
                  new NumericCheck("Upper Barcode Calibrated Value", Barcode.UpperCalValue, "ADC counts", NumericCheck.CalGroup.Barcode)
                     .WithinToleranceExclusive(Barcode.MinCalVal,  Barcode.MaxCalVal),
                  new NumericCheck("Lower Barcode Calibrated Value", Barcode.LowerCalValue, "ADC counts", NumericCheck.CalGroup.Barcode)
@@ -300,64 +298,64 @@ namespace ZenvoVo.Platinum.Protocol
                     .GTEQ(StartSensor1.ValueBlocked),
                  new NumericCheck("Start-Sensor-1 Minimum Delta", StartSensor1.ValueOn - StartSensor1.ValueBlocked, null, NumericCheck.CalGroup.StartSensor1)
                     .GT(StartSensor1.MinDelta),
-                 new NumericCheck("Motor Forward Cashbox Acceleration Time", MotorForward.AccTimeUs / 1000, "ms", NumericCheck.CalGroup.MotorFwdWithCash)
-                    .LTEQ(MotorForward.MaxAccTimeUs / 1000)
-                    .GTEQ(MotorForward.MinAccTimeUs / 1000),
-                 new NumericCheck("Motor Forward Cashbox Avg Tach Time After Acceleration", MotorForward.AvgUsAfterAcc / 1000, "ms", NumericCheck.CalGroup.MotorFwdWithCash)
-                     .LTEQ(MotorForward.MaxAvgTimeUs / 1000)
-                     .GTEQ(MotorForward.MinAvgTimeUs / 1000),
-                 new NumericCheck("Motor Forward Cashbox Max Tach Time", MotorForward.MaxUsAfterAcc / 1000, "ms", NumericCheck.CalGroup.MotorFwdWithCash)
-                     .LTEQ(MotorForward.MaxTimeUs / 1000),
-                 new NumericCheck("Motor Forward Cashbox Min Tach Time", MotorForward.MinUsAfterAcc / 1000, "ms", NumericCheck.CalGroup.MotorFwdWithCash)
-                     .GTEQ(MotorForward.MinTimeUs / 1000),
+                 new NumericCheck("Motor Forward Cashbox Acceleration Time", MotorForward.AccTimeUs, "us", NumericCheck.CalGroup.MotorFwdWithCash)
+                    .LTEQ(MotorForward.MaxAccTimeUs)
+                    .GTEQ(MotorForward.MinAccTimeUs),
+                 new NumericCheck("Motor Forward Cashbox Avg Tach Time After Acceleration", MotorForward.AvgUsAfterAcc, "us", NumericCheck.CalGroup.MotorFwdWithCash)
+                     .LTEQ(MotorForward.MaxAvgTimeUs)
+                     .GTEQ(MotorForward.MinAvgTimeUs),
+                 new NumericCheck("Motor Forward Cashbox Max Tach Time", MotorForward.MaxUsAfterAcc, "us", NumericCheck.CalGroup.MotorFwdWithCash)
+                     .LTEQ(MotorForward.MaxTimeUs),
+                 new NumericCheck("Motor Forward Cashbox Min Tach Time", MotorForward.MinUsAfterAcc, "us", NumericCheck.CalGroup.MotorFwdWithCash)
+                     .GTEQ(MotorForward.MinTimeUs),
                  new NumericCheck("Motor Forward Cashbox Tach Stop No Brake", MotorForward.TachsToStop, null, NumericCheck.CalGroup.MotorFwdWithCash)
                      .LTEQ(MotorForward.MaxTachStop)
                      .GTEQ(MotorForward.MinTachStop),
                  new NumericCheck("Motor Forward Cashbox Tach Stop Brake", MotorForward.TachsToStopBrake, null, NumericCheck.CalGroup.MotorFwdWithCash)
                      .LTEQ(MotorForward.MaxTachsStopBrake)
                      .GTEQ(MotorForward.MinTachsStopBrake),
-                 new NumericCheck("Motor Reverse Cashbox Acceleration Time", MotorReverse.AccTimeUs / 1000, "ms", NumericCheck.CalGroup.MotorRevWithCash)
-                    .LTEQ(MotorReverse.MaxAccTimeUs / 1000)
-                    .GTEQ(MotorReverse.MinAccTimeUs / 1000),
-                 new NumericCheck("Motor Reverse Cashbox Avg Tach Time After Acceleration", MotorReverse.AvgUsAfterAcc / 1000, "ms", NumericCheck.CalGroup.MotorRevWithCash)
-                     .LTEQ(MotorReverse.MaxAvgTimeUs / 1000)
-                     .GTEQ(MotorReverse.MinAvgTimeUs / 1000),
-                 new NumericCheck("Motor Reverse Cashbox Max Tach Time", MotorReverse.MaxUsAfterAcc / 1000, "ms", NumericCheck.CalGroup.MotorRevWithCash)
-                     .LTEQ(MotorReverse.MaxTimeUs / 1000),
-                 new NumericCheck("Motor Reverse Cashbox Min Tach Time", MotorReverse.MinUsAfterAcc / 1000, "ms", NumericCheck.CalGroup.MotorRevWithCash)
-                     .GTEQ(MotorReverse.MinTimeUs / 1000),
+                 new NumericCheck("Motor Reverse Cashbox Acceleration Time", MotorReverse.AccTimeUs, "us", NumericCheck.CalGroup.MotorRevWithCash)
+                    .LTEQ(MotorReverse.MaxAccTimeUs)
+                    .GTEQ(MotorReverse.MinAccTimeUs),
+                 new NumericCheck("Motor Reverse Cashbox Avg Tach Time After Acceleration", MotorReverse.AvgUsAfterAcc, "us", NumericCheck.CalGroup.MotorRevWithCash)
+                     .LTEQ(MotorReverse.MaxAvgTimeUs)
+                     .GTEQ(MotorReverse.MinAvgTimeUs),
+                 new NumericCheck("Motor Reverse Cashbox Max Tach Time", MotorReverse.MaxUsAfterAcc, "us", NumericCheck.CalGroup.MotorRevWithCash)
+                     .LTEQ(MotorReverse.MaxTimeUs),
+                 new NumericCheck("Motor Reverse Cashbox Min Tach Time", MotorReverse.MinUsAfterAcc, "us", NumericCheck.CalGroup.MotorRevWithCash)
+                     .GTEQ(MotorReverse.MinTimeUs),
                  new NumericCheck("Motor Reverse Cashbox Tach Stop No Brake", MotorReverse.TachsToStop, null, NumericCheck.CalGroup.MotorRevWithCash)
                      .LTEQ(MotorReverse.MaxTachStop)
                      .GTEQ(MotorReverse.MinTachStop),
                  new NumericCheck("Motor Reverse Cashbox Tach Stop Brake", MotorReverse.TachsToStopBrake, null, NumericCheck.CalGroup.MotorRevWithCash)
                      .LTEQ(MotorReverse.MaxTachsStopBrake)
                      .GTEQ(MotorReverse.MinTachsStopBrake),
-                 new NumericCheck("Motor Forward No Cashbox Acceleration Time", MotorForwardNoCashbox.AccTimeUs / 1000, "ms", NumericCheck.CalGroup.MotorFwdWithoutCash)
-                    .LTEQ(MotorForwardNoCashbox.MaxAccTimeUs / 1000)
-                    .GTEQ(MotorForwardNoCashbox.MinAccTimeUs / 1000),
-                 new NumericCheck("Motor Forward No Cashbox Avg Tach Time After Acceleration", MotorForwardNoCashbox.AvgUsAfterAcc / 1000, "ms", NumericCheck.CalGroup.MotorFwdWithoutCash)
-                     .LTEQ(MotorForwardNoCashbox.MaxAvgTimeUs / 1000)
-                     .GTEQ(MotorForwardNoCashbox.MinAvgTimeUs / 1000),
-                 new NumericCheck("Motor Forward No Cashbox Max Tach Time", MotorForwardNoCashbox.MaxUsAfterAcc / 1000, "ms", NumericCheck.CalGroup.MotorFwdWithoutCash)
-                     .LTEQ(MotorForwardNoCashbox.MaxTimeUs / 1000),
-                 new NumericCheck("Motor Forward No Cashbox Min Tach Time", MotorForwardNoCashbox.MinUsAfterAcc / 1000, "ms", NumericCheck.CalGroup.MotorFwdWithoutCash)
-                     .GTEQ(MotorForwardNoCashbox.MinTimeUs / 1000),
+                 new NumericCheck("Motor Forward No Cashbox Acceleration Time", MotorForwardNoCashbox.AccTimeUs, "us", NumericCheck.CalGroup.MotorFwdWithoutCash)
+                    .LTEQ(MotorForwardNoCashbox.MaxAccTimeUs)
+                    .GTEQ(MotorForwardNoCashbox.MinAccTimeUs),
+                 new NumericCheck("Motor Forward No Cashbox Avg Tach Time After Acceleration", MotorForwardNoCashbox.AvgUsAfterAcc, "us", NumericCheck.CalGroup.MotorFwdWithoutCash)
+                     .LTEQ(MotorForwardNoCashbox.MaxAvgTimeUs)
+                     .GTEQ(MotorForwardNoCashbox.MinAvgTimeUs),
+                 new NumericCheck("Motor Forward No Cashbox Max Tach Time", MotorForwardNoCashbox.MaxUsAfterAcc, "us", NumericCheck.CalGroup.MotorFwdWithoutCash)
+                     .LTEQ(MotorForwardNoCashbox.MaxTimeUs),
+                 new NumericCheck("Motor Forward No Cashbox Min Tach Time", MotorForwardNoCashbox.MinUsAfterAcc, "us", NumericCheck.CalGroup.MotorFwdWithoutCash)
+                     .GTEQ(MotorForwardNoCashbox.MinTimeUs),
                  new NumericCheck("Motor Forward No Cashbox Tach Stop No Brake", MotorForwardNoCashbox.TachsToStop, null, NumericCheck.CalGroup.MotorFwdWithoutCash)
                      .LTEQ(MotorForwardNoCashbox.MaxTachStop)
                      .GTEQ(MotorForwardNoCashbox.MinTachStop),
                  new NumericCheck("Motor Forward No Cashbox Tach Stop Brake", MotorForwardNoCashbox.TachsToStopBrake, null, NumericCheck.CalGroup.MotorFwdWithoutCash)
                      .LTEQ(MotorForwardNoCashbox.MaxTachsStopBrake)
                      .GTEQ(MotorForwardNoCashbox.MinTachsStopBrake),
-                 new NumericCheck("Motor Reverse No Cashbox Acceleration Time", MotorReverseNoCashbox.AccTimeUs / 1000, "ms", NumericCheck.CalGroup.MotorRevWithoutCash)
-                    .LTEQ(MotorReverseNoCashbox.MaxAccTimeUs / 1000)
-                    .GTEQ(MotorReverseNoCashbox.MinAccTimeUs / 1000),
-                 new NumericCheck("Motor Reverse No Cashbox Avg Tach Time After Acceleration", MotorReverseNoCashbox.AvgUsAfterAcc / 1000, "ms", NumericCheck.CalGroup.MotorRevWithoutCash)
-                     .LTEQ(MotorReverseNoCashbox.MaxAvgTimeUs / 1000)
-                     .GTEQ(MotorReverseNoCashbox.MinAvgTimeUs / 1000),
-                 new NumericCheck("Motor Reverse No Cashbox Max Tach Time", MotorReverseNoCashbox.MaxUsAfterAcc / 1000, "ms", NumericCheck.CalGroup.MotorRevWithoutCash)
-                     .LTEQ(MotorReverseNoCashbox.MaxTimeUs / 1000),
-                 new NumericCheck("Motor Reverse No Cashbox Min Tach Time", MotorReverseNoCashbox.MinUsAfterAcc / 1000, "ms", NumericCheck.CalGroup.MotorRevWithoutCash)
-                     .GTEQ(MotorReverseNoCashbox.MinTimeUs / 1000),
+                 new NumericCheck("Motor Reverse No Cashbox Acceleration Time", MotorReverseNoCashbox.AccTimeUs, "us", NumericCheck.CalGroup.MotorRevWithoutCash)
+                    .LTEQ(MotorReverseNoCashbox.MaxAccTimeUs)
+                    .GTEQ(MotorReverseNoCashbox.MinAccTimeUs),
+                 new NumericCheck("Motor Reverse No Cashbox Avg Tach Time After Acceleration", MotorReverseNoCashbox.AvgUsAfterAcc, "us", NumericCheck.CalGroup.MotorRevWithoutCash)
+                     .LTEQ(MotorReverseNoCashbox.MaxAvgTimeUs)
+                     .GTEQ(MotorReverseNoCashbox.MinAvgTimeUs),
+                 new NumericCheck("Motor Reverse No Cashbox Max Tach Time", MotorReverseNoCashbox.MaxUsAfterAcc, "us", NumericCheck.CalGroup.MotorRevWithoutCash)
+                     .LTEQ(MotorReverseNoCashbox.MaxTimeUs),
+                 new NumericCheck("Motor Reverse No Cashbox Min Tach Time", MotorReverseNoCashbox.MinUsAfterAcc, "us", NumericCheck.CalGroup.MotorRevWithoutCash)
+                     .GTEQ(MotorReverseNoCashbox.MinTimeUs),
                  new NumericCheck("Motor Reverse No Cashbox Tach Stop No Brake", MotorReverseNoCashbox.TachsToStop, "tachs", NumericCheck.CalGroup.MotorRevWithoutCash)
                      .LTEQ(MotorReverseNoCashbox.MaxTachStop)
                      .GTEQ(MotorReverseNoCashbox.MinTachStop),
@@ -536,7 +534,7 @@ namespace ZenvoVo.Platinum.Protocol
 
         /// <summary>
         /// InputVoltageMv is compared directly against VoltMinMv and VoltMaxMv in millivolts, with
-        /// no scaling, even though the check labels its unit as V.
+        /// no scaling.
         /// </summary>
         public class CalConditions
         {
@@ -765,7 +763,7 @@ namespace ZenvoVo.Platinum.Protocol
             [JsonProperty("255_expected")]
             public int Expected255 { get; set; }
             [JsonProperty("gain_tolerance_percent")]
-            public int GainTolerancePct { get; set; }
+            public double GainTolerancePct { get; set; }
             [JsonProperty("offset_max")]
             public int OffsetMax { get; set; }
             [JsonProperty("noise_max")]
@@ -830,7 +828,7 @@ namespace ZenvoVo.Platinum.Protocol
             /// The same percentage tolerance is applied to all six current readings.
             /// </summary>
             [JsonProperty("current_tolerance_percent")]
-            public int CurrentTolerancePct { get; set; }
+            public double CurrentTolerancePct { get; set; }
             [JsonProperty("max_5v_rail_mv")]
             public int Max5VRailMv { get; set; }
             [JsonProperty("min_5v_rail_mv")]
@@ -900,8 +898,7 @@ namespace ZenvoVo.Platinum.Protocol
 
         /// <summary>
         /// Timing for one motor direction with or without the cashbox fitted. The times are in
-        /// microseconds and are turned into whole milliseconds by the checks. The stop values are
-        /// tach counts and are compared as they are.
+        /// microseconds and the stop values are tach counts; both are compared as they are.
         /// </summary>
         public class CalMotorTiming
         {
