@@ -64,5 +64,9 @@ public class ProtocolTests
         Assert.Equal(bytes.Length, parsed.Size);
         blob.Size = bytes.Length;
         Assert.Equal(JsonConvert.SerializeObject(blob), JsonConvert.SerializeObject(parsed));
+
+        // A blob cut short within its first section stops quietly at the revision.
+        var cut = ParserFactory.Instance.Create<ConfigurationBlob>().Parse(bytes[..(4 + 270)]);
+        Assert.Equal((14, ""), (cut.Revision, cut.SerialNumber));
     }
 }

@@ -104,7 +104,7 @@ namespace ZenvoVo.Platinum.Configuration
             /// Gate for the whole level 7 section, checked against the bytes left after the
             /// four-byte revision.
             /// </summary>
-            public int RequiredBytes { get { return 265; } }
+            public int RequiredBytes { get { return 277; } }
 
             public ConfigurationBlob Parse(BinaryReader reader, ConfigurationBlob config)
             {
