@@ -95,6 +95,9 @@ public class AcceptorTests : IDisposable
 
         var hardware = await acceptor.ReadHardwareInfoAsync();
         Assert.Equal(('B', 'A', (ushort)500, (ushort)72), (hardware.UpperRevision, hardware.LowerRevision, hardware.CashboxCapacity, hardware.RailSizeMm));
+        // The record also serializes a UUID in its standard hyphenated form.
+        hardware.Uuid = "3f2a9c0e-71b8-4d55-a0c6-e1d2b3f40718";
+        Assert.Equal(Convert.FromHexString("3F2A9C0E71B84D55A0C6E1D2B3F40718"), hardware.Serialize()[8..24]);
         Assert.Equal("3F2A9C0E71B84D55A0C6E1D2B3F40718", await acceptor.ReadUniqueIdAsync());
         var table = await acceptor.ReadTableInfoAsync();
         Assert.Equal(("USD-2013-A", "1.4.0"), (table.Name, table.FileRevision.ToString()));
@@ -228,6 +231,7 @@ public class AcceptorTests : IDisposable
         Assert.All((await acceptor.ReadCcsProfileAsync(ConstantCurrentSources.CCS1)).Data, v => Assert.Equal(20000u, v));
         Assert.Equal(8, (await acceptor.ReadValProfileAsync()).GetGain(SensorName.Sensor4, Wavelength.Ir));
         var profile = new SensorProfile(Enumerable.Range(1, 15).Select(i => (byte)i), new byte[15]);
+        Assert.Throws<ArgumentException>(() => new SensorProfile(new byte[15], new byte[14]));
         Assert.Equal(ReturnCode.Success, await acceptor.WriteValProfileAsync(profile));
         Assert.Equal(profile.GainString, (await acceptor.ReadValProfileAsync()).GainString);
 

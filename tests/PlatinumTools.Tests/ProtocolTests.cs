@@ -2,6 +2,7 @@ using ZenvoVo.Core;
 using ZenvoVo.Platinum;
 using ZenvoVo.Platinum.Configuration;
 using ZenvoVo.Platinum.Protocol;
+using ZenvoVo.Platinum.Pubsub;
 using Newtonsoft.Json;
 
 namespace PlatinumTools.Tests;
@@ -19,6 +20,11 @@ public class ProtocolTests
     {
         var revlev = ParserFactory.Instance.Create<Revlev>().Parse([1, 0, 121, 0, 3, 0, 0, 0]);
         Assert.Equal("1.121.3", revlev.ToString());
+
+        // An event reads back as written, with or without a payload.
+        var events = ParserFactory.Instance.Create<BaseEvent>();
+        Assert.Equal("Pub: 0x1100, Event: 0x110C", events.Parse(new Cal(Cal.CalProfileDataReady).Serialize())?.ToString());
+        Assert.Equal([1, 2, 3, 4, 5, 6], events.Parse([0x00, 0x24, 0x01, 0x24, 1, 2, 3, 4, 5, 6])?.GetData());
 
         var error = Assert.Throws<InvalidOperationException>(() => ParserFactory.Instance.Create<ProtocolTests>());
         Assert.Contains(nameof(ProtocolTests), error.Message);

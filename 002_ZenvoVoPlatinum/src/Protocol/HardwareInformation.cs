@@ -61,9 +61,9 @@ public class HardwareInformation : IParseable
     public string Uuid { get; set; }
 
     /// <summary>
-    /// Turns the first 32 characters of Uuid into 16 bytes, two hex characters per byte. For
-    /// example, "0a1b" gives 0x0A, 0x1B. Each character taken must be a hex digit, or byte.Parse
-    /// throws. A short Uuid is padded with '0', so the missing bytes come out as 0x00.
+    /// Turns the first 32 characters of Uuid, hyphens left out, into 16 bytes, two hex characters
+    /// per byte. For example, "0a1b" gives 0x0A, 0x1B. Each character taken must be a hex digit, or
+    /// byte.Parse throws. A short Uuid is padded with '0', so the missing bytes come out as 0x00.
     /// </summary>
     public byte[] GetUuidBytes()
     {
@@ -73,7 +73,7 @@ public class HardwareInformation : IParseable
             return null;
         
         List<byte> uuidBytes = new(16);
-        foreach (var uuidByteStrChar in Uuid!.PadRight(36, '0').ToCharArray().Split(2).Take(uuidBytes.Capacity))
+        foreach (var uuidByteStrChar in Uuid!.Replace("-", "").PadRight(36, '0').ToCharArray().Split(2).Take(uuidBytes.Capacity))
         {
             byte highNibble = byte.Parse(uuidByteStrChar[0].ToString(), NumberStyles.HexNumber);
             byte lowNibble = byte.Parse(uuidByteStrChar[1].ToString(), NumberStyles.HexNumber);

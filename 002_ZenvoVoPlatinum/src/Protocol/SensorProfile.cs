@@ -32,7 +32,7 @@ namespace ZenvoVo.Platinum.Protocol
             _current = current.ToArray();
 
             Ensure.IsValid(nameof(gain), _gain.Length == 15);
-            Ensure.IsValid(nameof(current), _gain.Length == 15);
+            Ensure.IsValid(nameof(current), _current.Length == 15);
         }
 
         [JsonIgnore]

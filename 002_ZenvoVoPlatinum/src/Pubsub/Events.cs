@@ -85,9 +85,9 @@ internal class BaseEventParser : NullableParseableParser<BaseEvent>
 {
     public override BaseEvent? Parse(byte[]? data)
     {
-        // Accepts only 8 bytes: a 4-byte header (publisher id, then event id) followed by exactly
-        // 4 payload bytes.
-        if (data == null || data.Length != 4 + 4)
+        // Needs at least the 4-byte header (publisher id, then event id); any bytes after it are
+        // the payload.
+        if (data == null || data.Length < 4)
         {
             return null;
         }
@@ -96,8 +96,7 @@ internal class BaseEventParser : NullableParseableParser<BaseEvent>
         using var reader = new BinaryReader(stream);
         var pubId = reader.ReadUInt16();
         var eventId = reader.ReadUInt16();
-        // Whatever follows the 4-byte header becomes the payload. Given the length check above,
-        // that is always 4 bytes.
+        // Whatever follows the 4-byte header becomes the payload.
         var length = (int)(reader.BaseStream.Length - reader.BaseStream.Position);
         var payload = Array.Empty<byte>();
         if (length > 0)
