@@ -205,7 +205,7 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
 
         // The collect request is sent before the handler is attached. A WRITE_READY published in
         // between is missed, and the method then waits for the full timeout.
-        var eventTrigger = new AutoResetEvent(false);
+        var eventTrigger = new SemaphoreSlim(0);
 
         void Handler(object? sender, BaseEvent? e)
         {
@@ -227,7 +227,7 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
                     break;
                 // Inform the user to repeat the collect cal request to read hardware data
                 case (ushort)CalEvents.WRITE_READY:
-                    eventTrigger.Set();
+                    eventTrigger.Release();
                     Logger.Info("Calibration data is ready to read");
                     break;
                 // Unused
@@ -243,8 +243,7 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
         OnPubsubEvent += Handler;
         try
         {
-            // WaitOne blocks the calling thread, not just the task, for up to the full timeout.
-            if (!eventTrigger.WaitOne(timeout))
+            if (!await eventTrigger.WaitAsync(timeout))
             {
                 Logger.Error("Calibration profile collection timed out");
                 return ReturnCode.ERR;
@@ -483,9 +482,9 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
         Logger.Trace("AutoCalibrateAsync: config={Config}, timeout={Timeout}", config, timeout);
         var calClient = new CalibrationClient(_streamDevice, _streamLock);
 
-        // Each AutoResetEvent Set releases exactly one WaitOne. The three waits below are matched
-        // to INSERT_PAPER, INSERTED_PAPER and CALIBRATION_WRITE_COMPLETED in that order.
-        var eventTrigger = new AutoResetEvent(false);
+        // Each Release lets exactly one wait through. The three waits below are matched to
+        // INSERT_PAPER, INSERTED_PAPER and CALIBRATION_WRITE_COMPLETED in that order.
+        var eventTrigger = new SemaphoreSlim(0);
 
         void EventHandler(object? _, BaseEvent? e)
         {
@@ -523,12 +522,12 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
                 // Inform the user to insert the paper before proceeding
                 case (ushort)CalEvents.INSERT_PAPER:
                     Logger.Info("Awaiting paper insertion");
-                    eventTrigger.Set();
+                    eventTrigger.Release();
                     break;
                 // Inform the user it is now safe to remove the cal paper
                 case (ushort)CalEvents.INSERTED_PAPER:
                     Logger.Info("Paper inserted");
-                    eventTrigger.Set();
+                    eventTrigger.Release();
                     break;
                 // Inform the user that cal is done
                 case (ushort)CalEvents.CALIBRATION_COMPLETED:
@@ -537,7 +536,7 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
                 // Inform the user that cal-write is done
                 case (ushort)CalEvents.CALIBRATION_WRITE_COMPLETED:
                     Logger.Info("Calibration save completed");
-                    eventTrigger.Set();
+                    eventTrigger.Release();
                     break;
                 // Inform the user to remove the cal paper before proceeding
                 case (ushort)CalEvents.REMOVE_PAPER:
@@ -568,22 +567,21 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
                 return ReturnCode.ERR;
             }
 
-            // A Set that arrives while no wait is pending is kept until the next WaitOne. So an
-            // early event still satisfies the next wait, but two Sets in a row with no wait
-            // between them count as one.
-            if (!eventTrigger.WaitOne(timeout))
+            // A Release that arrives while no wait is pending is kept for the next wait, so an
+            // early event still satisfies it.
+            if (!await eventTrigger.WaitAsync(timeout))
             {
                 Logger.Error("Timed out waiting for auto-calibration to finish");
                 return ReturnCode.ERR;
             }
 
-            if (!eventTrigger.WaitOne(timeout))
+            if (!await eventTrigger.WaitAsync(timeout))
             {
                 Logger.Error("Timed out waiting for paper insertion");
                 return ReturnCode.ERR;
             }
 
-            if (!eventTrigger.WaitOne(timeout))
+            if (!await eventTrigger.WaitAsync(timeout))
             {
                 Logger.Error("Calibration export timed out");
                 return ReturnCode.ERR;

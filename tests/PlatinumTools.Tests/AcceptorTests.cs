@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Text;
 using PlatinumTools.Core;
 using PlatinumTools.Core.Events;
@@ -63,6 +64,35 @@ public class AcceptorTests : IDisposable
         public void ReportMessage(string format, params object[] args) => Messages.Add(format);
         public void ReportFailure(string format, params object[] args) => Failures.Add(format);
         public void ReportProgress(double progress) => Progress.Add(progress);
+    }
+
+    /// <summary>A single-threaded context, as a screen's UI thread is: what is posted to it runs in turn on its one thread.</summary>
+    private class SingleThreadContext : SynchronizationContext
+    {
+        private readonly BlockingCollection<Action> _work = new();
+        public SingleThreadContext() => new Thread(() => { SetSynchronizationContext(this); foreach (var work in _work.GetConsumingEnumerable()) work(); }) { IsBackground = true }.Start();
+        public override void Post(SendOrPostCallback d, object? state) => _work.Add(() => d(state));
+    }
+
+    /// <summary>
+    /// Starts a job on a single-threaded context and tells whether that thread was free while the job waited
+    /// for the event given, and the job's result.
+    /// </summary>
+    private static async Task<(bool, ReturnCode)> OnSingleThreadAsync(PlatinumAcceptor acceptor, CalEvents waitedFor, Func<Task<ReturnCode>> job)
+    {
+        var context = new SingleThreadContext();
+        var running = new TaskCompletionSource<Task<ReturnCode>>();
+        var free = new TaskCompletionSource<bool>();
+        void OnEvent(object _, BaseEvent e)
+        {
+            if (e.EventId == (ushort)waitedFor) context.Post(_ => free.TrySetResult(!running.Task.Result.IsCompleted), null);
+        }
+
+        acceptor.OnPubsubEvent += OnEvent;
+        context.Post(_ => running.SetResult(job()), null);
+        var result = (await free.Task.WaitAsync(TimeSpan.FromSeconds(10)), await await running.Task);
+        acceptor.OnPubsubEvent -= OnEvent;
+        return result;
     }
 
     [Fact]
@@ -355,6 +385,9 @@ public class AcceptorTests : IDisposable
             (_, e) => seen.Add(e!.EventId)));
         Assert.Equal([(ushort)CalEvents.CALIBRATION_START, (ushort)CalEvents.INSERT_PAPER, (ushort)CalEvents.INSERTED_PAPER,
             (ushort)CalEvents.CALIBRATION_COMPLETED, (ushort)CalEvents.CALIBRATION_WRITE_COMPLETED], seen);
+        // Awaited on a single-threaded context, as a screen's, the waits for the events leave its thread free.
+        Assert.Equal((true, ReturnCode.SUCCESS), await OnSingleThreadAsync(acceptor, CalEvents.INSERTED_PAPER,
+            () => acceptor.AutoCalibrateAsync(new CalibrationConfig { DoSave = true }, TimeSpan.FromSeconds(5))));
     }
 
     [Fact]
@@ -382,6 +415,8 @@ public class AcceptorTests : IDisposable
         Assert.False(check.Evaluate().IsPassing);
         Assert.False(check.IsPassingMonotonicCheck);
         Assert.Equal(ReturnCode.SUCCESS, await acceptor.CalibrateValArrayAsync(true));
+        Assert.Equal((true, ReturnCode.SUCCESS), await OnSingleThreadAsync(acceptor, CalEvents.WRITE_READY,
+            () => acceptor.CollectCalibrationProfileAsync(CalProfileType.Golden, TimeSpan.FromSeconds(5))));
     }
 
     [Fact]
