@@ -62,9 +62,15 @@ public class FlashUpdateManager
 
         // The 20-second TimeSpan is passed to the bootloader flash call; the cancellation token is
         // not passed on, so cancellation only affects the waits for the device.
-        var result = await bootloader.FlashUpdateTargetAsync(firmware, connectionManager, monitor, TimeSpan.FromSeconds(20));
-
-        bootloader.Dispose();
+        ReturnCode result;
+        try
+        {
+            result = await bootloader.FlashUpdateTargetAsync(firmware, connectionManager, monitor, TimeSpan.FromSeconds(20));
+        }
+        finally
+        {
+            bootloader.Dispose();
+        }
 
         var end = DateTime.Now;
         Logger.Debug("flash update applied in {Time}", end - start);

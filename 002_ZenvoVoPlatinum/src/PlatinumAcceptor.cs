@@ -196,15 +196,6 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
 
         var calClient = new CalibrationClient(_streamDevice, _streamLock);
 
-        var result = await calClient.CollectCalProfile(profileType);
-        if (result != ReturnCode.SUCCESS)
-        {
-            Logger.Error("Failed to start cal profile collection: {Result}", result);
-            return result;
-        }
-
-        // The collect request is sent before the handler is attached. A WRITE_READY published in
-        // between is missed, and the method then waits for the full timeout.
         var eventTrigger = new SemaphoreSlim(0);
 
         void Handler(object? sender, BaseEvent? e)
@@ -240,9 +231,18 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
             }
         }
 
+        // The handler is attached before the collect request is sent, so a WRITE_READY published
+        // right after it is not missed.
         OnPubsubEvent += Handler;
         try
         {
+            var result = await calClient.CollectCalProfile(profileType);
+            if (result != ReturnCode.SUCCESS)
+            {
+                Logger.Error("Failed to start cal profile collection: {Result}", result);
+                return result;
+            }
+
             if (!await eventTrigger.WaitAsync(timeout))
             {
                 Logger.Error("Calibration profile collection timed out");
@@ -345,7 +345,8 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
         var updateManager = new FlashUpdateManager();
         // The timeout covers the whole update, not each step. For example, a 5-minute timeout
         // cancels the token 5 minutes after this line however far the flash has progressed.
-        var token = new CancellationTokenSource(timeout).Token;
+        using var tokenSource = new CancellationTokenSource(timeout);
+        var token = tokenSource.Token;
         var result = await updateManager.FlashUpdateAsync(firmware, monitor, connectionManager, token);
         Logger.Info("Update result: {Result}", result);
         return result;

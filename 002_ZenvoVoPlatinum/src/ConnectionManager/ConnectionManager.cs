@@ -57,7 +57,7 @@ public class ConnectionManager : IConnectionManager, IDisposable
         {
             await Task.Delay(_setupDelay);
             var existingDevices = _usbBond.GetExistingDevices();
-            foreach (var device in existingDevices) Startup(device);
+            foreach (var device in existingDevices) lock (_partialDevices) Startup(device);
         });
     }
 
@@ -197,8 +197,10 @@ public class ConnectionManager : IConnectionManager, IDisposable
     {
         var operation = e.EventOccurred == UsbBulkDeviceEvent.Arrived ? "Added" : "Removed";
         Logger.Debug("Device {Operation} #{Index}", operation, e.DeviceIndex);
+        // Startup runs under this lock here and in the enumeration of existing devices, so the two
+        // never pair channels at the same time.
         if (e.EventOccurred == UsbBulkDeviceEvent.Arrived)
-            Startup(e.DeviceIndex);
+            lock (_partialDevices) Startup(e.DeviceIndex);
         else
             Shutdown(e.DeviceIndex);
     }
@@ -247,6 +249,7 @@ public class ConnectionManager : IConnectionManager, IDisposable
         if (string.IsNullOrEmpty(busPath))
         {
             Logger.Error("Unable to parse device path: {DeviceName}", deviceName);
+            handle.Dispose();
             return;
         }
 
@@ -313,6 +316,14 @@ public class ConnectionManager : IConnectionManager, IDisposable
     /// <param name="deviceIndex">Identifier assigned by the usb library</param>
     private void RemoveDeviceByIndex(int deviceIndex)
     {
+        // A first channel unplugged before its second one arrived is closed and forgotten.
+        lock (_partialDevices)
+            foreach (var partial in _partialDevices.Where(p => p.Value.DeviceId == deviceIndex).ToList())
+            {
+                _partialDevices.Remove(partial.Key);
+                partial.Value.Dispose();
+            }
+
         // ConcurrentDictionary allows removal while enumerating, and TryRemove skips keys already
         // removed elsewhere. Bootloader and acceptor keys with this index are both removed.
         foreach (var device in DeviceMap.Where(d => d.Key.UsbHandleId == deviceIndex))

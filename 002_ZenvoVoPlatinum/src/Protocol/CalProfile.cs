@@ -83,11 +83,10 @@ public class CalProfile : IParseable
     /// </summary>
     public CalProfile()
     {
-        // Each channel starts as a single empty row, not the five rows of 256 that a parsed
-        // profile has.
-        UvData = new ushort[][] { new ushort[0] };
-        RedData = new ushort[][] { new ushort[0] };
-        IrData = new ushort[][] { new ushort[0] };
+        // Each channel starts as five rows of 256 zero samples, the shape of a parsed profile.
+        UvData = MakeNewCalArray();
+        RedData = MakeNewCalArray();
+        IrData = MakeNewCalArray();
     }
 
     /// <summary>

@@ -76,6 +76,7 @@ internal abstract class ConfigApp<T> : UsbApp<T>
                     Logger.Error("Failed to write chunk #{Number}", packetNum);
                     appResult.Response = response;
                     appResult.Result = DecodeError( response );
+                    appResult.Value = ServerResponse.Error;
                     break;
                 }
             }

@@ -138,6 +138,7 @@ namespace ZenvoVo.Platinum.Client.UsbApp
                         return result;
                         }
                     }, source.Token);
+                task.ContinueWith(_ => source.Dispose());
 
                 return task;
                 }

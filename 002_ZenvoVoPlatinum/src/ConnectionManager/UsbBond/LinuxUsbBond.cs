@@ -12,7 +12,7 @@ class LinuxUsbBond : IUsbBond
     {
         var devNameComponents = handle.DeviceName.Split(':');
         if (devNameComponents.Length < 3) return string.Empty;
-        return devNameComponents[0].ToUpper() != "PLATINUM" ? string.Empty : handle.DeviceName;
+        return devNameComponents[0].ToUpperInvariant() != "PLATINUM" ? string.Empty : handle.DeviceName;
     }
 
     public IEnumerable<int> GetExistingDevices()
