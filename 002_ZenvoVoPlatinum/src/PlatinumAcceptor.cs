@@ -177,12 +177,10 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
             Logger.Debug("Disabling event monitor");
             lock (_eventLock)
             {
-                // The listener is stopped before the handler is detached, so this handler receives
-                // no new event while it is being removed.
-                _eventListener.Stop();
                 _eventListener.OnPubsubEvent -= value;
-                // Removing any handler clears this flag and stops the listener, even if other
-                // handlers are still attached.
+                // The listener stops and the flag clears only when the last handler is removed.
+                if (_eventListener.HasSubscribers) return;
+                _eventListener.Stop();
                 IsPubsubEnabled = false;
             }
         }
@@ -198,16 +196,7 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
 
         var calClient = new CalibrationClient(_streamDevice, _streamLock);
 
-        var result = await calClient.CollectCalProfile(profileType);
-        if (result != ReturnCode.SUCCESS)
-        {
-            Logger.Error("Failed to start cal profile collection: {Result}", result);
-            return result;
-        }
-
-        // The collect request is sent before the handler is attached. A WRITE_READY published in
-        // between is missed, and the method then waits for the full timeout.
-        var eventTrigger = new AutoResetEvent(false);
+        var eventTrigger = new SemaphoreSlim(0);
 
         void Handler(object? sender, BaseEvent? e)
         {
@@ -229,7 +218,7 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
                     break;
                 // Inform the user to repeat the collect cal request to read hardware data
                 case (ushort)CalEvents.WRITE_READY:
-                    eventTrigger.Set();
+                    eventTrigger.Release();
                     Logger.Info("Calibration data is ready to read");
                     break;
                 // Unused
@@ -242,11 +231,19 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
             }
         }
 
+        // The handler is attached before the collect request is sent, so a WRITE_READY published
+        // right after it is not missed.
         OnPubsubEvent += Handler;
         try
         {
-            // WaitOne blocks the calling thread, not just the task, for up to the full timeout.
-            if (!eventTrigger.WaitOne(timeout))
+            var result = await calClient.CollectCalProfile(profileType);
+            if (result != ReturnCode.SUCCESS)
+            {
+                Logger.Error("Failed to start cal profile collection: {Result}", result);
+                return result;
+            }
+
+            if (!await eventTrigger.WaitAsync(timeout))
             {
                 Logger.Error("Calibration profile collection timed out");
                 return ReturnCode.ERR;
@@ -254,8 +251,7 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
         }
         finally
         {
-            // The handler is always detached, including after a timeout. Because removal stops the
-            // listener, this also turns pubsub off for every other subscriber.
+            // The handler is always detached, including after a timeout.
             OnPubsubEvent -= Handler;
         }
 
@@ -349,7 +345,8 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
         var updateManager = new FlashUpdateManager();
         // The timeout covers the whole update, not each step. For example, a 5-minute timeout
         // cancels the token 5 minutes after this line however far the flash has progressed.
-        var token = new CancellationTokenSource(timeout).Token;
+        using var tokenSource = new CancellationTokenSource(timeout);
+        var token = tokenSource.Token;
         var result = await updateManager.FlashUpdateAsync(firmware, monitor, connectionManager, token);
         Logger.Info("Update result: {Result}", result);
         return result;
@@ -486,9 +483,9 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
         Logger.Trace("AutoCalibrateAsync: config={Config}, timeout={Timeout}", config, timeout);
         var calClient = new CalibrationClient(_streamDevice, _streamLock);
 
-        // Each AutoResetEvent Set releases exactly one WaitOne. The three waits below are matched
-        // to INSERT_PAPER, INSERTED_PAPER and CALIBRATION_WRITE_COMPLETED in that order.
-        var eventTrigger = new AutoResetEvent(false);
+        // Each Release lets exactly one wait through. The three waits below are matched to
+        // INSERT_PAPER, INSERTED_PAPER and CALIBRATION_WRITE_COMPLETED in that order.
+        var eventTrigger = new SemaphoreSlim(0);
 
         void EventHandler(object? _, BaseEvent? e)
         {
@@ -526,12 +523,12 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
                 // Inform the user to insert the paper before proceeding
                 case (ushort)CalEvents.INSERT_PAPER:
                     Logger.Info("Awaiting paper insertion");
-                    eventTrigger.Set();
+                    eventTrigger.Release();
                     break;
                 // Inform the user it is now safe to remove the cal paper
                 case (ushort)CalEvents.INSERTED_PAPER:
                     Logger.Info("Paper inserted");
-                    eventTrigger.Set();
+                    eventTrigger.Release();
                     break;
                 // Inform the user that cal is done
                 case (ushort)CalEvents.CALIBRATION_COMPLETED:
@@ -540,7 +537,7 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
                 // Inform the user that cal-write is done
                 case (ushort)CalEvents.CALIBRATION_WRITE_COMPLETED:
                     Logger.Info("Calibration save completed");
-                    eventTrigger.Set();
+                    eventTrigger.Release();
                     break;
                 // Inform the user to remove the cal paper before proceeding
                 case (ushort)CalEvents.REMOVE_PAPER:
@@ -571,22 +568,21 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
                 return ReturnCode.ERR;
             }
 
-            // A Set that arrives while no wait is pending is kept until the next WaitOne. So an
-            // early event still satisfies the next wait, but two Sets in a row with no wait
-            // between them count as one.
-            if (!eventTrigger.WaitOne(timeout))
+            // A Release that arrives while no wait is pending is kept for the next wait, so an
+            // early event still satisfies it.
+            if (!await eventTrigger.WaitAsync(timeout))
             {
                 Logger.Error("Timed out waiting for auto-calibration to finish");
                 return ReturnCode.ERR;
             }
 
-            if (!eventTrigger.WaitOne(timeout))
+            if (!await eventTrigger.WaitAsync(timeout))
             {
                 Logger.Error("Timed out waiting for paper insertion");
                 return ReturnCode.ERR;
             }
 
-            if (!eventTrigger.WaitOne(timeout))
+            if (!await eventTrigger.WaitAsync(timeout))
             {
                 Logger.Error("Calibration export timed out");
                 return ReturnCode.ERR;
@@ -595,7 +591,7 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
         finally
         {
             // The handler is detached even after a failure or timeout. This removal also stops the
-            // event listener.
+            // event listener when no other handler is attached.
             OnPubsubEvent -= EventHandler;
         }
 

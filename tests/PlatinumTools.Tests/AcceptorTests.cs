@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Text;
 using PlatinumTools.Core;
 using PlatinumTools.Core.Events;
@@ -65,6 +66,35 @@ public class AcceptorTests : IDisposable
         public void ReportProgress(double progress) => Progress.Add(progress);
     }
 
+    /// <summary>A single-threaded context, as a screen's UI thread is: what is posted to it runs in turn on its one thread.</summary>
+    private class SingleThreadContext : SynchronizationContext
+    {
+        private readonly BlockingCollection<Action> _work = new();
+        public SingleThreadContext() => new Thread(() => { SetSynchronizationContext(this); foreach (var work in _work.GetConsumingEnumerable()) work(); }) { IsBackground = true }.Start();
+        public override void Post(SendOrPostCallback d, object? state) => _work.Add(() => d(state));
+    }
+
+    /// <summary>
+    /// Starts a job on a single-threaded context and tells whether that thread was free while the job waited
+    /// for the event given, and the job's result.
+    /// </summary>
+    private static async Task<(bool, ReturnCode)> OnSingleThreadAsync(PlatinumAcceptor acceptor, CalEvents waitedFor, Func<Task<ReturnCode>> job)
+    {
+        var context = new SingleThreadContext();
+        var running = new TaskCompletionSource<Task<ReturnCode>>();
+        var free = new TaskCompletionSource<bool>();
+        void OnEvent(object _, BaseEvent e)
+        {
+            if (e.EventId == (ushort)waitedFor) context.Post(_ => free.TrySetResult(!running.Task.Result.IsCompleted), null);
+        }
+
+        acceptor.OnPubsubEvent += OnEvent;
+        context.Post(_ => running.SetResult(job()), null);
+        var result = (await free.Task.WaitAsync(TimeSpan.FromSeconds(10)), await await running.Task);
+        acceptor.OnPubsubEvent -= OnEvent;
+        return result;
+    }
+
     [Fact]
     public async Task PingReportsTheFirmware()
     {
@@ -95,6 +125,9 @@ public class AcceptorTests : IDisposable
 
         var hardware = await acceptor.ReadHardwareInfoAsync();
         Assert.Equal(('B', 'A', (ushort)500, (ushort)72), (hardware.UpperRevision, hardware.LowerRevision, hardware.CashboxCapacity, hardware.RailSizeMm));
+        // The record also serializes a UUID in its standard hyphenated form.
+        hardware.Uuid = "3f2a9c0e-71b8-4d55-a0c6-e1d2b3f40718";
+        Assert.Equal(Convert.FromHexString("3F2A9C0E71B84D55A0C6E1D2B3F40718"), hardware.Serialize()[8..24]);
         Assert.Equal("3F2A9C0E71B84D55A0C6E1D2B3F40718", await acceptor.ReadUniqueIdAsync());
         var table = await acceptor.ReadTableInfoAsync();
         Assert.Equal(("USD-2013-A", "1.4.0"), (table.Name, table.FileRevision.ToString()));
@@ -210,6 +243,13 @@ public class AcceptorTests : IDisposable
         // The program's embedded diagnostics list, keyed by the first word of each failed check.
         var diagnostics = BaseStep.BaseStepLoader.LoadFromJson(Path.Combine(AppContext.BaseDirectory, "Diagnostics.json"));
         Assert.StartsWith("[Punch] \n The punch sensor readings", report.AnalyzeDiagnostics([.. diagnostics]));
+
+        // Limits hold in the report's own units and percentages: a rail 200 mV, a current 1.9 mA (19 %)
+        // and a motor time 200 us past their limits fail; a gain 5 % off its expected value passes.
+        (report.CCS.Rail5V, report.CCS.CcsZero0Ua, report.MotorForward.AccTimeUs, report.AFE.Gain0) =
+            (report.CCS.Max5VRailMv + 200, 11900, report.MotorForward.MaxAccTimeUs + 200, 1050);
+        report.RunAnalysis();
+        Assert.Equal(["Punch Threshold", "Ccs Upper 5v Rail", "Ccs 0 0", "Motor Forward Cashbox Acceleration Time"], report.FailedTests);
     }
 
     [Fact]
@@ -221,6 +261,7 @@ public class AcceptorTests : IDisposable
         Assert.All((await acceptor.ReadCcsProfileAsync(ConstantCurrentSources.CCS1)).Data, v => Assert.Equal(20000u, v));
         Assert.Equal(8, (await acceptor.ReadValProfileAsync()).GetGain(SensorName.Sensor4, Wavelength.Ir));
         var profile = new SensorProfile(Enumerable.Range(1, 15).Select(i => (byte)i), new byte[15]);
+        Assert.Throws<ArgumentException>(() => new SensorProfile(new byte[15], new byte[14]));
         Assert.Equal(ReturnCode.Success, await acceptor.WriteValProfileAsync(profile));
         Assert.Equal(profile.GainString, (await acceptor.ReadValProfileAsync()).GainString);
 
@@ -344,6 +385,9 @@ public class AcceptorTests : IDisposable
             (_, e) => seen.Add(e!.EventId)));
         Assert.Equal([(ushort)CalEvents.CALIBRATION_START, (ushort)CalEvents.INSERT_PAPER, (ushort)CalEvents.INSERTED_PAPER,
             (ushort)CalEvents.CALIBRATION_COMPLETED, (ushort)CalEvents.CALIBRATION_WRITE_COMPLETED], seen);
+        // Awaited on a single-threaded context, as a screen's, the waits for the events leave its thread free.
+        Assert.Equal((true, ReturnCode.SUCCESS), await OnSingleThreadAsync(acceptor, CalEvents.INSERTED_PAPER,
+            () => acceptor.AutoCalibrateAsync(new CalibrationConfig { DoSave = true }, TimeSpan.FromSeconds(5))));
     }
 
     [Fact]
@@ -366,7 +410,13 @@ public class AcceptorTests : IDisposable
         var check = new CalProfileCheck(profile);
         Assert.True(check.Evaluate().IsPassing);
         Assert.True(check.IsPassingMonotonicCheck);
+        // A curve that drops within a section fails the profile and its monotonic check.
+        profile.IrData[0][100] = 0;
+        Assert.False(check.Evaluate().IsPassing);
+        Assert.False(check.IsPassingMonotonicCheck);
         Assert.Equal(ReturnCode.SUCCESS, await acceptor.CalibrateValArrayAsync(true));
+        Assert.Equal((true, ReturnCode.SUCCESS), await OnSingleThreadAsync(acceptor, CalEvents.WRITE_READY,
+            () => acceptor.CollectCalibrationProfileAsync(CalProfileType.Golden, TimeSpan.FromSeconds(5))));
     }
 
     [Fact]
@@ -380,6 +430,10 @@ public class AcceptorTests : IDisposable
         }
 
         acceptor.OnPubsubEvent += OnEvent;
+        // Another subscriber leaving does not stop the events for this one.
+        void Other(object _, BaseEvent e) { }
+        acceptor.OnPubsubEvent += Other;
+        acceptor.OnPubsubEvent -= Other;
         Assert.Equal(ReturnCode.Success, await acceptor.SetSensorMonitorAsync(
             new SensorMonitor { Enabled = true, TargetSensor = SensorMonitor.Target.Lever, SamplesInAverage = 8, SampleRateMs = 100 }));
         Assert.Equal([300, 304, 302, 300, 298, 300, 302, 304], await sample.Task.WaitAsync(TimeSpan.FromSeconds(5)));
