@@ -86,13 +86,24 @@ public abstract class BaseConfigurationScreen : AbstractScreen
                 // overlay is false because this method already shows the busy overlay and hides it
                 // in its own finally.
                 var result = await WriteBlobAndReload(false);
-                // The device is not ready at once after a write. The code waits one second, then
-                // polls IsDeviceReady every second and fetches the device again from
-                // ConnectionManager on each pass, because the selected device object may change
-                // while it reconnects.
-                await Task.Delay(1000);
-                while (!Platinum.IsDeviceReady)
+                // A configuration that was not applied gets no masks or disable list over it.
+                if (result != ScreenResult.Success)
                 {
+                    return result;
+                }
+                // The device is not ready at once after a write. The code waits one second, then
+                // polls IsDeviceReady every second, at most ten times, and fetches the device again
+                // from ConnectionManager on each pass, because the selected device object may
+                // change (or be gone) while it reconnects.
+                await Task.Delay(1000);
+                var retries = 10;
+                while (Platinum is not { IsDeviceReady: true })
+                {
+                    if (retries-- == 0)
+                    {
+                        await ShowMessageAsync("Failed to Connect to Platinum", "Failed to connect to Platinum after writing the recent configuration.");
+                        return ScreenResult.Failure;
+                    }
                     await Task.Delay(1000);
 
                     Platinum = ConnectionManager.Instance.SelectedDevice?.GetDevice()
