@@ -165,7 +165,16 @@ public class FlashUpdateScreenViewModel : ObservableModel, IProgressMonitor, ISu
 		var deviceBootloaderMissing = acceptor.FirmwareRevision != null && acceptor.FirmwareRevision < new Revlev("0.103.0");
 		if (deviceBootloaderMissing)
 		{
-			deviceBootloaderMissing = (await acceptor.GetBootloaderRevisionAsync()).IsDefault();
+			try
+			{
+				deviceBootloaderMissing = (await acceptor.GetBootloaderRevisionAsync()).IsDefault();
+			}
+			catch
+			{
+				// A failed query is outside the try below, so it releases the semaphore itself.
+				this._flashUpdateSem.Release();
+				throw;
+			}
 			if (deviceBootloaderMissing)
 			{
 				this.ReportFailure("Device does not have a bootloader");
