@@ -23,7 +23,7 @@ public record BillInfo(
     bool LeftDownEnabled,
     bool RightDownEnabled)
 {
-    public static async Task<List<BillInfo>?> ReadFromPlatinum()
+    public static async Task<List<BillInfo>?> ReadFromPlatinum(int retries = 5)
     {
         IPlatinumAcceptor? device = ConnectionManager.Instance.SelectedDevice?.GetDevice();
         if (device is not PlatinumAcceptor platinum)
@@ -69,9 +69,15 @@ public record BillInfo(
         // The first MRI will be empty after a reset
         if (string.IsNullOrEmpty(mrisBySlot.First()) && billIdBySlot.Count > 0)
         {
-            // A reset leaves the first MRI empty, so the whole read repeats, with no retry limit,
-            // until the unit reports a non-empty first MRI.
-            return await ReadFromPlatinum();
+            // A reset leaves the first MRI empty, so the whole read repeats, half a second apart
+            // and at most five more times, until the unit reports a non-empty first MRI.
+            if (retries == 0)
+            {
+                return null;
+            }
+
+            await Task.Delay(500);
+            return await ReadFromPlatinum(retries - 1);
         }
 
         // MRIs and bill IDs are paired by slot position, so index i is the slot number. A bill
