@@ -62,11 +62,10 @@ namespace PlatinumTools.Models.Configuration
             });
 
             // With zero or one currency the list is padded with "Empty" up to the seven RS-232
-            // mask bits. Enumerable.Repeat throws on a negative count, so this step needs at most
-            // seven names.
+            // mask bits. With seven names or more nothing is added.
             if (currencies.Count <= 1)
             {
-                rs232BillNames.AddRange(Enumerable.Repeat("Empty", 7 - rs232BillNames.Count));
+                rs232BillNames.AddRange(Enumerable.Repeat("Empty", Math.Max(0, 7 - rs232BillNames.Count)));
             }
 
             // Seven RS-232 labels with slot 2 forced to "Empty": the first name, then "Empty",
@@ -999,9 +998,10 @@ namespace PlatinumTools.Models.Configuration
                         // The pulse slot is the bill's denomination minus one. The denominations
                         // are taken in first-appearance order, not the sorted order used for the
                         // names. For denominations [2, 1, 2, 3] the distinct list is [2, 1, 3], so
-                        // bill 0 uses slot 1 and bill 1 uses slot 0.
+                        // bill 0 uses slot 1 and bill 1 uses slot 0. A slot outside PulseTimes,
+                        // like a missing PulseTimes, reads as -1, as the writer leaves it alone.
                         var num = denomGroups.Distinct().ToArray()[i] - 1;
-                        if (blob.Pulse.PulseTimes == null)
+                        if (blob.Pulse.PulseTimes == null || num < 0 || num >= blob.Pulse.PulseTimes.Length)
                             return -1;
                         return blob.Pulse.PulseTimes[num].PulseCount;
                     },
