@@ -38,7 +38,7 @@ public record BillInfo(
         }
         
         BillIdEnableMasks? disableList = await platinum.GetBillDisableList();
-        if (disableList.Masks.Count == 0)
+        if (disableList is null || disableList.Masks.Count == 0)
         {
             return null;
         }
