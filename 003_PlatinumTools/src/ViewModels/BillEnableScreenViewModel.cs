@@ -99,6 +99,8 @@ public record BillInfo(
 
 public class BillEnableScreenViewModel : ObservableModel
 {
+    private static readonly Logger Log = LogManager.GetCurrentClassLogger();
+
     private record UiState(
         IEnumerable<BillEnable> Enables);
 
@@ -208,14 +210,22 @@ public class BillEnableScreenViewModel : ObservableModel
         finally
         {
             // This runs on every exit path, including failures, so the latest configuration is
-            // saved whenever a device is present.
-            var currentDevice = ConnectionManager.Instance.SelectedDevice?.GetDevice();
-            var feconf = currentDevice is null ? null : await currentDevice.ReadConfigurationAsync();
-            var blob = (ConfigurationBlob?) feconf;
-            
-            var feconfDir = new DataDirectory("RecentConfiguration");
-            if (blob != null)
-                await feconfDir.WriteTextAsync("recentConfiguration.json", () => JsonConvert.SerializeObject(blob));
+            // saved whenever a device is present. A failed save is only logged, so it neither
+            // hides the write's own result or exception nor leaves the screen busy.
+            try
+            {
+                var currentDevice = ConnectionManager.Instance.SelectedDevice?.GetDevice();
+                var feconf = currentDevice is null ? null : await currentDevice.ReadConfigurationAsync();
+                var blob = (ConfigurationBlob?) feconf;
+
+                var feconfDir = new DataDirectory("RecentConfiguration");
+                if (blob != null)
+                    await feconfDir.WriteTextAsync("recentConfiguration.json", () => JsonConvert.SerializeObject(blob));
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, "failed to save the recent configuration: {Message}", e.Message);
+            }
             
             IsBusy = false;
         }
