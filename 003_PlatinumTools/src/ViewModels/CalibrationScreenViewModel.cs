@@ -327,7 +327,7 @@ public class CalibrationScreenViewModel : ObservableModel
         CalDiagnostics = calResult.AnalyzeDiagnostics(LoadDiagnostics());
 
         // Upload is skipped silently without G2 access or when the telemetry service is not
-        // available; exceptions here propagate to BeginCalibrationAsync and are logged there.
+        // available; a failed upload is logged and does not fail the results.
         await TryUploadTelemetryResultsAsync(calResult);
 
         return (ReturnCode.Ok,
@@ -407,7 +407,14 @@ public class CalibrationScreenViewModel : ObservableModel
             return;
         }
 
-        await telemetryClient.UploadAsync(calResult);
+        try
+        {
+            await telemetryClient.UploadAsync(calResult);
+        }
+        catch (Exception e)
+        {
+            Log.Error(e, "telemetry upload failed: {Message}", e.Message);
+        }
     }
 
     private record CalibrationState(
