@@ -350,8 +350,11 @@ public partial class MainWindow : ISubscriber<ShowModalMessageEvent>
             // Mandatory is set here and cleared again once an update is found, so the update form
             // offers a skip button.
             AutoUpdater.Mandatory = true;
-            AutoUpdater.CheckForUpdateEvent += async args =>
+            // The handler takes itself off after its one result, so each check is handled once.
+            AutoUpdater.CheckForUpdateEventHandler? onCheckForUpdate = null;
+            onCheckForUpdate = async args =>
             {
+                AutoUpdater.CheckForUpdateEvent -= onCheckForUpdate;
                 if (args == null)
                 {
                     Log.Info("Received null args from autoupdater check");
@@ -372,6 +375,7 @@ public partial class MainWindow : ISubscriber<ShowModalMessageEvent>
                     await this.ShowMessageAsync(Properties.Resources.HELP_UP_TO_DATE, Properties.Resources.HELP_UPDATE_LATEST);
                 }
             };
+            AutoUpdater.CheckForUpdateEvent += onCheckForUpdate;
             // The result is not returned here; it arrives through CheckForUpdateEvent.
             AutoUpdater.Start(App.AutoUpdateUrl);
         }
