@@ -53,12 +53,13 @@ public class StatusBarControlViewModel
         {
             if (string.IsNullOrWhiteSpace(value))
             {
-                // An empty or whitespace value triggers up to three table reads, and this setter
-                // blocks until they finish. A successful read assigns TableRevision again with a
-                // non-empty value, so the recursion stops there.
+                // An empty or whitespace value clears the field and triggers up to three table
+                // reads, and this setter blocks until they finish. A successful read assigns
+                // TableRevision again with a non-empty value, so the recursion stops there.
+                _tableRevision = string.Empty;
                 GetCurrencyAttemptAsync(3).Wait();
-                // The placeholder is stored only when every retry left the field empty. If the
-                // field already held a revision, it is kept and the whitespace value is dropped.
+                // The placeholder is stored only when every retry left the field empty, so an
+                // earlier device's revision is never kept.
                 if (_tableRevision == string.Empty)
                 {
                     SetProperty(ref _tableRevision, "No Data Found");
