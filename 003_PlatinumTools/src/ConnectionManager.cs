@@ -167,8 +167,19 @@ public class ConnectionManager : ZenvoVo.Platinum.ConnectionManager.ConnectionMa
             IPlatinumAcceptor? p = args.Device;
             if (p is null) return;
 
-            Revlev rev = await p.GetFirmwareRevisionAsync();
-            string sn = await p.GetSerialNumberAsync();
+            // A read that throws is logged and leaves the value a failed read gives, so the device
+            // is still listed.
+            Revlev rev = new();
+            string sn = string.Empty;
+            try
+            {
+                rev = await p.GetFirmwareRevisionAsync();
+                sn = await p.GetSerialNumberAsync();
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "failed to read the arriving device: {Message}", ex.Message);
+            }
 
             DeviceNotificationEvent @event = new(DeviceEventType.Attached, sn, args.DevicePath);
 
