@@ -424,6 +424,12 @@ public abstract class BaseConfigurationScreen : AbstractScreen
                 return ScreenResult.Failure;
             }
 
+            // As on entering the screen, rows and choices follow the revision of the device read.
+            if (platinum.FirmwareRevision is not null)
+            {
+                PlatinumFirmwareRevision = platinum.FirmwareRevision;
+            }
+
             Blob = blob;
             await Reload();
             return ScreenResult.Success;
