@@ -142,6 +142,11 @@ public class CalibrationScreenViewModel : ObservableModel
 
     public void Restart()
     {
+        // The state goes first, as setting the step marks the step left complete; the loop then
+        // unmarks every step.
+        var state = CalibrationState.Default;
+        SetState(state);
+
         foreach (var step in CalibrationOrder)
         {
             _navigationCrumb.UnMarkComplete(step.GetEnumName());
@@ -149,9 +154,6 @@ public class CalibrationScreenViewModel : ObservableModel
 
         _navigationCrumb.SetActive(CalibrationOrder.First().GetEnumName());
         CalibrationSummary = string.Empty;
-
-        var state = CalibrationState.Default;
-        SetState(state);
     }
 
     public async Task BeginCalibrationAsync()
