@@ -215,7 +215,7 @@ public partial class MainWindow : ISubscriber<ShowModalMessageEvent>
     private async void MenuOnCloneConfigBinary(object sender, EventArgs e)
     {
         Log.Debug("handling configuration export request");
-        var exportPath = FileHelper.SelectFile("Platinum Config | *binary", FileHelper.SelectionMode.Save, "platinum_config-active.plat");
+        var exportPath = FileHelper.SelectFile("Platinum Config | *plat", FileHelper.SelectionMode.Save, "platinum_config-active.plat");
         if (string.IsNullOrEmpty(exportPath)) return;
 
         var device = ConnectionManager.Instance.SelectedDevice?.GetDevice();

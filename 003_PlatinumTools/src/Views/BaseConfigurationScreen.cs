@@ -217,6 +217,7 @@ public abstract class BaseConfigurationScreen : AbstractScreen
         return ConfigurableDefinition.GetConfigurables()
             .Where(x => x.Common.ShowWith == ConfigurationGroups.All)
             .Select(CreateConfigurableRow)
+            .Where(x => x != null)
             .Select(x => new ListBoxItem { Content = x })
             .ToList();
     }
@@ -565,9 +566,7 @@ public abstract class BaseConfigurationScreen : AbstractScreen
         grid.Children.Add(element);
 
         // The row is fully built first and then dropped when the setting needs newer firmware than
-        // the connected device reports. GetInterfaceConfigurableRows filters out these nulls.
-        // GetGeneralConfigurableRows does not, so a dropped row there becomes a ListBoxItem with
-        // null Content.
+        // the connected device reports. Both row lists filter out these nulls.
         if (configurableDefinition.Common.RequiredFirmwareRevision is not null
             && configurableDefinition.Common.RequiredFirmwareRevision > PlatinumFirmwareRevision)
         {

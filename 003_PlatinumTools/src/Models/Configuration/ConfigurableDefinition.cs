@@ -627,12 +627,12 @@ namespace PlatinumTools.Models.Configuration
                     {
                         4800 => "4800",
                         9600 => "9600",
-                        _ => "Unknown"
+                        _ => "Default"
                     },
                     (blob, value) =>
                     {
                         // "Default" and any other label store 9600. A stored rate other than 4800
-                        // or 9600 reads as "Unknown".
+                        // or 9600 reads as "Default".
                         blob.CcTalk.OverrideBaudRate = value switch
                         {
                             "4800" => 4800,
@@ -992,7 +992,7 @@ namespace PlatinumTools.Models.Configuration
                 var itemNumeric = new Numeric(
                     new Common(true, ConfigurationGroups.Pulse, $"{x} Pulse Count",
                         $"Set the pulse count for {x}", Tags: new []{ "Multipulse Only"}),
-                    1, 65535, i * 10,
+                    1, 65535, Math.Max(1, i * 10),
                     blob =>
                     {
                         // The pulse slot is the bill's denomination minus one. The denominations
