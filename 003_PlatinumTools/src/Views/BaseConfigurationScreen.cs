@@ -378,7 +378,7 @@ public abstract class BaseConfigurationScreen : AbstractScreen
             if (overlay)
                 ToggleBusyOverlay(true);
 
-            return await WriteConfigurationAndReload(Blob) switch
+            return await WriteConfigurationAndReload(Blob, overlay) switch
             {
                 ReturnCode.Error => ScreenResult.Failure,
                 ReturnCode.Success => ScreenResult.Success,
@@ -442,7 +442,7 @@ public abstract class BaseConfigurationScreen : AbstractScreen
         }
     }
 
-    private async Task<ReturnCode> WriteConfigurationAndReload(ConfigurationBlob? blob)
+    private async Task<ReturnCode> WriteConfigurationAndReload(ConfigurationBlob? blob, bool overlay = true)
     {
         if (blob is null)
         {
@@ -451,7 +451,8 @@ public abstract class BaseConfigurationScreen : AbstractScreen
 
         try
         {
-            ToggleBusyOverlay(true);
+            if (overlay)
+                ToggleBusyOverlay(true);
 
             var platinum = ConnectionManager.Instance.SelectedDevice?.GetDevice();
             if (platinum is null)
@@ -504,7 +505,8 @@ public abstract class BaseConfigurationScreen : AbstractScreen
         }
         finally
         {
-            ToggleBusyOverlay(false);
+            if (overlay)
+                ToggleBusyOverlay(false);
         }
     }
 
