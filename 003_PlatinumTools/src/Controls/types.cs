@@ -451,8 +451,9 @@ public partial class TabContainerControl : global::System.Windows.Controls.UserC
         // The token is replaced only once both items are screens, so ignored events leave no live
         // token behind.
         _cancellationTokenSource = new CancellationTokenSource();
-        await TransitionScreensAsync(oldScreen, newScreen, _cancellationTokenSource.Token);
+        // Marked handled before the await, while the event is still being routed.
         e.Handled = true;
+        await TransitionScreensAsync(oldScreen, newScreen, _cancellationTokenSource.Token);
     }
 
     private async System.Threading.Tasks.Task WriteScreen()

@@ -111,9 +111,9 @@ public class EntitlementsScreenViewModel : ObservableModel
 			this.RefreshDevice();
 		}
 
-		// After RefreshDevice the device can still be null when no acceptor is selected; the
-		// null-forgiving operator only silences the compiler.
-		switch (await this._device!.DeleteEntitlementAsync(entitlement))
+		// After RefreshDevice the device can still be null when no acceptor is selected, which
+		// is shown as a failed delete.
+		switch (this._device is null ? ReturnCode.NoDevice : await this._device.DeleteEntitlementAsync(entitlement))
 		{
 			case ReturnCode.Success:
 				ShowModalMessageEvent eventMessage = new(

@@ -305,17 +305,19 @@ namespace PlatinumTools.ViewModels
                 {
                 }
             }
+            Thread? listenThread = null;
             lock (_sync)
             {
                 if (IsMonitorRunning && _listenThread != null)
                 {
                     IsMonitorRunning = false;
-                    // Waits at most 200 ms; the loop sees the cleared flag on its next check,
-                    // within about 50 ms.
-                    _listenThread.Join(TimeSpan.FromMilliseconds(200));
+                    listenThread = _listenThread;
                     _listenThread = null;
                 }
             }
+            // Joined outside the lock, which the loop takes to check the flag: waits at most
+            // 200 ms, and the loop sees the cleared flag on its next check, within about 50 ms.
+            listenThread?.Join(TimeSpan.FromMilliseconds(200));
         }
 
         private void ListenThread(object o)
@@ -438,6 +440,7 @@ namespace PlatinumTools.ViewModels
                 }
 
                 File.AppendAllText(CaptureFile, output);
+                IsFileLinkEnabled = true;
             }
             catch (Exception e)
             {
