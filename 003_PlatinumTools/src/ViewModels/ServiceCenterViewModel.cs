@@ -256,11 +256,15 @@ namespace PlatinumTools.ViewModels
             };
 
             // The listen thread starts only after the device accepts the monitor settings; any
-            // other return code leaves nothing running.
+            // other return code leaves nothing running and is shown.
             ReturnCode returnCode = await acceptor.SetSensorMonitorAsync(sensorMonitor);
             
             if (returnCode is not ReturnCode.SUCCESS)
             {
+                PubSubManager.Instance.Notify(
+                    new ShowModalMessageEvent(Properties.Resources.ERROR, "Sensor test failed to start: " + returnCode,
+                        MessageDialogStyle.Affirmative)
+                );
                 return;
             }
 
