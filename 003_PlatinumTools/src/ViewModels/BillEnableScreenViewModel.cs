@@ -23,7 +23,7 @@ public record BillInfo(
     bool LeftDownEnabled,
     bool RightDownEnabled)
 {
-    public static async Task<List<BillInfo>?> ReadFromPlatinum()
+    public static async Task<List<BillInfo>?> ReadFromPlatinum(int retries = 5)
     {
         IPlatinumAcceptor? device = ConnectionManager.Instance.SelectedDevice?.GetDevice();
         if (device is not PlatinumAcceptor platinum)
@@ -38,7 +38,7 @@ public record BillInfo(
         }
         
         BillIdEnableMasks? disableList = await platinum.GetBillDisableList();
-        if (disableList.Masks.Count == 0)
+        if (disableList is null || disableList.Masks.Count == 0)
         {
             return null;
         }
@@ -69,9 +69,15 @@ public record BillInfo(
         // The first MRI will be empty after a reset
         if (string.IsNullOrEmpty(mrisBySlot.First()) && billIdBySlot.Count > 0)
         {
-            // A reset leaves the first MRI empty, so the whole read repeats, with no retry limit,
-            // until the unit reports a non-empty first MRI.
-            return await ReadFromPlatinum();
+            // A reset leaves the first MRI empty, so the whole read repeats, half a second apart
+            // and at most five more times, until the unit reports a non-empty first MRI.
+            if (retries == 0)
+            {
+                return null;
+            }
+
+            await Task.Delay(500);
+            return await ReadFromPlatinum(retries - 1);
         }
 
         // MRIs and bill IDs are paired by slot position, so index i is the slot number. A bill
@@ -93,6 +99,8 @@ public record BillInfo(
 
 public class BillEnableScreenViewModel : ObservableModel
 {
+    private static readonly Logger Log = LogManager.GetCurrentClassLogger();
+
     private record UiState(
         IEnumerable<BillEnable> Enables);
 
@@ -202,14 +210,22 @@ public class BillEnableScreenViewModel : ObservableModel
         finally
         {
             // This runs on every exit path, including failures, so the latest configuration is
-            // saved whenever a device is present.
-            var currentDevice = ConnectionManager.Instance.SelectedDevice?.GetDevice();
-            var feconf = currentDevice is null ? null : await currentDevice.ReadConfigurationAsync();
-            var blob = (ConfigurationBlob?) feconf;
-            
-            var feconfDir = new DataDirectory("RecentConfiguration");
-            if (blob != null)
-                await feconfDir.WriteTextAsync("recentConfiguration.json", () => JsonConvert.SerializeObject(blob));
+            // saved whenever a device is present. A failed save is only logged, so it neither
+            // hides the write's own result or exception nor leaves the screen busy.
+            try
+            {
+                var currentDevice = ConnectionManager.Instance.SelectedDevice?.GetDevice();
+                var feconf = currentDevice is null ? null : await currentDevice.ReadConfigurationAsync();
+                var blob = (ConfigurationBlob?) feconf;
+
+                var feconfDir = new DataDirectory("RecentConfiguration");
+                if (blob != null)
+                    await feconfDir.WriteTextAsync("recentConfiguration.json", () => JsonConvert.SerializeObject(blob));
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, "failed to save the recent configuration: {Message}", e.Message);
+            }
             
             IsBusy = false;
         }

@@ -142,6 +142,11 @@ public class CalibrationScreenViewModel : ObservableModel
 
     public void Restart()
     {
+        // The state goes first, as setting the step marks the step left complete; the loop then
+        // unmarks every step.
+        var state = CalibrationState.Default;
+        SetState(state);
+
         foreach (var step in CalibrationOrder)
         {
             _navigationCrumb.UnMarkComplete(step.GetEnumName());
@@ -149,9 +154,6 @@ public class CalibrationScreenViewModel : ObservableModel
 
         _navigationCrumb.SetActive(CalibrationOrder.First().GetEnumName());
         CalibrationSummary = string.Empty;
-
-        var state = CalibrationState.Default;
-        SetState(state);
     }
 
     public async Task BeginCalibrationAsync()
@@ -327,7 +329,7 @@ public class CalibrationScreenViewModel : ObservableModel
         CalDiagnostics = calResult.AnalyzeDiagnostics(LoadDiagnostics());
 
         // Upload is skipped silently without G2 access or when the telemetry service is not
-        // available; exceptions here propagate to BeginCalibrationAsync and are logged there.
+        // available; a failed upload is logged and does not fail the results.
         await TryUploadTelemetryResultsAsync(calResult);
 
         return (ReturnCode.Ok,
@@ -407,7 +409,14 @@ public class CalibrationScreenViewModel : ObservableModel
             return;
         }
 
-        await telemetryClient.UploadAsync(calResult);
+        try
+        {
+            await telemetryClient.UploadAsync(calResult);
+        }
+        catch (Exception e)
+        {
+            Log.Error(e, "telemetry upload failed: {Message}", e.Message);
+        }
     }
 
     private record CalibrationState(

@@ -256,11 +256,15 @@ namespace PlatinumTools.ViewModels
             };
 
             // The listen thread starts only after the device accepts the monitor settings; any
-            // other return code leaves nothing running.
+            // other return code leaves nothing running and is shown.
             ReturnCode returnCode = await acceptor.SetSensorMonitorAsync(sensorMonitor);
             
             if (returnCode is not ReturnCode.SUCCESS)
             {
+                PubSubManager.Instance.Notify(
+                    new ShowModalMessageEvent(Properties.Resources.ERROR, "Sensor test failed to start: " + returnCode,
+                        MessageDialogStyle.Affirmative)
+                );
                 return;
             }
 
@@ -305,17 +309,19 @@ namespace PlatinumTools.ViewModels
                 {
                 }
             }
+            Thread? listenThread = null;
             lock (_sync)
             {
                 if (IsMonitorRunning && _listenThread != null)
                 {
                     IsMonitorRunning = false;
-                    // Waits at most 200 ms; the loop sees the cleared flag on its next check,
-                    // within about 50 ms.
-                    _listenThread.Join(TimeSpan.FromMilliseconds(200));
+                    listenThread = _listenThread;
                     _listenThread = null;
                 }
             }
+            // Joined outside the lock, which the loop takes to check the flag: waits at most
+            // 200 ms, and the loop sees the cleared flag on its next check, within about 50 ms.
+            listenThread?.Join(TimeSpan.FromMilliseconds(200));
         }
 
         private void ListenThread(object o)
@@ -438,6 +444,7 @@ namespace PlatinumTools.ViewModels
                 }
 
                 File.AppendAllText(CaptureFile, output);
+                IsFileLinkEnabled = true;
             }
             catch (Exception e)
             {

@@ -86,13 +86,24 @@ public abstract class BaseConfigurationScreen : AbstractScreen
                 // overlay is false because this method already shows the busy overlay and hides it
                 // in its own finally.
                 var result = await WriteBlobAndReload(false);
-                // The device is not ready at once after a write. The code waits one second, then
-                // polls IsDeviceReady every second and fetches the device again from
-                // ConnectionManager on each pass, because the selected device object may change
-                // while it reconnects.
-                await Task.Delay(1000);
-                while (!Platinum.IsDeviceReady)
+                // A configuration that was not applied gets no masks or disable list over it.
+                if (result != ScreenResult.Success)
                 {
+                    return result;
+                }
+                // The device is not ready at once after a write. The code waits one second, then
+                // polls IsDeviceReady every second, at most ten times, and fetches the device again
+                // from ConnectionManager on each pass, because the selected device object may
+                // change (or be gone) while it reconnects.
+                await Task.Delay(1000);
+                var retries = 10;
+                while (Platinum is not { IsDeviceReady: true })
+                {
+                    if (retries-- == 0)
+                    {
+                        await ShowMessageAsync("Failed to Connect to Platinum", "Failed to connect to Platinum after writing the recent configuration.");
+                        return ScreenResult.Failure;
+                    }
                     await Task.Delay(1000);
 
                     Platinum = ConnectionManager.Instance.SelectedDevice?.GetDevice()
@@ -206,6 +217,7 @@ public abstract class BaseConfigurationScreen : AbstractScreen
         return ConfigurableDefinition.GetConfigurables()
             .Where(x => x.Common.ShowWith == ConfigurationGroups.All)
             .Select(CreateConfigurableRow)
+            .Where(x => x != null)
             .Select(x => new ListBoxItem { Content = x })
             .ToList();
     }
@@ -366,7 +378,7 @@ public abstract class BaseConfigurationScreen : AbstractScreen
             if (overlay)
                 ToggleBusyOverlay(true);
 
-            return await WriteConfigurationAndReload(Blob) switch
+            return await WriteConfigurationAndReload(Blob, overlay) switch
             {
                 ReturnCode.Error => ScreenResult.Failure,
                 ReturnCode.Success => ScreenResult.Success,
@@ -413,6 +425,12 @@ public abstract class BaseConfigurationScreen : AbstractScreen
                 return ScreenResult.Failure;
             }
 
+            // As on entering the screen, rows and choices follow the revision of the device read.
+            if (platinum.FirmwareRevision is not null)
+            {
+                PlatinumFirmwareRevision = platinum.FirmwareRevision;
+            }
+
             Blob = blob;
             await Reload();
             return ScreenResult.Success;
@@ -424,7 +442,7 @@ public abstract class BaseConfigurationScreen : AbstractScreen
         }
     }
 
-    private async Task<ReturnCode> WriteConfigurationAndReload(ConfigurationBlob? blob)
+    private async Task<ReturnCode> WriteConfigurationAndReload(ConfigurationBlob? blob, bool overlay = true)
     {
         if (blob is null)
         {
@@ -433,7 +451,8 @@ public abstract class BaseConfigurationScreen : AbstractScreen
 
         try
         {
-            ToggleBusyOverlay(true);
+            if (overlay)
+                ToggleBusyOverlay(true);
 
             var platinum = ConnectionManager.Instance.SelectedDevice?.GetDevice();
             if (platinum is null)
@@ -486,7 +505,8 @@ public abstract class BaseConfigurationScreen : AbstractScreen
         }
         finally
         {
-            ToggleBusyOverlay(false);
+            if (overlay)
+                ToggleBusyOverlay(false);
         }
     }
 
@@ -548,9 +568,7 @@ public abstract class BaseConfigurationScreen : AbstractScreen
         grid.Children.Add(element);
 
         // The row is fully built first and then dropped when the setting needs newer firmware than
-        // the connected device reports. GetInterfaceConfigurableRows filters out these nulls.
-        // GetGeneralConfigurableRows does not, so a dropped row there becomes a ListBoxItem with
-        // null Content.
+        // the connected device reports. Both row lists filter out these nulls.
         if (configurableDefinition.Common.RequiredFirmwareRevision is not null
             && configurableDefinition.Common.RequiredFirmwareRevision > PlatinumFirmwareRevision)
         {
