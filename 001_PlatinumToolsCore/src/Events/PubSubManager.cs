@@ -141,7 +141,7 @@ public sealed class PubSubManager
         var type = typeof(TEvent);
         // if it doesn't exist than we create it and store it then return it
         var publisherObj = _publisherMap.GetOrAdd(type,
-            _ => Activator.CreateInstance(typeof(GenericPublisher<>).MakeGenericType(type)));
+            key => Activator.CreateInstance(typeof(GenericPublisher<>).MakeGenericType(key)));
 
         if (publisherObj is not IPublisher<TEvent> publisher)
             throw new PubSubException($"Cannot convert {publisherObj} to IPublisher<TEvent>");
