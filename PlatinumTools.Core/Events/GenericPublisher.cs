@@ -10,16 +10,16 @@ namespace PlatinumTools.Core.Events;
 public class GenericPublisher<T> : IPublisher<T> where T : EventData
 {
     private static readonly ILog Logger = LogProvider.For<GenericPublisher<T>>();
-    private readonly ConcurrentHashSet<ISubscriber<T>> _deviceEventSubscribers;
+    private readonly ConcurrentHashSet<ISubscriber<T>> _subscribers;
 
     public GenericPublisher()
     {
-        _deviceEventSubscribers = new ConcurrentHashSet<ISubscriber<T>>();
+        _subscribers = new ConcurrentHashSet<ISubscriber<T>>();
     }
 
     public void Subscribe(ISubscriber<T> client)
     {
-        _deviceEventSubscribers.Add(client);
+        _subscribers.Add(client);
     }
 
     /// <summary>
@@ -28,7 +28,7 @@ public class GenericPublisher<T> : IPublisher<T> where T : EventData
     /// </summary>
     public int Push(T eventData)
     {
-        foreach (var subscriber in _deviceEventSubscribers)
+        foreach (var subscriber in _subscribers)
             try
             {
                 subscriber.Receive(eventData);
@@ -38,18 +38,18 @@ public class GenericPublisher<T> : IPublisher<T> where T : EventData
                 Logger.Error(e, $"client {subscriber.GetType()} failed to handle a {eventData.GetType()} event");
             }
 
-        return _deviceEventSubscribers.Count;
+        return _subscribers.Count;
     }
 
     public void Remove(ISubscriber<T> client)
     {
-        _deviceEventSubscribers.TryRemove(client);
+        _subscribers.TryRemove(client);
     }
 
     public void Dispose()
     {
         GC.SuppressFinalize(this);
         Logger.Debug("Disposing {Type}", typeof(T).Name);
-        _deviceEventSubscribers.Clear();
+        _subscribers.Clear();
     }
 }
