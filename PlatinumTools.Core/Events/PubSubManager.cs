@@ -90,10 +90,10 @@ public sealed class PubSubManager
         Log.Trace($"Debouncing {eventType} for {period}");
         if (_debouncedEvents.TryGetValue(eventType, out var bufferedEventObj))
         {
-            if (bufferedEventObj is BufferedEvent<TEvent> tbufferedEvent
-                && tbufferedEvent.RuleType == BufferedRuleType.KeepLast)
+            if (bufferedEventObj is BufferedEvent<TEvent> pendingEvent
+                && pendingEvent.RuleType == BufferedRuleType.KeepLast)
             {
-                tbufferedEvent.Data = eventData;
+                pendingEvent.Data = eventData;
                 Log.Trace($"Debounced {eventType}, keeping last");
             }
 
