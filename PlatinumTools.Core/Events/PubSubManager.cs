@@ -126,8 +126,7 @@ public sealed class PubSubManager
             Notify(deviceNotification);
         else
             Notify(eventData);
-        var eventType = typeof(TEvent);
-        _debouncedEvents.TryRemove(eventType, out _);
+        _debouncedEvents.TryRemove(typeof(TEvent), out _);
     }
 
     public void Unsubscribe<TEvent>(ISubscriber<TEvent> client) where TEvent : EventData
@@ -138,9 +137,8 @@ public sealed class PubSubManager
 
     private IPublisher<TEvent> GetPublisher<TEvent>() where TEvent : EventData
     {
-        var type = typeof(TEvent);
         // if it doesn't exist than we create it and store it then return it
-        var publisherObj = _publisherMap.GetOrAdd(type,
+        var publisherObj = _publisherMap.GetOrAdd(typeof(TEvent),
             key => Activator.CreateInstance(typeof(GenericPublisher<>).MakeGenericType(key)));
 
         if (publisherObj is not IPublisher<TEvent> publisher)
