@@ -555,6 +555,6 @@ public static class FileHelper
         var result = dialog.ShowDialog();
         if (result != true) return null;
 
-        return dialog.FileName.ToString();
+        return dialog.FileName;
     }
 }

@@ -118,7 +118,7 @@ namespace PlatinumTools.Models {
                     acceptor.OnPubsubEvent -= this.DeviceOnOnPubSubEvent;
                 }
 
-                ((IDisposable)device).Dispose();
+                device.Dispose();
             }
         }
     }

@@ -494,8 +494,8 @@ namespace PlatinumTools.Models.Configuration
                         // value other than 300 shows as Fast.
                         return blob.StandardPulseDeAssertMs switch
                         {
-                            (ushort) 50 => "Fast",
-                            (ushort) 300 => "Slow",
+                            50 => "Fast",
+                            300 => "Slow",
                             _ => "Fast"
                         };
                     },
