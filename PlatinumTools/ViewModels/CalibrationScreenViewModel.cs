@@ -15,6 +15,7 @@ using ZenvoVo.Platinum;
 using ZenvoVo.Platinum.Configuration;
 using ZenvoVo.Platinum.Protocol;
 using ZenvoVo.Platinum.Protocol.CalibrationAnalyzer;
+using ZenvoVo.Platinum.Pubsub;
 using Extensions = ZenvoVo.Core.Extensions;
 
 namespace PlatinumTools.ViewModels;
@@ -39,24 +40,24 @@ public class CalibrationScreenViewModel : ObservableModel
     /// </summary>
     private static readonly Dictionary<ushort, CalibrationState> CalibrationStateMap = new()
     {
-        [4352] = new CalibrationState(CalibrationSteps.MotorsWithCashbox, string.Empty,
+        [Cal.CalibrationStarted] = new CalibrationState(CalibrationSteps.MotorsWithCashbox, string.Empty,
             Resources.CAL_CALIBRATING_WITH_CASHBOX),
-        [4353] = new CalibrationState(CalibrationSteps.MotorsWithCashbox, string.Empty,
+        [Cal.AwaitingCashboxRemoval] = new CalibrationState(CalibrationSteps.MotorsWithCashbox, string.Empty,
             Resources.CAL_REMOVE_CASHBOX_NOW),
-        [4358] = new CalibrationState(CalibrationSteps.MotorsWithoutCashbox, string.Empty,
+        [Cal.CashboxRemovalDetected] = new CalibrationState(CalibrationSteps.MotorsWithoutCashbox, string.Empty,
             Resources.CAL_LEAVE_CASHBOX_REMOVED),
-        [4354] = new CalibrationState(CalibrationSteps.MotorsWithoutCashbox, string.Empty,
+        [Cal.AwaitingCashboxInstall] = new CalibrationState(CalibrationSteps.MotorsWithoutCashbox, string.Empty,
             Resources.CAL_INSTALL_CASHBOX_NOW),
-        [4359] = new CalibrationState(CalibrationSteps.Validation, string.Empty, string.Empty),
-        [4355] = new CalibrationState(CalibrationSteps.Validation, string.Empty,
+        [Cal.CashboxInstallDetected] = new CalibrationState(CalibrationSteps.Validation, string.Empty, string.Empty),
+        [Cal.AwaitingCalPaperInsertion] = new CalibrationState(CalibrationSteps.Validation, string.Empty,
             Resources.CAL_INSERT_CAL_PAPER_NOW),
-        [4356] = new CalibrationState(CalibrationSteps.Validation, string.Empty,
+        [Cal.CalPaperInserted] = new CalibrationState(CalibrationSteps.Validation, string.Empty,
             Resources.CAL_CALIBRATING_VALIDATION),
-        [4363] = new CalibrationState(CalibrationSteps.Validation, string.Empty,
+        [Cal.AwaitingCalPaperRemoval] = new CalibrationState(CalibrationSteps.Validation, string.Empty,
             Resources.CAL_REMOVE_CAL_PAPER_NOW),
-        [4360] = new CalibrationState(CalibrationSteps.Summary, string.Empty,
+        [Cal.CalibrationCompleted] = new CalibrationState(CalibrationSteps.Summary, string.Empty,
             Resources.CAL_CALIBRATION_COMPLETED),
-        [4361] = new CalibrationState(CalibrationSteps.Summary, string.Empty,
+        [Cal.CalibrationSaveCompleted] = new CalibrationState(CalibrationSteps.Summary, string.Empty,
             Resources.CAL_CALIBRATION_SAVE_COMPLETED, IsBusy: true)
     };
 

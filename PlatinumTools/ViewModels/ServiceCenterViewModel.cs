@@ -138,7 +138,7 @@ namespace PlatinumTools.ViewModels
                 // Every test runs on an acceptor; with none selected (or a bootloader) nothing runs.
                 if (ConnectionManager.Instance.SelectedDevice?.GetDevice() is not PlatinumAcceptor)
                 {
-                    return (ReturnCode)(-1);
+                    return ReturnCode.Error;
                 }
 
                 if (_currentTestBlob.TestType == TestType.MOTOR)
@@ -185,7 +185,7 @@ namespace PlatinumTools.ViewModels
                                 MessageDialogStyle.Affirmative)
                         );
                     }
-                    return (ReturnCode)(-1);
+                    return ReturnCode.Error;
                 }
 
                 await StartMonitorAsync();
@@ -196,7 +196,7 @@ namespace PlatinumTools.ViewModels
             {
                 // Stop ends the wait for a motor run and its result; the device still finishes the
                 // move it was sent, since the device call takes no token.
-                return (ReturnCode)(-1);
+                return ReturnCode.Error;
             }
             finally
             {

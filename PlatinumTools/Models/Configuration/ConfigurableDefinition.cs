@@ -234,15 +234,15 @@ namespace PlatinumTools.Models.Configuration
                     },
                     (blob, value) =>
                     {
-                        // The reader maps through RailSizes, so these numbers must equal the 68,
-                        // 72 and 78 mm members for a value to read back as the same label. Any
-                        // other label stores 0.
+                        // The reader maps through RailSizes, so the same members are stored here
+                        // for a value to read back as the same label. Any other label stores
+                        // BUnknown (0).
                         blob.Stacking.RailSizeMm = value switch
                         {
-                            "68mm" => 1,
-                            "72mm" => 2,
-                            "78mm" => 3,
-                            _ => 0
+                            "68mm" => (ushort)RailSizes.B68,
+                            "72mm" => (ushort)RailSizes.B72,
+                            "78mm" => (ushort)RailSizes.B78,
+                            _ => (ushort)RailSizes.BUnknown
                         };
 
                         return blob;
