@@ -205,8 +205,7 @@ public partial class StatusBarControl : global::System.Windows.Controls.UserCont
     public StatusBarControl()
     {
         InitializeComponent();
-        var viewModel = new StatusBarControlViewModel();
-        DataContext = viewModel;
+        DataContext = new StatusBarControlViewModel();
     }
 }
 public partial class TabContainerControl : global::System.Windows.Controls.UserControl, PlatinumTools.Core.Events.ISubscriber<PlatinumTools.Core.Events.DeviceNotificationEvent>, System.IDisposable

@@ -215,8 +215,7 @@ public class BillEnableScreenViewModel : ObservableModel
             try
             {
                 var currentDevice = ConnectionManager.Instance.SelectedDevice?.GetDevice();
-                var feconf = currentDevice is null ? null : await currentDevice.ReadConfigurationAsync();
-                var blob = (ConfigurationBlob?) feconf;
+                var blob = currentDevice is null ? null : await currentDevice.ReadConfigurationAsync();
 
                 var feconfDir = new DataDirectory("RecentConfiguration");
                 if (blob != null)

@@ -214,12 +214,11 @@ public class CalibrationScreenViewModel : ObservableModel
             //has cashbox size been selected, write value to interface
             if (ret == ReturnCode.Ok && int.TryParse(cashboxSize, out var cbSize))
             {
-                IPlatinumAcceptor newAcceptor = acceptor;
-                var config = await newAcceptor.ReadConfigurationAsync();
+                var config = await acceptor.ReadConfigurationAsync();
                 // The cast keeps the low 16 bits, so a value outside 0..65535 would wrap; the
                 // offered choices, 150 and 500, fit.
                 config.Stacking.CashboxCapacity = (ushort)cbSize;
-                await newAcceptor.WriteConfigurationAsync(config);
+                await acceptor.WriteConfigurationAsync(config);
             }
 
             Log.Info("calibration completed with result: {Result}", ret);

@@ -75,11 +75,6 @@ namespace PlatinumTools.Models.Configuration
             var rs232BillNamesSkip2Slot =
                 (new List<string> { rs232BillNames[0], "Empty" }).Concat(rs232BillNames.Skip(1).Take(5)).ToList();
 
-            // These references are captured by the RS-232 mask label lambda below, which picks
-            // between them per blob.
-            var rs232BillNames1 = rs232BillNames;
-            var rs232BillNamesSkip2Slot1 = rs232BillNamesSkip2Slot;
-
             var choices = new List<Choice>
             {
                 new("Pulse", "Host system sends credits in the form of pulses"),
@@ -677,7 +672,7 @@ namespace PlatinumTools.Models.Configuration
                 ),
                 new Bitmask(
                     new Common(true, ConfigurationGroups.Rs232, "RS232 Enable Mask", "Permanently enable or disable bills in RS-232 mode"),
-                    blob => blob.Rs232.Skip2 ? rs232BillNamesSkip2Slot1 : rs232BillNames1,
+                    blob => blob.Rs232.Skip2 ? rs232BillNamesSkip2Slot : rs232BillNames,
                     new List<bool>
                     {
                         false, false, false, false, false, false, false
@@ -984,10 +979,9 @@ namespace PlatinumTools.Models.Configuration
                 )
             };
 
-            var billNames1 = billNames.ToList();
             // Creates one pulse-count entry and one pulse-channel entry per bill name, in name
             // order. Both entries capture i for their readers and writers.
-            var list       = billNames1.Select((string x, int i) =>
+            var list       = billNames.Select((string x, int i) =>
             {
                 var itemNumeric = new Numeric(
                     new Common(true, ConfigurationGroups.Pulse, $"{x} Pulse Count",
