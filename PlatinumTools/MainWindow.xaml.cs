@@ -112,20 +112,20 @@ public partial class MainWindow : ISubscriber<ShowModalMessageEvent>
         // The token only stops the load if the window closes before the task starts.
         Task.Run(_viewModel.LoadDynamicData, _abortOperationCts.Token);
 
-        Menu.OnReboot += MenuOnOnReboot;
+        Menu.OnReboot += MenuOnReboot;
         Menu.OnCloneConfigJson += MenuOnCloneConfigJson;
         Menu.OnCloneConfigBinary += MenuOnCloneConfigBinary;
-        Menu.OnLoadConfig += MenuOnOnLoadConfig;
-        Menu.OnExit += MenuOnOnExit;
+        Menu.OnLoadConfig += MenuOnLoadConfig;
+        Menu.OnExit += MenuOnExit;
         Menu.OnDisconnect += MenuOnDisconnect;
         Menu.OnReconnect += MenuOnReconnect;
-        Menu.OnShowLogs += MenuOnOnShowLogs;
-        Menu.OnCheckForUpdates += MenuOnOnCheckForUpdates;
-        Menu.OnLicenses += MenuOnOnLicenses;
-        Menu.OnAbout += MenuOnOnAbout;
-        Menu.OnLocateId += MenuOnOnLocateId;
-        Menu.OnGhostMode += MenuOnOnGhostMode;
-        Menu.OnShowDrivers += MenuOnOnShowDrivers;
+        Menu.OnShowLogs += MenuOnShowLogs;
+        Menu.OnCheckForUpdates += MenuOnCheckForUpdates;
+        Menu.OnLicenses += MenuOnLicenses;
+        Menu.OnAbout += MenuOnAbout;
+        Menu.OnLocateId += MenuOnLocateId;
+        Menu.OnGhostMode += MenuOnGhostMode;
+        Menu.OnShowDrivers += MenuOnShowDrivers;
 
         // From here on, ShowModalMessageEvent publications reach Receive.
         PubSubManager.Instance.Subscribe(this);
@@ -162,7 +162,7 @@ public partial class MainWindow : ISubscriber<ShowModalMessageEvent>
         });
     }
 
-    private void MenuOnOnReboot(object sender, EventArgs e)
+    private void MenuOnReboot(object sender, EventArgs e)
     {
         Log.Debug("handling reboot request");
         var device = ConnectionManager.Instance.SelectedDevice?.GetDevice();
@@ -250,7 +250,7 @@ public partial class MainWindow : ISubscriber<ShowModalMessageEvent>
     /// The file is parsed before the device is touched. The device's current configuration is then
     /// read, so the country builds can be compared before anything is written.
     /// </summary>
-    private async void MenuOnOnLoadConfig(object sender, EventArgs e)
+    private async void MenuOnLoadConfig(object sender, EventArgs e)
     {
         Log.Debug("handling configuration import request");
         var exportPath = FileHelper.SelectFile("Platinum Config | *json; *plat", FileHelper.SelectionMode.Open, "platinum_config.json");
@@ -310,7 +310,7 @@ public partial class MainWindow : ISubscriber<ShowModalMessageEvent>
         }
     }
 
-    private void MenuOnOnExit(object sender, EventArgs e)
+    private void MenuOnExit(object sender, EventArgs e)
     {
         Log.Debug("handling application exit request");
         Close();
@@ -335,14 +335,14 @@ public partial class MainWindow : ISubscriber<ShowModalMessageEvent>
         ConnectionManager.Instance.ConnectTo();
     }
 
-    private void MenuOnOnShowLogs(object sender, EventArgs e)
+    private void MenuOnShowLogs(object sender, EventArgs e)
     {
         Log.Debug("handling show log folder request");
         var targetDataDirectory = new DataDirectory();
         targetDataDirectory.Show();
     }
 
-    private void MenuOnOnCheckForUpdates(object sender, EventArgs e)
+    private void MenuOnCheckForUpdates(object sender, EventArgs e)
     {
         Log.Debug("handling check for software updates request");
         try
@@ -385,7 +385,7 @@ public partial class MainWindow : ISubscriber<ShowModalMessageEvent>
         }
     }
 
-    private async void MenuOnOnAbout(object sender, EventArgs e)
+    private async void MenuOnAbout(object sender, EventArgs e)
     {
         Log.Debug("handling show about info request");
 
@@ -409,7 +409,7 @@ public partial class MainWindow : ISubscriber<ShowModalMessageEvent>
         }, ChildWindowManager.OverlayFillBehavior.FullWindow);
     }
 
-    private async void MenuOnOnLicenses(object sender, EventArgs e)
+    private async void MenuOnLicenses(object sender, EventArgs e)
     {
         Log.Debug("handling show open source licenses request");
         var licenseContent = ResourceLoader.ReadLicensesText();
@@ -423,7 +423,7 @@ public partial class MainWindow : ISubscriber<ShowModalMessageEvent>
         });
     }
 
-    private async void MenuOnOnLocateId(object sender, EventArgs e)
+    private async void MenuOnLocateId(object sender, EventArgs e)
     {
         Log.Debug("handling locate dongle id request");
         string dgId = Authorizer.DongleId();
@@ -443,7 +443,7 @@ public partial class MainWindow : ISubscriber<ShowModalMessageEvent>
     /// The checked state goes to the selected acceptor, every other ghost-mode field at its
     /// default. With no acceptor selected nothing is sent.
     /// </summary>
-    private async void MenuOnOnGhostMode(object sender, bool enabled)
+    private async void MenuOnGhostMode(object sender, bool enabled)
     {
         Log.Debug("handling ghost mode toggle to state: {State}", enabled);
         var acceptor = ConnectionManager.Instance.SelectedDevice?.GetPlatinumAcceptor();
@@ -453,7 +453,7 @@ public partial class MainWindow : ISubscriber<ShowModalMessageEvent>
         Log.Info("ghost mode set to {State}: {Result}", enabled, result);
     }
 
-    private async void MenuOnOnShowDrivers(object sender, EventArgs e)
+    private async void MenuOnShowDrivers(object sender, EventArgs e)
     {
         Log.Debug("handling show drivers request");
         var driverControl = new DriversControl();

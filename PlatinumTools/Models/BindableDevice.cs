@@ -90,17 +90,17 @@ namespace PlatinumTools.Models {
         public void EnableEvents(bool enable) {
             if (this.Device.TryGetTarget(out IPlatinumAcceptor device) && device is PlatinumAcceptor acceptor) {
                 if (enable) {
-                    acceptor.OnPubsubEvent += this.DeviceOnOnPubSubEvent;
+                    acceptor.OnPubsubEvent += this.DeviceOnPubsubEvent;
                 }
                 else {
-                    acceptor.OnPubsubEvent -= this.DeviceOnOnPubSubEvent;
+                    acceptor.OnPubsubEvent -= this.DeviceOnPubsubEvent;
                 }
             }
 
             this.AreEventsEnabled = enable;
         }
 
-        private void DeviceOnOnPubSubEvent(object? sender, BaseEvent e) {
+        private void DeviceOnPubsubEvent(object? sender, BaseEvent e) {
             // Forwarding stops as soon as the flag is cleared, even while still subscribed.
             if (this.AreEventsEnabled) {
                 PubSubManager.Instance.Notify<AcceptorEvent>(new AcceptorEvent(e));
@@ -115,7 +115,7 @@ namespace PlatinumTools.Models {
         public void Dispose() {
             if (this.Device.TryGetTarget(out IPlatinumAcceptor device)) {
                 if (device is PlatinumAcceptor acceptor) {
-                    acceptor.OnPubsubEvent -= this.DeviceOnOnPubSubEvent;
+                    acceptor.OnPubsubEvent -= this.DeviceOnPubsubEvent;
                 }
 
                 device.Dispose();

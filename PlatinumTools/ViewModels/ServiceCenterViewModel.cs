@@ -337,7 +337,7 @@ namespace PlatinumTools.ViewModels
 
                 // Events arrive on the device's own thread; this thread only keeps the
                 // subscription alive until the running flag is cleared.
-                acceptor.OnPubsubEvent += AcceptorOnOnPubsubEvent;
+                acceptor.OnPubsubEvent += AcceptorOnPubsubEvent;
 
                 // spin while the sensor is enabled
                 while (true)
@@ -359,13 +359,13 @@ namespace PlatinumTools.ViewModels
 
                 // Skipped if an exception is thrown above, which would leave the handler
                 // subscribed.
-                acceptor.OnPubsubEvent -= AcceptorOnOnPubsubEvent;
+                acceptor.OnPubsubEvent -= AcceptorOnPubsubEvent;
             }
             catch (Exception ex)
             {
             }
         }
-        private void AcceptorOnOnPubsubEvent(object sender, BaseEvent e)
+        private void AcceptorOnPubsubEvent(object sender, BaseEvent e)
         {
             if (e is not SensorMon @event)
             {
