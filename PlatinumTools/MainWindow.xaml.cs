@@ -253,19 +253,19 @@ public partial class MainWindow : ISubscriber<ShowModalMessageEvent>
     private async void MenuOnLoadConfig(object sender, EventArgs e)
     {
         Log.Debug("handling configuration import request");
-        var exportPath = FileHelper.SelectFile("Platinum Config | *json; *plat", FileHelper.SelectionMode.Open, "platinum_config.json");
-        if (string.IsNullOrEmpty(exportPath)) return;
+        var importPath = FileHelper.SelectFile("Platinum Config | *json; *plat", FileHelper.SelectionMode.Open, "platinum_config.json");
+        if (string.IsNullOrEmpty(importPath)) return;
 
         ConfigurationBlob? fileConfig;
         // A file recognised as JSON is deserialized. Any other file is treated as the binary .plat
         // format and parsed.
-        if (exportPath.IsJsonFile())
+        if (importPath.IsJsonFile())
         {
-            fileConfig = exportPath.DeserializeFileAsStream<ConfigurationBlob>();
+            fileConfig = importPath.DeserializeFileAsStream<ConfigurationBlob>();
         }
         else
         {
-            var binaryFile = BinaryFile.From(exportPath);
+            var binaryFile = BinaryFile.From(importPath);
             fileConfig = ParserFactory.Instance.Create<ConfigurationBlob>().Parse(binaryFile.GetData());
         }
 

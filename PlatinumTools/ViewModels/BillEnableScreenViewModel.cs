@@ -50,14 +50,14 @@ public record BillInfo(
             for (int i = 0; i < slots; i++)
             {
                 string? mri = await platinum.GetMriBySlot((byte)i);
-                BillId? denominations = await platinum.GetBillIdBySlot((byte)i);
-                if (mri is null || denominations is null)
+                BillId? billId = await platinum.GetBillIdBySlot((byte)i);
+                if (mri is null || billId is null)
                 {
                     return null;
                 }
 
                 mrisBySlot.Add(mri);
-                billIdBySlot.Add(denominations);
+                billIdBySlot.Add(billId);
             }
         }
         catch

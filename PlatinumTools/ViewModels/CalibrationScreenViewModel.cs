@@ -207,7 +207,7 @@ public class CalibrationScreenViewModel : ObservableModel
                 var retry = 5;
                 do
                 {
-                    ret = await CollectionCalibrationResults(acceptor);
+                    ret = await CollectCalibrationResults(acceptor);
                 } while (ret != ReturnCode.Ok && --retry > 0);
             }
 
@@ -235,7 +235,7 @@ public class CalibrationScreenViewModel : ObservableModel
         }
     }
 
-    private async Task<ReturnCode> CollectionCalibrationResults(PlatinumAcceptor acceptor)
+    private async Task<ReturnCode> CollectCalibrationResults(PlatinumAcceptor acceptor)
     {
         var calResult = await acceptor.ReadCalibrationResultAsync();
         var paperProfile = await acceptor.ReadLastCalProfileAsync();

@@ -114,26 +114,26 @@ namespace PlatinumTools.ViewModels
                 for (int i = 0; i < results.Value.Count; i++)
                 {
                     TelemetryAcceptanceData acceptanceData = results.Value[i];
-                    // Despite its name this is the total attempts, valid plus rejected; for
-                    // example 90 valid and 10 rejected gives 100.
-                    uint totalRejectCount = acceptanceData.TotalRejectCount + acceptanceData.TotalValid;
+                    // The total attempts, valid plus rejected; for example 90 valid and 10
+                    // rejected gives 100.
+                    uint totalAttemptCount = acceptanceData.TotalRejectCount + acceptanceData.TotalValid;
                     // Labels with no attempts are skipped, so no division by zero happens, and the
                     // list can have gaps in Label.
-                    if (totalRejectCount < 1)
+                    if (totalAttemptCount < 1)
                     {
                         continue;
                     }
 
                     // If CounterfeitRejectCount exceeds the total, this unsigned subtraction wraps
                     // to a very large number rather than going negative.
-                    uint totalNoCounterfeitRejectCount = totalRejectCount - acceptanceData.CounterfeitRejectCount;
+                    uint nonCounterfeitAttemptCount = totalAttemptCount - acceptanceData.CounterfeitRejectCount;
                     
                     // With 90 valid of 100 attempts this gives 90.0; with 5 counterfeit rejects
                     // the second rate is 90 / 95 * 100, about 94.7.
-                    double acceptanceRate = (double)acceptanceData.TotalValid / totalRejectCount * 100;
-                    double acceptanceRateNoCounterfeitRejection = totalNoCounterfeitRejectCount < 1
+                    double acceptanceRate = (double)acceptanceData.TotalValid / totalAttemptCount * 100;
+                    double acceptanceRateNoCounterfeitRejection = nonCounterfeitAttemptCount < 1
                         ? 0
-                        : (double)acceptanceData.TotalValid / totalNoCounterfeitRejectCount * 100;
+                        : (double)acceptanceData.TotalValid / nonCounterfeitAttemptCount * 100;
                     
                     labelAcceptances.Add(new LabelAcceptance
                     {

@@ -144,20 +144,20 @@ namespace PlatinumTools.ViewModels
                 if (_currentTestBlob.TestType == TestType.MOTOR)
                 {
                     // The device's reply: the time a stacker cycle took, or the tachs a move read.
-                    int iterations = await RunMotorAsync();
+                    int motorResult = await RunMotorAsync();
                     
                     if (_currentTestBlob.MotorType == MotorType.STACKER)
                     {
                         PubSubManager.Instance.Notify(
                             new ShowModalMessageEvent(
-                                "Cycle Stacker Result", "Time to execute (Ms): " + iterations,
+                                "Cycle Stacker Result", "Time to execute (Ms): " + motorResult,
                                 MessageDialogStyle.Affirmative)
                         );
                         return ReturnCode.SUCCESS;
                     }
         
                     PubSubManager.Instance.Notify(
-                        new ShowModalMessageEvent("Tach run result", "Number of tachs read: " + iterations,
+                        new ShowModalMessageEvent("Tach run result", "Number of tachs read: " + motorResult,
                             MessageDialogStyle.Affirmative)
                     );
                     return ReturnCode.SUCCESS;
