@@ -217,9 +217,9 @@ public class BillEnableScreenViewModel : ObservableModel
                 var currentDevice = ConnectionManager.Instance.SelectedDevice?.GetDevice();
                 var blob = currentDevice is null ? null : await currentDevice.ReadConfigurationAsync();
 
-                var feconfDir = new DataDirectory("RecentConfiguration");
+                var recentConfigurationDirectory = new DataDirectory("RecentConfiguration");
                 if (blob != null)
-                    await feconfDir.WriteTextAsync("recentConfiguration.json", () => JsonConvert.SerializeObject(blob));
+                    await recentConfigurationDirectory.WriteTextAsync("recentConfiguration.json", () => JsonConvert.SerializeObject(blob));
             }
             catch (Exception e)
             {

@@ -316,9 +316,9 @@ public class FlashUpdateScreenViewModel : ObservableModel, IProgressMonitor, ISu
 			Revlev? firmwareRevlev = await device.GetFirmwareRevisionAsync();
 			firmwareVersion = firmwareRevlev?.ToString() ?? firmwareVersion;
 
-			if (device is PlatinumAcceptor platVend)
+			if (device is PlatinumAcceptor platinum)
 			{
-				TableInformation tableInfo = await platVend.ReadTableInfoAsync();
+				TableInformation tableInfo = await platinum.ReadTableInfoAsync();
 				tableVersion = tableInfo?.ToString() ?? tableVersion;
 			}
 			else

@@ -19,7 +19,7 @@ namespace PlatinumTools.Views;
 
 public abstract class BaseConfigurationScreen : AbstractScreen
 {
-    private PlatinumTools.Utilities.DataDirectory dataDirect = new DataDirectory("RecentConfiguration");
+    private DataDirectory _recentConfigurationDirectory = new DataDirectory("RecentConfiguration");
     private readonly SemaphoreSlim _semaphore = new(1, 1);
 
     private Revlev PlatinumFirmwareRevision { get; set; } = new();
@@ -77,11 +77,11 @@ public abstract class BaseConfigurationScreen : AbstractScreen
         ToggleBusyOverlay(true);
         try
         {
-            if (dataDirect.Exists("recentConfiguration.json"))
+            if (_recentConfigurationDirectory.Exists("recentConfiguration.json"))
             {
-                var blob = JsonConvert.DeserializeObject<ConfigurationBlob>(await dataDirect.ReadTextAsync("recentConfiguration.json"));
+                var blob = JsonConvert.DeserializeObject<ConfigurationBlob>(await _recentConfigurationDirectory.ReadTextAsync("recentConfiguration.json"));
                 Blob = blob;
-                PlatinumAcceptor? Platinum = ConnectionManager.Instance.SelectedDevice?.GetDevice()
+                PlatinumAcceptor? platinum = ConnectionManager.Instance.SelectedDevice?.GetDevice()
                     as PlatinumAcceptor;
                 // overlay is false because this method already shows the busy overlay and hides it
                 // in its own finally.
@@ -97,7 +97,7 @@ public abstract class BaseConfigurationScreen : AbstractScreen
                 // change (or be gone) while it reconnects.
                 await Task.Delay(1000);
                 var retries = 10;
-                while (Platinum is not { IsDeviceReady: true })
+                while (platinum is not { IsDeviceReady: true })
                 {
                     if (retries-- == 0)
                     {
@@ -106,7 +106,7 @@ public abstract class BaseConfigurationScreen : AbstractScreen
                     }
                     await Task.Delay(1000);
 
-                    Platinum = ConnectionManager.Instance.SelectedDevice?.GetDevice()
+                    platinum = ConnectionManager.Instance.SelectedDevice?.GetDevice()
                     as PlatinumAcceptor;
                 }
                 // The bill disable list is taken from Blob after WriteBlobAndReload, so it comes
@@ -115,11 +115,11 @@ public abstract class BaseConfigurationScreen : AbstractScreen
                 // Acceptance masks 1, 3, 4 and 5 are set to 0xFFFF, all sixteen bits on, before
                 // the disable list is applied. Which bills end up disabled is then decided by the
                 // disable list alone.
-                await Platinum.SetBabAcceptanceMask(1, 0xFFFF);
-                await Platinum.SetBabAcceptanceMask(3, 0xFFFF);
-                await Platinum.SetBabAcceptanceMask(4, 0xFFFF);
-                await Platinum.SetBabAcceptanceMask(5, 0xFFFF);
-                await Platinum.SetBillDisableList(billInfos);
+                await platinum.SetBabAcceptanceMask(1, 0xFFFF);
+                await platinum.SetBabAcceptanceMask(3, 0xFFFF);
+                await platinum.SetBabAcceptanceMask(4, 0xFFFF);
+                await platinum.SetBabAcceptanceMask(5, 0xFFFF);
+                await platinum.SetBillDisableList(billInfos);
                 return result;
             }
 
@@ -390,7 +390,7 @@ public abstract class BaseConfigurationScreen : AbstractScreen
             // This runs in finally, so the current Blob is saved as the recent configuration even
             // when validation fails or the write returns an error. If the write succeeded, Blob
             // has already been replaced by the configuration read back from the device.
-            await dataDirect.WriteTextAsync(
+            await _recentConfigurationDirectory.WriteTextAsync(
                 "recentConfiguration.json",
                 () => JsonConvert.SerializeObject(Blob)
             );
@@ -778,12 +778,12 @@ public abstract class BaseConfigurationScreen : AbstractScreen
 
             // The index is copied so that each checkbox handler uses its own bit and not the final
             // value of the loop variable.
-            var i1 = i;
+            var bitIndex = i;
             checkBox.Checked += async (_, _) =>
             {
                 // enables is one list shared by all checkboxes in this bitmask. Each change
                 // updates one entry and then passes the whole list to Update.
-                enables[i1] = true;
+                enables[bitIndex] = true;
                 Blob = bitmask.Update(Blob, enables);
 
                 if (bitmask.Common.TriggerReloadOnUpdate)
@@ -794,7 +794,7 @@ public abstract class BaseConfigurationScreen : AbstractScreen
 
             checkBox.Unchecked += async (_, _) =>
             {
-                enables[i1] = false;
+                enables[bitIndex] = false;
                 Blob = bitmask.Update(Blob, enables);
 
                 if (bitmask.Common.TriggerReloadOnUpdate)

@@ -32,8 +32,8 @@ namespace PlatinumTools.Views
         {
             // A null result is only logged; the list is still cleared and rebuilt from whatever
             // the row builder returns for null.
-            List<BillInfo> b = await BillInfo.ReadFromPlatinum();
-            if (b == null)
+            List<BillInfo> billInfo = await BillInfo.ReadFromPlatinum();
+            if (billInfo == null)
             {
                 Log.Error("Failed to read bill info");
             }
@@ -41,7 +41,7 @@ namespace PlatinumTools.Views
             // Items are cleared first so repeated reloads do not append duplicate rows.
             ConfigurableListBox.Items.Clear();
 
-            GetInterfaceConfigurableRows(b).ToList().ForEach(x => ConfigurableListBox.Items.Add(x));
+            GetInterfaceConfigurableRows(billInfo).ToList().ForEach(x => ConfigurableListBox.Items.Add(x));
         }
 
         protected override void SetHelp(string label, string description)

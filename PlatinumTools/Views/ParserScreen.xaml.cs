@@ -116,13 +116,13 @@ namespace PlatinumTools.Views
             var acceptor = ConnectionManager.Instance?.SelectedDevice?.GetPlatinumAcceptor();
             // Stays null when no acceptor is connected, which leads to the same error message as a
             // failed read.
-            ZenvoVo.Platinum.Protocol.TelemetryReport t = null;
+            ZenvoVo.Platinum.Protocol.TelemetryReport telemetry = null;
             if (acceptor != null)
             {
-                t = await acceptor.ReadTelemetryAsync();
+                telemetry = await acceptor.ReadTelemetryAsync();
             }
             
-            if (t is null)
+            if (telemetry is null)
             {
                 MessageBox.Show("Failed to read telemetry", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
@@ -130,7 +130,7 @@ namespace PlatinumTools.Views
 
             // The view model is only updated after a non-null report, so a failed read leaves the
             // previous statistics on screen.
-            _viewModel.ParseTelemetry(t);
+            _viewModel.ParseTelemetry(telemetry);
 
             MessageBox.Show("Telemetry read", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
         }

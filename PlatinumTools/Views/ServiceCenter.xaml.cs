@@ -134,16 +134,16 @@ public partial class ServiceCenter : AbstractScreen
 
     private Grid CreateConfigurableRow(ServiceCenterConfigurable configurableDefinition)
     {
-        Grid x = new()
+        Grid grid = new()
         {
             Margin = new Thickness(0, 5, 5, 5),
             Background = Brushes.White
         };
 
-        x.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-        x.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(275) });
+        grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+        grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(275) });
 
-        x.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
+        grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
         // Every listed access level maps a null label to an empty string; any other level keeps
         // the label as is, null included.
@@ -177,10 +177,10 @@ public partial class ServiceCenter : AbstractScreen
 
         Grid.SetColumn(element, 1);
 
-        x.Children.Add(label);
-        x.Children.Add(element);
+        grid.Children.Add(label);
+        grid.Children.Add(element);
 
-        return x;
+        return grid;
     }
 
     private UIElement CreateSelectElement(ServiceCenterConfigurable.Select select)
@@ -199,8 +199,8 @@ public partial class ServiceCenter : AbstractScreen
         // combo box, so nothing may touch it after the await.
         comboBox.SelectionChanged += async (_, __) =>
         {
-            var x = (string)comboBox.SelectedValue;
-            _viewModel.CurrentTestBlob = select.Update(_viewModel.CurrentTestBlob, x);
+            var value = (string)comboBox.SelectedValue;
+            _viewModel.CurrentTestBlob = select.Update(_viewModel.CurrentTestBlob, value);
 
             if (select.Common.TriggerReloadOnUpdate)
             {
@@ -231,8 +231,8 @@ public partial class ServiceCenter : AbstractScreen
             }
             
             // The cast truncates any fractional part the control allows.
-            var x = (int)numericUpDown.Value.Value;
-            _viewModel.CurrentTestBlob = numeric.Update(_viewModel.CurrentTestBlob, x);
+            var value = (int)numericUpDown.Value.Value;
+            _viewModel.CurrentTestBlob = numeric.Update(_viewModel.CurrentTestBlob, value);
 
             if (numeric.Common.TriggerReloadOnUpdate)
             {

@@ -66,15 +66,15 @@ namespace PlatinumTools.Views
             {
                 // Each step below checks its result and returns with a message; the finally block
                 // still releases the semaphore on those early returns.
-                var pa = ConnectionManager.Instance.SelectedDevice?.GetDevice() as PlatinumAcceptor;
+                var acceptor = ConnectionManager.Instance.SelectedDevice?.GetDevice() as PlatinumAcceptor;
 
-                if (pa == null)
+                if (acceptor == null)
                 {
                     MessageBox.Show("Device not found.");
                     return;
                 }
 
-                var serialNumber = await pa.GetSerialNumberAsync();
+                var serialNumber = await acceptor.GetSerialNumberAsync();
 
                 if (serialNumber.Length == 0)
                 {
@@ -82,7 +82,7 @@ namespace PlatinumTools.Views
                     return;
                 }
 
-                var tableInformation = await pa.ReadTableInfoAsync();
+                var tableInformation = await acceptor.ReadTableInfoAsync();
 
                 if (tableInformation == null)
                 {
@@ -100,7 +100,7 @@ namespace PlatinumTools.Views
                     return;
                 }
 
-                var telemetry = await pa.ReadTelemetryAsync();
+                var telemetry = await acceptor.ReadTelemetryAsync();
 
                 if (telemetry == null)
                 {

@@ -50,11 +50,11 @@ namespace PlatinumTools.Models.Configuration
 
             var currencies = new List<string>();
 
-            rs232BillNames?.ForEach(delegate(string add)
+            rs232BillNames?.ForEach(delegate(string billName)
             {
                 // The currency is the name with every non-letter character removed, so names that
                 // differ only in digits share a currency.
-                var text = new string(add.Where(char.IsLetter).ToArray());
+                var text = new string(billName.Where(char.IsLetter).ToArray());
                 if (!currencies.Contains(text))
                 {
                     currencies.Add(text);
@@ -994,26 +994,26 @@ namespace PlatinumTools.Models.Configuration
                         // names. For denominations [2, 1, 2, 3] the distinct list is [2, 1, 3], so
                         // bill 0 uses slot 1 and bill 1 uses slot 0. A slot outside PulseTimes,
                         // like a missing PulseTimes, reads as -1, as the writer leaves it alone.
-                        var num = denomGroups.Distinct().ToArray()[i] - 1;
-                        if (blob.Pulse.PulseTimes == null || num < 0 || num >= blob.Pulse.PulseTimes.Length)
+                        var slot = denomGroups.Distinct().ToArray()[i] - 1;
+                        if (blob.Pulse.PulseTimes == null || slot < 0 || slot >= blob.Pulse.PulseTimes.Length)
                             return -1;
-                        return blob.Pulse.PulseTimes[num].PulseCount;
+                        return blob.Pulse.PulseTimes[slot].PulseCount;
                     },
                     (blob, value) =>
                     {
                         // Same slot rule as the reader: the i-th distinct denomination in input
                         // order, minus one. A denomination of 1 maps to slot 0, and anything 0 or
                         // below is rejected on the next line.
-                        var num = denomGroups.Distinct().ToArray()[i] - 1;
+                        var slot = denomGroups.Distinct().ToArray()[i] - 1;
                         // With PulseTimes null the lifted comparison is false, so this check
                         // passes. The null test that follows is what returns the blob unchanged.
-                        if (num < 0 || num >= blob.Pulse.PulseTimes?.Length) return blob;
-                        var timing = blob.Pulse.PulseTimes?[num];
+                        if (slot < 0 || slot >= blob.Pulse.PulseTimes?.Length) return blob;
+                        var timing = blob.Pulse.PulseTimes?[slot];
                         if (timing == null) return blob;
                         // The slot is replaced with a new Timing that copies the existing assert
                         // and de-assert times, so only PulseCount changes.
                         if (blob.Pulse.PulseTimes != null)
-                            blob.Pulse.PulseTimes[num] = new ConfigurationBlob.PulseOptions.Timing
+                            blob.Pulse.PulseTimes[slot] = new ConfigurationBlob.PulseOptions.Timing
                             {
                                 MsDeAssert = timing.MsDeAssert,
                                 MsAssert   = timing.MsAssert,
@@ -1080,7 +1080,7 @@ namespace PlatinumTools.Models.Configuration
 
             // Defaults follow bill position. The first eight bills get 2, 5, 10, 20, 50, 100, 200
             // and 250, and any later bill gets 1.
-            var billNamesMdbNames = billNamesMdb.Select((x, i) => new Numeric(
+            var mdbCreditNumerics = billNamesMdb.Select((x, i) => new Numeric(
                     new Common(true, ConfigurationGroups.Mdb, $"MDB Credits {x}", $"MDB credit value for {x}"),
                     0, 255, defaultMdbCredits.Length > i ? defaultMdbCredits[i] : (byte)1,
                     blob =>
@@ -1104,7 +1104,7 @@ namespace PlatinumTools.Models.Configuration
                     }
                 ));
 
-            billNamesMdbNames.ToList().ForEach(delegate(Numeric numeric)
+            mdbCreditNumerics.ToList().ForEach(delegate(Numeric numeric)
             {
                 configurables.Add(numeric);
             });
