@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -17,14 +18,14 @@ using ZenvoVo.Platinum;
 
 namespace PlatinumTools.Controls
 {
-public partial class NavigationCrumb : global::System.Windows.Controls.UserControl
+public partial class NavigationCrumb : UserControl
 {
     private static readonly Brush DefaultFill = new SolidColorBrush(Color.FromArgb(255, 1, 48, 136));
 
     public static readonly DependencyProperty CompletedFillColorProperty =
         DependencyProperty.Register(nameof(CompletedFillColor), typeof(Brush), typeof(NavigationCrumb));
 
-    private readonly System.Collections.Generic.Dictionary<string, PlatinumTools.Controls.CrumbTabItem> _tabs;
+    private readonly Dictionary<string, CrumbTabItem> _tabs;
 
     public NavigationCrumb()
     {
@@ -33,9 +34,9 @@ public partial class NavigationCrumb : global::System.Windows.Controls.UserContr
         CompletedFillColor = DefaultFill;
     }
 
-    public event global::System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+    public event PropertyChangedEventHandler PropertyChanged;
 
-    public global::System.Windows.Media.Brush CompletedFillColor
+    public Brush CompletedFillColor
     {
         get => (Brush)GetValue(CompletedFillColorProperty);
         // PropertyChanged is raised only through this setter. Values set by XAML or bindings go
@@ -72,7 +73,7 @@ public partial class NavigationCrumb : global::System.Windows.Controls.UserContr
         _tabs[title] = tab;
     }
 
-    public void AddPages(global::System.Collections.Generic.IEnumerable<string> pages)
+    public void AddPages(IEnumerable<string> pages)
     {
         var pageList = pages.ToList();
         // At least two pages are required so that the first and last tabs are distinct. The list
@@ -124,12 +125,12 @@ public partial class NavigationCrumb : global::System.Windows.Controls.UserContr
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(info));
     }
 }
-public class CrumbTabItem : global::System.Windows.Controls.TabItem
+public class CrumbTabItem : TabItem
 {
     public static readonly DependencyProperty VisitedProperty =
         DependencyProperty.Register(nameof(Visited), typeof(bool), typeof(CrumbTabItem));
 
-    public event global::System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+    public event PropertyChangedEventHandler PropertyChanged;
 
     public bool Visited
     {
@@ -146,7 +147,7 @@ public class CrumbTabItem : global::System.Windows.Controls.TabItem
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(info));
     }
 }
-public partial class OverlayPrompt : global::System.Windows.Window
+public partial class OverlayPrompt : Window
 {
     public OverlayPrompt(string[] buttonLabels, string prompt)
     {
@@ -200,7 +201,7 @@ public enum FileActionTypeHint
     Config,
     Table,
 }
-public partial class StatusBarControl : global::System.Windows.Controls.UserControl
+public partial class StatusBarControl : UserControl
 {
     public StatusBarControl()
     {
@@ -208,12 +209,12 @@ public partial class StatusBarControl : global::System.Windows.Controls.UserCont
         DataContext = new StatusBarControlViewModel();
     }
 }
-public partial class TabContainerControl : global::System.Windows.Controls.UserControl, PlatinumTools.Core.Events.ISubscriber<PlatinumTools.Core.Events.DeviceNotificationEvent>, System.IDisposable
+public partial class TabContainerControl : UserControl, ISubscriber<DeviceNotificationEvent>, IDisposable
 {
     private static readonly NLog.Logger Log = NLog.LogManager.GetCurrentClassLogger();
 
-    private global::System.Threading.CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
-    private readonly PlatinumTools.ViewModels.TabContainerControlViewModel _viewModel;
+    private CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
+    private readonly TabContainerControlViewModel _viewModel;
 
     public TabContainerControl()
     {
@@ -234,7 +235,7 @@ public partial class TabContainerControl : global::System.Windows.Controls.UserC
         PubSubManager.Instance.Subscribe<DeviceNotificationEvent>(this);
     }
 
-    public T GetScreenByType<T>() where T : PlatinumTools.Views.AbstractScreen
+    public T GetScreenByType<T>() where T : AbstractScreen
     {
         return _viewModel.Screens.OfType<T>().FirstOrDefault();
     }
@@ -243,7 +244,7 @@ public partial class TabContainerControl : global::System.Windows.Controls.UserC
     /// Returns the lowest firmware the currently selected screen needs, or the "1.0.0" baseline
     /// when no refusal applies. It reads SelectedScreen, not a passed-in screen.
     /// </summary>
-    public ZenvoVo.Platinum.Revlev FilterUsableScreens(ZenvoVo.Platinum.Revlev target)
+    public Revlev FilterUsableScreens(Revlev target)
     {
         var usable = _viewModel.Screens.Where(x => x.IsScreenSupportedByTarget(target)).ToList();
         var required = Revlev.From("1.0.0");
@@ -261,7 +262,7 @@ public partial class TabContainerControl : global::System.Windows.Controls.UserC
         return required;
     }
 
-    public void Receive(PlatinumTools.Core.Events.DeviceNotificationEvent eventData)
+    public void Receive(DeviceNotificationEvent eventData)
     {
         // The app mode is updated for every notification type, not only connects.
         _viewModel.DetermineAppMode();
@@ -279,7 +280,7 @@ public partial class TabContainerControl : global::System.Windows.Controls.UserC
         _viewModel.SelectedScreen?.NotifyDevicePollReady();
     }
 
-    private async global::System.Threading.Tasks.Task TransitionScreensAsync(PlatinumTools.Views.AbstractScreen oldScreen, PlatinumTools.Views.AbstractScreen newScreen, global::System.Threading.CancellationToken token)
+    private async Task TransitionScreensAsync(AbstractScreen oldScreen, AbstractScreen newScreen, CancellationToken token)
     {
         // Each await below is followed by a token check, because a newer tab change cancels this
         // token. A stale transition must then stop before it enters screens or overwrites
@@ -357,7 +358,7 @@ public partial class TabContainerControl : global::System.Windows.Controls.UserC
     /// Makes at most `retries` attempts. Success or NoAction ends the loop. After the last Failure
     /// it returns quietly without throwing, and with retries at 0 or less it makes no attempt.
     /// </summary>
-    private async global::System.Threading.Tasks.Task EnterWithRetryAsync(PlatinumTools.Views.AbstractScreen screen, int retries = 3)
+    private async Task EnterWithRetryAsync(AbstractScreen screen, int retries = 3)
     {
         while (retries > 0)
         {
@@ -369,7 +370,7 @@ public partial class TabContainerControl : global::System.Windows.Controls.UserC
         }
     }
 
-    private async global::System.Threading.Tasks.Task ExitWithRetryAsync(PlatinumTools.Views.AbstractScreen screen, int retries = 3)
+    private async Task ExitWithRetryAsync(AbstractScreen screen, int retries = 3)
     {
         while (retries > 0)
         {
@@ -381,7 +382,7 @@ public partial class TabContainerControl : global::System.Windows.Controls.UserC
         }
     }
 
-    private async void Apply_Click(object sender, global::System.Windows.RoutedEventArgs e)
+    private async void Apply_Click(object sender, RoutedEventArgs e)
     {
         if (sender is not Button button)
         {
@@ -394,7 +395,7 @@ public partial class TabContainerControl : global::System.Windows.Controls.UserC
         button.IsEnabled = true;
     }
 
-    private async void Read_Click(object sender, global::System.Windows.RoutedEventArgs e)
+    private async void Read_Click(object sender, RoutedEventArgs e)
     {
         if (sender is not Button button)
         {
@@ -405,7 +406,7 @@ public partial class TabContainerControl : global::System.Windows.Controls.UserC
         button.IsEnabled = true;
     }
 
-    private async void Default_Click(object sender, global::System.Windows.RoutedEventArgs e)
+    private async void Default_Click(object sender, RoutedEventArgs e)
     {
         if (sender is not Button button)
         {
@@ -416,7 +417,7 @@ public partial class TabContainerControl : global::System.Windows.Controls.UserC
         button.IsEnabled = true;
     }
 
-    private async void UseLastConfig_Click(object sender, global::System.Windows.RoutedEventArgs e)
+    private async void UseLastConfig_Click(object sender, RoutedEventArgs e)
     {
         if (sender is not Button button)
         {
@@ -427,7 +428,7 @@ public partial class TabContainerControl : global::System.Windows.Controls.UserC
         button.IsEnabled = true;
     }
 
-    private async void TabItemHost_SelectionChanged(object sender, global::System.Windows.Controls.SelectionChangedEventArgs e)
+    private async void TabItemHost_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         // Cancels any transition still running before the filters below, even for events that are
         // then ignored.
@@ -455,7 +456,7 @@ public partial class TabContainerControl : global::System.Windows.Controls.UserC
         await TransitionScreensAsync(oldScreen, newScreen, _cancellationTokenSource.Token);
     }
 
-    private async System.Threading.Tasks.Task WriteScreen()
+    private async Task WriteScreen()
     {
         var screen = _viewModel.SelectedScreen;
         if (screen != null)
@@ -464,7 +465,7 @@ public partial class TabContainerControl : global::System.Windows.Controls.UserC
         }
     }
 
-    private async System.Threading.Tasks.Task ApplyScreenDefaults()
+    private async Task ApplyScreenDefaults()
     {
         var screen = _viewModel.SelectedScreen;
         if (screen != null)
@@ -473,7 +474,7 @@ public partial class TabContainerControl : global::System.Windows.Controls.UserC
         }
     }
 
-    private async System.Threading.Tasks.Task ReadScreen()
+    private async Task ReadScreen()
     {
         var screen = _viewModel.SelectedScreen;
         if (screen != null)
@@ -482,7 +483,7 @@ public partial class TabContainerControl : global::System.Windows.Controls.UserC
         }
     }
 
-    private async System.Threading.Tasks.Task UseLastConfig()
+    private async Task UseLastConfig()
     {
         var screen = _viewModel.SelectedScreen;
         if (screen != null)
@@ -510,27 +511,27 @@ namespace PlatinumTools.Models
         /// <summary>
         /// The device is ready to calibrate. Confirm prompt before advancing.
         /// </summary>
-        [global::System.Runtime.Serialization.EnumMember(Value = "Start")]
+        [EnumMember(Value = "Start")]
         Start,
         /// <summary>
         /// Run calibration with only the stack motor
         /// </summary>
-        [global::System.Runtime.Serialization.EnumMember(Value = "Motors with Cashbox")]
+        [EnumMember(Value = "Motors with Cashbox")]
         MotorsWithCashbox,
         /// <summary>
         /// Run calibration with no stack motor
         /// </summary>
-        [global::System.Runtime.Serialization.EnumMember(Value = "Motors without Cashbox")]
+        [EnumMember(Value = "Motors without Cashbox")]
         MotorsWithoutCashbox,
         /// <summary>
         /// Temporarily show sensor values only
         /// </summary>
-        [global::System.Runtime.Serialization.EnumMember(Value = "Validation")]
+        [EnumMember(Value = "Validation")]
         Validation,
         /// <summary>
         /// Done, ready to verify 
         /// </summary>
-        [global::System.Runtime.Serialization.EnumMember(Value = "Summary")]
+        [EnumMember(Value = "Summary")]
         Summary
     }
 
@@ -557,10 +558,10 @@ namespace PlatinumTools.Models.Configuration
     public interface IConfigurable<T>
     {
         bool ShowInUi { get; init; }
-        ZenvoVo.Dongle.ToolsModes RequiredUserMode { get; init; }
-        ZenvoVo.Dongle.ToolsModes ActualUserMode { get; init; }
+        ToolsModes RequiredUserMode { get; init; }
+        ToolsModes ActualUserMode { get; init; }
         ConfigurationGroups ShowWith { get; init; }
-        ZenvoVo.Platinum.Revlev MinimumFirmware { get; init; }
+        Revlev MinimumFirmware { get; init; }
         IEnumerable<ValueContainer<T>> Choices { get; init; }
         T DefaultValue { get; init; }
         string SettingListLabel { get; init; }
