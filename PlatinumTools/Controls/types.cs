@@ -244,7 +244,7 @@ public partial class TabContainerControl : UserControl, ISubscriber<DeviceNotifi
     /// Returns the lowest firmware the currently selected screen needs, or the "1.0.0" baseline
     /// when no refusal applies. It reads SelectedScreen, not a passed-in screen.
     /// </summary>
-    public Revlev FilterUsableScreens(Revlev target)
+    public Revlev GetRequiredFirmware(Revlev target)
     {
         var usable = _viewModel.Screens.Where(x => x.IsScreenSupportedByTarget(target)).ToList();
         var required = Revlev.From("1.0.0");
@@ -305,7 +305,7 @@ public partial class TabContainerControl : UserControl, ISubscriber<DeviceNotifi
             return;
         }
 
-        var required = FilterUsableScreens(firmware);
+        var required = GetRequiredFirmware(firmware);
         // Anything above the baseline means the selected screen needs newer firmware. The change
         // is refused: the old screen is neither exited nor is the new one entered.
         if (required > Revlev.From("1.0"))
