@@ -83,13 +83,13 @@ public class ConnectionManager : ZenvoVo.Platinum.ConnectionManager.ConnectionMa
         if (SelectedDevice?.Device is null) return;
 
         // If the acceptor has already been collected, nothing is disconnected.
-        if (SelectedDevice.Device.TryGetTarget(out var ia))
+        if (SelectedDevice.Device.TryGetTarget(out var device))
         {
-            if (ia is PlatinumAcceptor a)
+            if (device is PlatinumAcceptor acceptor)
             {
                 string sn = SelectedDevice.SerialNumber;
-                int dataIdx = a.DataChannelIndex;
-                int eventIdx = a.EventChannelIndex;
+                int dataIdx = acceptor.DataChannelIndex;
+                int eventIdx = acceptor.EventChannelIndex;
 
                 if (!string.IsNullOrEmpty(sn))
                 {
@@ -109,7 +109,7 @@ public class ConnectionManager : ZenvoVo.Platinum.ConnectionManager.ConnectionMa
                     PubSubManager.Instance.Notify(@event);
                 }
 
-                a.Dispose();
+                acceptor.Dispose();
                 // Clearing the selection publishes its own Detached event through the setter.
                 SelectedDevice = null;
             }
@@ -143,10 +143,10 @@ public class ConnectionManager : ZenvoVo.Platinum.ConnectionManager.ConnectionMa
             // Only serial numbers recorded by DisconnectCurrentDevice are rebuilt here. Any other
             // device falls through without a change.
             CancellationTokenSource cts = new();
-            PlatinumAcceptor a = new(new PlatinumBulkDevice(dataIdx), new PlatinumBulkDevice(eventIdx), cts.Token);
+            PlatinumAcceptor acceptor = new(new PlatinumBulkDevice(dataIdx), new PlatinumBulkDevice(eventIdx), cts.Token);
 
             // Set the target as the wrapped acceptor
-            device.Device.SetTarget(a);
+            device.Device.SetTarget(acceptor);
 
             // Selecting publishes Selected, and Attached follows below.
             SelectedDevice = device;
