@@ -41,7 +41,7 @@ namespace ZenvoVo.Platinum.Client.Command
                 {
                 using (var writer = new BinaryWriter(stream))
                     {
-                    // A null Payload is written as length 0 with no bytes, which matches line 281.
+                    // A null Payload is written as length 0 with no bytes.
                     writer.Write((short)(Payload?.Length ?? 0));
                     writer.Write(ApiVersion);
                     writer.Write(ModuleAddress);
