@@ -31,13 +31,13 @@ namespace ZenvoVo.Platinum.Configuration
             // level.
             List<IExtendedParser> parsers = new List<IExtendedParser> {
                 new DefaultParser(),
-                new Leve8Parser(),
-                new Leve9Parser(),
-                new Leve10Parser(),
-                new Leve11Parser(),
-                new Leve12Parser(),
-                new Leve13Parser(),
-                new Leve14Parser()
+                new Level8Parser(),
+                new Level9Parser(),
+                new Level10Parser(),
+                new Level11Parser(),
+                new Level12Parser(),
+                new Level13Parser(),
+                new Level14Parser()
             };
 
             BinaryReader blob = new BinaryReader(new MemoryStream(data));
@@ -304,7 +304,7 @@ namespace ZenvoVo.Platinum.Configuration
             }
         }
 
-        class Leve8Parser : IExtendedParser
+        class Level8Parser : IExtendedParser
         {
             public int SchemaLevel { get { return 8; } }
             /// <summary>
@@ -328,7 +328,7 @@ namespace ZenvoVo.Platinum.Configuration
             }
         }
 
-        class Leve9Parser : IExtendedParser
+        class Level9Parser : IExtendedParser
         {
             public int SchemaLevel { get { return 9; } }
             /// <summary>
@@ -343,7 +343,7 @@ namespace ZenvoVo.Platinum.Configuration
             }
         }
 
-        class Leve10Parser : IExtendedParser
+        class Level10Parser : IExtendedParser
         {
             public int SchemaLevel { get { return 10; } }
             /// <summary>
@@ -385,7 +385,7 @@ namespace ZenvoVo.Platinum.Configuration
             }
         }
 
-        class Leve11Parser : IExtendedParser
+        class Level11Parser : IExtendedParser
         {
             public int SchemaLevel { get { return 11; } }
             public int RequiredBytes { get { return 4; } }
@@ -401,7 +401,7 @@ namespace ZenvoVo.Platinum.Configuration
             }
         }
 
-        class Leve12Parser : IExtendedParser
+        class Level12Parser : IExtendedParser
         {
             public int SchemaLevel { get { return 12; } }
             /// <summary>
@@ -426,7 +426,7 @@ namespace ZenvoVo.Platinum.Configuration
             }
         }
 
-        class Leve13Parser : IExtendedParser
+        class Level13Parser : IExtendedParser
         {
             public int SchemaLevel { get { return 13; } }
             public int RequiredBytes { get { return 1; } }
@@ -440,7 +440,7 @@ namespace ZenvoVo.Platinum.Configuration
             }
         }
 
-        class Leve14Parser : IExtendedParser
+        class Level14Parser : IExtendedParser
         {
             public int SchemaLevel { get { return 14; } }
             public int RequiredBytes { get { return 2; } }
