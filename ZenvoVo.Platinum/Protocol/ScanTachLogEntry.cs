@@ -24,7 +24,7 @@ public class ScanTachLogEntry : IParseable
     public byte[] Serialize()
     {
         using var ms = new MemoryStream();
-        using var reader = new BinaryWriter(ms);
+        using var writer = new BinaryWriter(ms);
 
         // The time is stored in whole microseconds, truncated; 1.5 ms becomes 1500. Values past
         // uint range or negative values do not fit the field.
@@ -32,11 +32,11 @@ public class ScanTachLogEntry : IParseable
         var tachTimeRounded = (uint)(TachTime.TotalMilliseconds * 1000.0);
         var tachHandlerTimeRounded = (uint)(TachHandlerTime.TotalMilliseconds * 1000.0);
 
-        reader.Write(tachTimestampRounded);
-        reader.Write(tachTimeRounded);
-        reader.Write(tachHandlerTimeRounded);
-        reader.Write((byte)MotorState);
-        reader.Write((byte)BillState);
+        writer.Write(tachTimestampRounded);
+        writer.Write(tachTimeRounded);
+        writer.Write(tachHandlerTimeRounded);
+        writer.Write((byte)MotorState);
+        writer.Write((byte)BillState);
         return ms.ToArray();
     }
 

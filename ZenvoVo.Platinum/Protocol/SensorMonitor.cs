@@ -36,13 +36,13 @@ public class SensorMonitor : IParseable
     public byte[] Serialize()
     {
         using var ms = new MemoryStream();
-        using var reader = new BinaryWriter(ms);
+        using var writer = new BinaryWriter(ms);
 
-        reader.Write((byte)(Enabled ? 0x01 : 0x00));
-        reader.Write((byte)TargetSensor);
-        reader.Write(TargetIndex);
-        reader.Write(SamplesInAverage);
-        reader.Write(SampleRateMs);
+        writer.Write((byte)(Enabled ? 0x01 : 0x00));
+        writer.Write((byte)TargetSensor);
+        writer.Write(TargetIndex);
+        writer.Write(SamplesInAverage);
+        writer.Write(SampleRateMs);
 
         return ms.ToArray();
     }
