@@ -890,8 +890,8 @@ public class PlatinumAcceptor : IPlatinumAcceptor, IDisposable, IProgrammable
 
     public async Task<ReturnCode> SetGhostModeConfigurationAsync(GhostModeConfiguration config)
     {
-        var configClient = new ScannerClient(_streamDevice, _streamLock);
-        return await configClient.SetGhostModeAsync(config);
+        var scannerClient = new ScannerClient(_streamDevice, _streamLock);
+        return await scannerClient.SetGhostModeAsync(config);
     }
 
     public async Task<BillIdEnableMasks> GetBillDisableList()
