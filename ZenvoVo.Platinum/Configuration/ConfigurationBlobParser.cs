@@ -238,9 +238,9 @@ namespace ZenvoVo.Platinum.Configuration
                 ushort mdbScalingFactor = reader.ReadUInt16();
 
                 byte mdbDecimals = reader.ReadByte();
-                // Read order here differs from the assignment names below: mdbDeprecated1 is
-                // stored as Deprecated2 and the eight-channel array as Deprecated1.
-                ushort mdbDeprecated1 = reader.ReadUInt16();
+                // The ushort read here is stored as Deprecated2 and the eight-channel array below
+                // as Deprecated1, in the order Serialize writes them.
+                ushort mdbDeprecated2 = reader.ReadUInt16();
                 ushort mdbBillSecurity = reader.ReadUInt16();
                 byte mdbEscrowMode = reader.ReadByte();
                 ushort[] mdbChannelDeprecated = new ushort[8];
@@ -259,7 +259,7 @@ namespace ZenvoVo.Platinum.Configuration
                     Deprecated1 = mdbChannelDeprecated,
                     BillSecurity = mdbBillSecurity,
                     EscrowMode = mdbEscrowMode,
-                    Deprecated2 = mdbDeprecated1
+                    Deprecated2 = mdbDeprecated2
                 };
 
                 config.BarcodeEnabled = reader.ReadBoolean();
@@ -372,8 +372,8 @@ namespace ZenvoVo.Platinum.Configuration
                 }
                 config.BillDisableList = billDisableList;
 
-                byte deprecated1 = reader.ReadByte();
-                config.FirmCountryBuildEnum = deprecated1;
+                byte firmCountryBuildEnum = reader.ReadByte();
+                config.FirmCountryBuildEnum = firmCountryBuildEnum;
 
                 ConfigurationBlob.LastTableRevisionOptions lastTableRev = new ConfigurationBlob.LastTableRevisionOptions();
                 lastTableRev.MajorRev = reader.ReadUInt16();
