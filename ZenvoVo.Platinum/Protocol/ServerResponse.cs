@@ -30,9 +30,9 @@ public readonly struct ServerResponse : IParseable
 
     public static ServerResponse Error => new(PlatinumAcks.Nak, PayloadType.None, 0, null);
 
-    public ServerResponse(PlatinumAcks ret, PayloadType type, ushort messageCode, byte[] payload)
+    public ServerResponse(PlatinumAcks ack, PayloadType type, ushort messageCode, byte[] payload)
     {
-        PlatinumAck = ret;
+        PlatinumAck = ack;
         PayloadType = type;
         MessageCode = messageCode;
         // A null payload becomes empty, so PayloadLength is 0 and Serialize writes no payload
