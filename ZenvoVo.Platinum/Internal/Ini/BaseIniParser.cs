@@ -84,19 +84,19 @@ public abstract class BaseIniParser : IniDataParser
             return false;
         // For "a=b" with the assignment at index 1, the key covers 0..0 and the value starts at 2
         // with size 3-1-1 = 1.
-        var start1 = StringBuffer.Range.WithIndexes(0, range.start - 1);
-        var start2 = range.end + 1;
-        var andDelimiter = currentLine.Count - range.end - 1;
-        var start3 = StringBuffer.Range.FromIndexWithSize(start2, andDelimiter);
-        var currentLine1 = currentLine.Substring(start1);
-        var currentLine2 = currentLine.Substring(start3);
+        var keyRange = StringBuffer.Range.WithIndexes(0, range.start - 1);
+        var valueStart = range.end + 1;
+        var valueSize = currentLine.Count - range.end - 1;
+        var valueRange = StringBuffer.Range.FromIndexWithSize(valueStart, valueSize);
+        var key = currentLine.Substring(keyRange);
+        var value = currentLine.Substring(valueRange);
         if (Configuration.TrimProperties)
         {
-            currentLine1.Trim();
-            currentLine2.Trim();
+            key.Trim();
+            value.Trim();
         }
 
-        if (currentLine1.IsEmpty)
+        if (key.IsEmpty)
         {
             if (Configuration.SkipInvalidLines)
                 return false;
@@ -116,13 +116,13 @@ public abstract class BaseIniParser : IniDataParser
                                                          nameof(Configuration),
                                                          nameof(Configuration.AllowKeysWithoutSection)),
                                            CurrentLineNumber(), currentLine.DiscardChanges().ToString());
-            FixedAddKeyToKeyValueCollection(currentLine1.ToString(), currentLine2.ToString(), iniData.Global,
+            FixedAddKeyToKeyValueCollection(key.ToString(), value.ToString(), iniData.Global,
                                             "global");
         }
         else
         {
             var sectionData = iniData.Sections.FindByName(CurrentSectionNameTemp());
-            FixedAddKeyToKeyValueCollection(currentLine1.ToString(), currentLine2.ToString(), sectionData.Properties,
+            FixedAddKeyToKeyValueCollection(key.ToString(), value.ToString(), sectionData.Properties,
                                             CurrentSectionNameTemp());
         }
 
