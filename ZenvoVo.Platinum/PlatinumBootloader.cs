@@ -185,7 +185,7 @@ public class PlatinumBootloader : IPlatinumAcceptor
             // 0xA000_03F0.
             var blocks = data.GetData().Split<byte>(504).ToList();
             // This is the percent each block adds. With 3 blocks it is 33.33.
-            var pound = 100d / blocks.Count;
+            var percentPerBlock = 100d / blocks.Count;
             var progress = 0d;
             foreach (var block in blocks)
             {
@@ -199,7 +199,7 @@ public class PlatinumBootloader : IPlatinumAcceptor
                 }
 
                 nextAddress += (uint)block.Length;
-                var tempProgress = progress + pound;
+                var tempProgress = progress + percentPerBlock;
                 // Progress is reported only when the rounded-up whole percent changes. With 1000
                 // blocks (0.1 each), that is once every 10 blocks.
                 if ((int)Math.Ceiling(tempProgress) != (int)Math.Ceiling(progress))

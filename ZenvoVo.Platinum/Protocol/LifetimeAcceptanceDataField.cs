@@ -28,8 +28,8 @@ public record LifetimeAcceptanceDataField(string Name, Revlev Version, int Count
         for (int j = 0; j < Count; j++)
         {
             // Entry j covers bytes j*8 through j*8+7.
-            byte[] dd = data.Skip(j * 8).Take(8).ToArray();
-            values.Add(ParseOne(dd));
+            byte[] item = data.Skip(j * 8).Take(8).ToArray();
+            values.Add(ParseOne(item));
         }
         return values;
     }

@@ -30,7 +30,7 @@ namespace ZenvoVo.Platinum.Client.UsbApp
                 // An entry size of zero or less skips the loop and returns an empty message with
                 // code 0.
                 var len = logEntry.EntrySize;
-                var _dataParser = ParserFactory.Instance.Create<LogEntryMessage>();
+                var dataParser = ParserFactory.Instance.Create<LogEntryMessage>();
 
                 while (len>0) {
 
@@ -56,7 +56,7 @@ namespace ZenvoVo.Platinum.Client.UsbApp
                         return new AppResult<LogEntryMessage> { Response = response, Result = DecodeError(response) };
                     }
 
-                    var result = _dataParser.Parse(response.Payload);
+                    var result = dataParser.Parse(response.Payload);
 
                     // Empty or unparsable chunks are skipped, but they still count toward the
                     // length read.

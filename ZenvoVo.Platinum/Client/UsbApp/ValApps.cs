@@ -267,9 +267,9 @@ namespace ZenvoVo.Platinum.Client.UsbApp
         /// </summary>
         public ToggleValLed(IPlatinumBulkDevice device, AsyncLock asyncLock, TimeSpan? timeout, int? retries, short time, byte[] leds) : base(device, asyncLock, timeout, retries) {
 
-            var toggleVal = time.ToBytesBe();
+            var timeBytes = time.ToBytesBe();
 
-            var payload = toggleVal.Concat(leds).ToArray();
+            var payload = timeBytes.Concat(leds).ToArray();
 
             AddCommand(() => {
                 var appCommand = new AppCommand(ModuleId) { AppId = (short)AppMode.ToggleValId, State = ProtoState.Idle, Payload = payload };

@@ -63,17 +63,17 @@ namespace ZenvoVo.Platinum.Protocol.CalibrationAnalyzer
 
                 // A limit of 1.0 means the largest minimum must stay below double the smallest.
                 // Mins 100 and 199 give 0.99 and pass; 100 and 200 give 1.0 and fail.
-                if (!IsDataRangeWithPercent(mins, 1.0f, out float mPercentPrime))
+                if (!IsDataRangeWithPercent(mins, 1.0f, out float minRangePercent))
                 {
                     errors.Add($"{_wavelengthNames[wIndex]} minimum range is too large: " +
                                $"range({string.Join(",", mins.Select(x => $"{x}"))}) |" +
-                               $" {mPercentPrime * 100:F1}% > {100:F1}%");
+                               $" {minRangePercent * 100:F1}% > {100:F1}%");
                 }
-                if(!IsDataRangeWithPercent(maxs, 1.0f, out float mPercent))
+                if(!IsDataRangeWithPercent(maxs, 1.0f, out float maxRangePercent))
                 {
                     errors.Add($"{_wavelengthNames[wIndex]} maximum range is too large: " +
                                   $"range({string.Join(",", maxs.Select(x => $"{x}"))}) |" +
-                                  $" {mPercent * 100:F1}% > {100:F1}%");
+                                  $" {maxRangePercent * 100:F1}% > {100:F1}%");
                 }
             }
             // log the number of errors found, then each error
