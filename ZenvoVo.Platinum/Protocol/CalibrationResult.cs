@@ -253,13 +253,13 @@ namespace ZenvoVo.Platinum.Protocol
                  new NumericCheck("Ccs 0 127", CCS.CcsZero127Ua, "uA", NumericCheck.CalGroup.CCS)
                     .WithinToleranceInclusive(CCS.ExpectedUa127,CCS.CurrentTolerancePct),
                  new NumericCheck("Ccs 0 255", CCS.CcsZero255Ua, "uA", NumericCheck.CalGroup.CCS)
-                    .WithinToleranceInclusive(CCS.ExpectedUa0255, CCS.CurrentTolerancePct),
+                    .WithinToleranceInclusive(CCS.ExpectedUa255, CCS.CurrentTolerancePct),
                  new NumericCheck("Ccs 1 0", CCS.CcsOne0Ua, "uA", NumericCheck.CalGroup.CCS)
                     .WithinToleranceInclusive(CCS.ExpectedUa0, CCS.CurrentTolerancePct),
                  new NumericCheck("Ccs 1 127", CCS.CcsOne127Ua, "uA", NumericCheck.CalGroup.CCS)
                     .WithinToleranceInclusive(CCS.ExpectedUa127, CCS.CurrentTolerancePct),
                  new NumericCheck("Ccs 1 255", CCS.CcsOne255Ua, "uA", NumericCheck.CalGroup.CCS)
-                    .WithinToleranceInclusive(CCS.ExpectedUa0255, CCS.CurrentTolerancePct),
+                    .WithinToleranceInclusive(CCS.ExpectedUa255, CCS.CurrentTolerancePct),
                  new NumericCheck("Upper Barcode Calibrated Value", Barcode.UpperCalValue, "ADC counts", NumericCheck.CalGroup.Barcode)
                     .WithinToleranceExclusive(Barcode.MinCalVal,  Barcode.MaxCalVal),
                  new NumericCheck("Lower Barcode Calibrated Value", Barcode.LowerCalValue, "ADC counts", NumericCheck.CalGroup.Barcode)
@@ -823,7 +823,7 @@ namespace ZenvoVo.Platinum.Protocol
             /// Units are microAmps.
             /// </summary>
             [JsonProperty("255_expected_ua")]
-            public int ExpectedUa0255 { get; set; }
+            public int ExpectedUa255 { get; set; }
             /// <summary>
             /// The same percentage tolerance is applied to all six current readings.
             /// </summary>
