@@ -343,7 +343,7 @@ public class ScanMetrics : IParseable
 
     public ScanMetrics()
     {
-        TachLogLog = [];
+        TachLog = [];
         WindowLog = [];
         MonitorVoltages = [];
         BarcodeCal = new CalibrationResult.CalBarcode();
@@ -536,7 +536,7 @@ public class ScanMetrics : IParseable
     /// <summary>
     /// Log of what happened during every tach.
     /// </summary>
-    public ScanTachLogEntry[] TachLogLog { get; set; }
+    public ScanTachLogEntry[] TachLog { get; set; }
 
     /// <summary>
     /// Log of every note presence action that happened relative to a tach.
@@ -614,11 +614,11 @@ public class ScanMetricsParser : NullableParseableParser<ScanMetrics>
         var maxLeverValue = reader.ReadUInt16();
         var tachLogTachCount = reader.ReadUInt32();
         var tachLogEpoch = reader.ReadUInt64();
-        // Entries whose timestamp is zero are dropped as unused slots, so TachLogLog can hold
+        // Entries whose timestamp is zero are dropped as unused slots, so TachLog can hold
         // fewer than 300 entries.
-        var tachLogs = reader.ReadBytes(ScanTachLogEntry.ExpectedSize * ScanMetrics.TachLogEntryCount);
-        var tachLogLog = ParserFactory.Instance.Create<PacketedArray<ScanTachLogEntry>>()
-            .Parse(tachLogs)
+        var tachLogBytes = reader.ReadBytes(ScanTachLogEntry.ExpectedSize * ScanMetrics.TachLogEntryCount);
+        var tachLog = ParserFactory.Instance.Create<PacketedArray<ScanTachLogEntry>>()
+            .Parse(tachLogBytes)
             .Where(t => t.TimeStamp != TimeSpan.Zero)
             .ToArray();
 
@@ -681,7 +681,7 @@ public class ScanMetricsParser : NullableParseableParser<ScanMetrics>
             MaxLeverValue = maxLeverValue,
             TachLogTachCount = tachLogTachCount,
             TachLogEpoch = tachLogEpoch,
-            TachLogLog = tachLogLog,
+            TachLog = tachLog,
             WindowLog = windowLog,
             MonitorVoltages = monitorVoltages,
             BarcodeCal = barcodeCal,
