@@ -57,7 +57,7 @@ namespace ZenvoVo.Platinum.Protocol
                 // -56.
                 writer.Write((sbyte) Count);
                 writer.Write((byte) Priority);
-                writer.Write((ushort) Value);
+                writer.Write(Value);
                 var buff = new byte[MessageLength];
                 var msg = Message ?? string.Empty;
                 // Each character keeps only its low byte. Text beyond 28 characters is dropped,

@@ -72,7 +72,7 @@ namespace ZenvoVo.Platinum.Client.UsbApp
             // failure is what comes back.
             var result = new AppResult<T>
                 {
-                Result = (ReturnCode) ~ReturnCode.Success
+                Result = ~ReturnCode.Success
                 };
 
             // Create a cancellation token source that is cancelled after the timeout
@@ -150,7 +150,7 @@ namespace ZenvoVo.Platinum.Client.UsbApp
             catch (Exception e)
                 {
                 Logger.ErrorException("UsbApp Exception", e);
-                return Task.FromResult(new AppResult<T> { Result = (ReturnCode)~ReturnCode.Success });
+                return Task.FromResult(new AppResult<T> { Result = ~ReturnCode.Success });
                 }
             }
 
@@ -202,7 +202,7 @@ namespace ZenvoVo.Platinum.Client.UsbApp
                 Logger.Error(e, "Failed to execute UsbApp: {Message}", e.Message);
                 return new AppResult<T>
                     {
-                    Result = (ReturnCode)~ReturnCode.Success
+                    Result = ~ReturnCode.Success
                     };
                 }
             }
@@ -225,7 +225,7 @@ namespace ZenvoVo.Platinum.Client.UsbApp
 
                 case PlatinumAcks.Nak:
 
-                    return (ReturnCode)~ReturnCode.Success;
+                    return ~ReturnCode.Success;
 
                 default:
                     throw new ArgumentOutOfRangeException(nameof(ack), ack, null);
@@ -247,26 +247,26 @@ namespace ZenvoVo.Platinum.Client.UsbApp
             var ret = resp.MessageCode switch
                 {
                 (byte)MessageCodes.Ack => ReturnCode.Success,
-                (byte)MessageCodes.Fault => (ReturnCode)~ReturnCode.Success,
+                (byte)MessageCodes.Fault => ~ReturnCode.Success,
                 (byte)MessageCodes.InvalidParameter => ReturnCode.TransientError,
                 (byte)MessageCodes.ResponseOverflow => ReturnCode.TransientError,
                 (byte)MessageCodes.UnexpectedCommand => ReturnCode.TransientError,
-                (byte)MessageCodes.ProgrammingFault => (ReturnCode)~ReturnCode.Success,
-                (byte)MessageCodes.InvalidModule => (ReturnCode)~ReturnCode.Success,
-                (byte)MessageCodes.InvalidClientState => (ReturnCode)~ReturnCode.Success,
+                (byte)MessageCodes.ProgrammingFault => ~ReturnCode.Success,
+                (byte)MessageCodes.InvalidModule => ~ReturnCode.Success,
+                (byte)MessageCodes.InvalidClientState => ~ReturnCode.Success,
                 (byte)MessageCodes.FlashInUse => ReturnCode.ITLQUpdateInProgress,
                 (byte)MessageCodes.Timeout => ReturnCode.Timeout,
-                (byte)MessageCodes.BootloaderFault => (ReturnCode)~ReturnCode.Success,
+                (byte)MessageCodes.BootloaderFault => ~ReturnCode.Success,
                 (byte)MessageCodes.Nop => ReturnCode.Success,
-                (byte)MessageCodes.FlashEraseFailure => (ReturnCode)~ReturnCode.Success,
-                (byte)MessageCodes.FlashProgramFailure => (ReturnCode)~ReturnCode.Success,
+                (byte)MessageCodes.FlashEraseFailure => ~ReturnCode.Success,
+                (byte)MessageCodes.FlashProgramFailure => ~ReturnCode.Success,
                 (byte)MessageCodes.BadChecksum => ReturnCode.Unreliable,
-                (byte)MessageCodes.FeatureNotAvailable => (ReturnCode)~ReturnCode.Success,
+                (byte)MessageCodes.FeatureNotAvailable => ~ReturnCode.Success,
                 (byte)MessageCodes.Migrating => ReturnCode.NotSupported,
-                (byte)MessageCodes.MemoryOverflow => (ReturnCode)~ReturnCode.Success,
-                (byte)MessageCodes.InvalidConfigSize => (ReturnCode)~ReturnCode.Success,
+                (byte)MessageCodes.MemoryOverflow => ~ReturnCode.Success,
+                (byte)MessageCodes.InvalidConfigSize => ~ReturnCode.Success,
                 (byte)MessageCodes.UpdateNotAllowedInCountry => ReturnCode.NotAllowedInCountry,
-                (byte)MessageCodes.CriticalSizeMismatch => (ReturnCode)~ReturnCode.Success,
+                (byte)MessageCodes.CriticalSizeMismatch => ~ReturnCode.Success,
 
                 _ => ackCode,
                 };

@@ -24,7 +24,7 @@ public class BaseStep
             string jsonContent = File.ReadAllText(filePath);
             // A file holding the JSON literal null yields null here rather than an empty list, and
             // a FieldName absent from the JSON stays null.
-            return JsonSerializer.Deserialize<List<BaseStep>>(jsonContent, (JsonSerializerOptions)null);
+            return JsonSerializer.Deserialize<List<BaseStep>>(jsonContent);
         }
     }
 }
