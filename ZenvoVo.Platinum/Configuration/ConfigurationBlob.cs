@@ -171,15 +171,13 @@ public class ConfigurationBlob : IParseable
         binaryWriter.Write(MdbUseHostTimeout);
         // All MdbCredits bytes are written as they are, so the block grows or shrinks with the
         // array length; the default is 16 bytes.
-        byte[] mdbCredits = MdbCredits;
-        foreach (byte value in mdbCredits)
+        foreach (byte value in MdbCredits)
         {
             binaryWriter.Write(value);
         }
         // Every entry is written with no count before it, so the reader must learn the number of
         // entries from the patched size field. An empty list writes nothing here.
-        List<BillIdEnableMask> billDisableList = BillDisableList;
-        foreach (BillIdEnableMask item in billDisableList)
+        foreach (BillIdEnableMask item in BillDisableList)
         {
             binaryWriter.Write(item.Serialize());
         }
@@ -190,10 +188,9 @@ public class ConfigurationBlob : IParseable
         binaryWriter.Write(PunchHomeTimeoutMs);
         // All PulseCreditLine bytes are written as they are, 24 by default, so a different array
         // length moves the three flags after it.
-        byte[] pulseCreditLine = PulseCreditLine;
-        foreach (byte value2 in pulseCreditLine)
+        foreach (byte value in PulseCreditLine)
         {
-            binaryWriter.Write(value2);
+            binaryWriter.Write(value);
         }
         binaryWriter.Write(ReportCheat);
         binaryWriter.Write(Use30PinIO);
@@ -450,8 +447,7 @@ public class ConfigurationBlob : IParseable
             binaryWriter.Write(Enable5vLine);
             // A null table is replaced by the 24-entry default. Any table that is present is
             // written at its own length, so a length other than ArraySize changes the block size.
-            Timing[] array = PulseTimes ?? Timing.DefaultArray;
-            foreach (Timing timing in array)
+            foreach (Timing timing in PulseTimes ?? Timing.DefaultArray)
             {
                 binaryWriter.Write(timing.Serialize());
             }
@@ -599,8 +595,7 @@ public class ConfigurationBlob : IParseable
             binaryWriter.Write(Deprecated2);
             binaryWriter.Write(BillSecurity);
             binaryWriter.Write(EscrowMode);
-            ushort[] deprecated = Deprecated1;
-            foreach (ushort value in deprecated)
+            foreach (ushort value in Deprecated1)
             {
                 binaryWriter.Write(value);
             }

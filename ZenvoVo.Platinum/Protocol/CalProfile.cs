@@ -247,15 +247,9 @@ public class CalProfile : IParseable
         // Evaluate runs before IsPassingMonotonicCheck is read into the stat.
         var check = new CalibrationAnalyzer.CalProfileCheck(this);
         check.Evaluate();
-        var irMinMax = SafeMinMax(IrData);
-        var irMin = irMinMax.Item1;
-        var irMax = irMinMax.Item2;
-        var redMinMax = SafeMinMax(RedData);
-        var redMin = redMinMax.Item1;
-        var redMax = redMinMax.Item2;
-        var uvMinMax = SafeMinMax(UvData);
-        var uvMin = uvMinMax.Item1;
-        var uvMax = uvMinMax.Item2;
+        var (irMin, irMax) = SafeMinMax(IrData);
+        var (redMin, redMax) = SafeMinMax(RedData);
+        var (uvMin, uvMax) = SafeMinMax(UvData);
         return new CalProfileStat
         {
             ProfileType = ProfileType.ToString(),

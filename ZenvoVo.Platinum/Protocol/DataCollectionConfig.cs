@@ -16,13 +16,12 @@ namespace ZenvoVo.Platinum.Protocol
         /// </summary>
         public byte[] Serialize()
         {
-            var buff = new byte[]
+            return new byte[]
             {
                 (byte)(Enabled ? 1 : 0),
                 (byte)(ForceInsert ? 1 : 0),
                 (byte)(RejectAfterScan ? 1 : 0),
             };
-            return buff;
         }
     }
 }

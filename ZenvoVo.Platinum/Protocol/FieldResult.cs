@@ -37,20 +37,18 @@ namespace ZenvoVo.Platinum.Protocol
         {
             foreach ((string key, object value) in TelemetryData)
             {
-                string key1 = key;
-                object value1 = value;
                 // Only sequences of reference-type elements match IEnumerable<object>. A list of
                 // value types prints on one line through its ToString.
-                if (value1 is IEnumerable<object> enumerable)
+                if (value is IEnumerable<object> enumerable)
                 {
-                    Console.WriteLine($"{key1}:");
+                    Console.WriteLine($"{key}:");
                     foreach (object item in enumerable)
                     {
                         Console.WriteLine($"  {item}");
                     }
                     continue;
                 }
-                Console.WriteLine($"{key1}: {value}");
+                Console.WriteLine($"{key}: {value}");
             }
             Console.WriteLine("TelemetryMetaJson: " + TelemetryMetaJson);
             

@@ -244,7 +244,7 @@ namespace ZenvoVo.Platinum.Client.UsbApp
             // is listed.
             var ackCode = TranslateAckCode(resp.PlatinumAck);
 
-            var ret = resp.MessageCode switch
+            return resp.MessageCode switch
                 {
                 (byte)MessageCodes.Ack => ReturnCode.Success,
                 (byte)MessageCodes.Fault => ~ReturnCode.Success,
@@ -270,7 +270,6 @@ namespace ZenvoVo.Platinum.Client.UsbApp
 
                 _ => ackCode,
                 };
-            return ret;
             }
         }
     }

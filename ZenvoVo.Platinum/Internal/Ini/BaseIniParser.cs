@@ -41,8 +41,7 @@ public abstract class BaseIniParser : IniDataParser
                                                              BindingFlags.NonPublic |
                                                              BindingFlags.Instance);
         var value = _fieldCurrentLine.GetValue(this);
-        var num = value is uint u ? u : 0U;
-        return num;
+        return value is uint u ? u : 0U;
     }
 
     protected void AddValueTranslation(string key, string value) => _valueTranslations.Add(key, value);
