@@ -110,7 +110,7 @@ public class PlatinumBootloader : IPlatinumAcceptor
     public Task<Revlev> GetFirmwareRevisionAsync()
     {
         // With no reply or a failed reply, this returns a default Revlev and never null.
-        var value = Write<Revlev>(21, 0x10) ?? new Revlev();
+        var value = Write<Revlev>((byte)BootloaderCommands.GetRevlev, 0x10) ?? new Revlev();
         return Task.FromResult(value);
     }
 
@@ -119,7 +119,7 @@ public class PlatinumBootloader : IPlatinumAcceptor
     public Task<string> GetSerialNumberAsync()
     {
         // When the read fails, the literal "Error" is returned in place of a serial number.
-        return Task.FromResult(Write<PacketedHexString>(102)?.Value ?? "Error");
+        return Task.FromResult(Write<PacketedHexString>((byte)BootloaderCommands.GetUniqueId)?.Value ?? "Error");
     }
 
     public Task<ReturnCode> SetSerialNumberAsync(string serialNumber) => Task.FromResult(ReturnCode.ApiFailure);
@@ -128,12 +128,12 @@ public class PlatinumBootloader : IPlatinumAcceptor
     {
         // WriteTimed only parses replies whose code is Success. Any other device code therefore
         // comes back as Error here.
-        return Task.FromResult(Write<ParseableReturnCode>(117)?.Value ?? ReturnCode.Error);
+        return Task.FromResult(Write<ParseableReturnCode>((byte)BootloaderCommands.Ping)?.Value ?? ReturnCode.Error);
     }
 
     public Task<ReturnCode> Reboot()
     {
-        return Task.FromResult(Write<ParseableReturnCode>(37)?.Value ?? ReturnCode.Error);
+        return Task.FromResult(Write<ParseableReturnCode>((byte)BootloaderCommands.Reboot)?.Value ?? ReturnCode.Error);
     }
 
     public async Task<bool> IsRevisionAtLeastAsync(Revlev required)
@@ -146,7 +146,7 @@ public class PlatinumBootloader : IPlatinumAcceptor
 
     public ReturnCode TransmitAesIv(byte[] iv)
     {
-        var returnCode = Write<ParseableReturnCode>(69, iv)?.Value;
+        var returnCode = Write<ParseableReturnCode>((byte)BootloaderCommands.TransmitSecKey, iv)?.Value;
         return returnCode ?? ReturnCode.Error;
     }
 
@@ -155,14 +155,14 @@ public class PlatinumBootloader : IPlatinumAcceptor
         // The address, checksum and total size are concatenated in this order. The device reads
         // them by position.
         byte[] args = address.ToBytesLe().Concat(checksum.ToBytesLe()).Concat(totalBlockSize.ToBytesLe());
-        return Write<ParseableReturnCode>(56, args)?.Value ?? ReturnCode.Error;
+        return Write<ParseableReturnCode>((byte)BootloaderCommands.FlashRequestDynamic, args)?.Value ?? ReturnCode.Error;
     }
 
     public ReturnCode SendFlashBlock(int sequenceNumber, byte[] data)
     {
         // The sequence number comes first, followed by the raw block bytes.
         byte[] args = sequenceNumber.ToBytesLe().Concat(data);
-        return Write<ParseableReturnCode>(85, args)?.Value ?? ReturnCode.Error;
+        return Write<ParseableReturnCode>((byte)BootloaderCommands.FlashData, args)?.Value ?? ReturnCode.Error;
     }
 
     public Task<ReturnCode> UploadDataAsync(BinaryFile data, IProgressMonitor monitor)
@@ -192,7 +192,7 @@ public class PlatinumBootloader : IPlatinumAcceptor
                 var payload = nextAddress.ToBytesLe().Concat(block);
                 // A failed block ends the upload. Blocks after it are not sent, and returnCode
                 // carries the failure.
-                returnCode = Write<ParseableReturnCode>(57, payload)?.Value ?? ReturnCode.Error;
+                returnCode = Write<ParseableReturnCode>((byte)BootloaderCommands.UploadData, payload)?.Value ?? ReturnCode.Error;
                 if (returnCode != ReturnCode.Success)
                 {
                     break;
@@ -227,18 +227,18 @@ public class PlatinumBootloader : IPlatinumAcceptor
         {
             // Calls WriteTimed directly, because applying can take minutes and the 3 s defaults
             // would end the wait too early.
-            return WriteTimed<ParseableReturnCode>(65, timeout, timeout)?.Value ?? ReturnCode.Error;
+            return WriteTimed<ParseableReturnCode>((byte)BootloaderCommands.ApplyUpdate, timeout, timeout)?.Value ?? ReturnCode.Error;
         });
     }
     
-    public uint? GetExpectedChecksum(BootTarget target) => Write<PacketedIntegerLe>(133, (byte)target)?.Value;
-    public uint? GetActualChecksum(BootTarget target) => Write<PacketedIntegerLe>(149, (byte)target)?.Value;
-    public uint? GetFlashAlignment() => Write<PacketedIntegerLe>(86)?.Value;
-    public uint? GetFlashSize() => Write<PacketedIntegerLe>(54)?.Value;
-    public uint? GetDynamicBlockSize() => Write<PacketedIntegerLe>(64)?.Value;
+    public uint? GetExpectedChecksum(BootTarget target) => Write<PacketedIntegerLe>((byte)BootloaderCommands.GetExpectedCsum, (byte)target)?.Value;
+    public uint? GetActualChecksum(BootTarget target) => Write<PacketedIntegerLe>((byte)BootloaderCommands.GetActualCsum, (byte)target)?.Value;
+    public uint? GetFlashAlignment() => Write<PacketedIntegerLe>((byte)BootloaderCommands.GetFlashAlignment)?.Value;
+    public uint? GetFlashSize() => Write<PacketedIntegerLe>((byte)BootloaderCommands.GetFlashSize)?.Value;
+    public uint? GetDynamicBlockSize() => Write<PacketedIntegerLe>((byte)BootloaderCommands.GetMaxFlashBlockSize)?.Value;
     public BootTarget? GetBootId()
     {
-        var result = Write<PacketedByte>(87);
+        var result = Write<PacketedByte>((byte)BootloaderCommands.GetBootId);
         // Returns null when there is no reply. Otherwise the raw byte is cast to BootTarget as it
         // is.
         return result?.Value == null ? null : (BootTarget)result.Value.Value;
@@ -257,13 +257,13 @@ public class PlatinumBootloader : IPlatinumAcceptor
             // appended. The layout is [target, flags...].
             var args = new byte[1].Concat(((uint)flags).ToBytesLe());
             args[0] = (byte)target;
-            var value = Write<ParseableReturnCode>(89, args)?.Value;
+            var value = Write<ParseableReturnCode>((byte)BootloaderCommands.SetRamFlags, args)?.Value;
             return value ?? ReturnCode.Error;
         });
     }
 
-    public BootloaderCrcRanges GetCrcRanges(BootTarget target) => Write<BootloaderCrcRanges>(55, (byte)target);
-    public uint? GetCommTimeout(BootTarget target) => Write<PacketedIntegerLe>(103, (byte)target)?.Value;
+    public BootloaderCrcRanges GetCrcRanges(BootTarget target) => Write<BootloaderCrcRanges>((byte)BootloaderCommands.GetCrcRanges, (byte)target);
+    public uint? GetCommTimeout(BootTarget target) => Write<PacketedIntegerLe>((byte)BootloaderCommands.GetCommTimeout, (byte)target)?.Value;
     public Task<Revlev> GetBootloaderRevisionAsync() => GetFirmwareRevisionAsync();
 
     public Task<string> ReadUniqueIdAsync() => GetSerialNumberAsync();
