@@ -366,7 +366,7 @@ public class ConfigurationBlob : IParseable
             {
                 get
                 {
-                    Timing[] array = new Timing[24];
+                    Timing[] array = new Timing[ArraySize];
                     array[0] = DefaultFirst;
                     for (int i = 1; i < array.Length; i++)
                     {
@@ -380,7 +380,7 @@ public class ConfigurationBlob : IParseable
             {
                 get
                 {
-                    Timing[] array = new Timing[24];
+                    Timing[] array = new Timing[ArraySize];
                     array[0] = DefaultFirstSlow;
                     for (int i = 1; i < array.Length; i++)
                     {
@@ -394,7 +394,7 @@ public class ConfigurationBlob : IParseable
             {
                 get
                 {
-                    Timing[] array = new Timing[24];
+                    Timing[] array = new Timing[ArraySize];
                     array[0] = DefaultFirstFast;
                     for (int i = 1; i < array.Length; i++)
                     {

@@ -21,7 +21,7 @@ namespace ZenvoVo.Platinum.Configuration
         {
             // Anything shorter than 264 bytes is rejected outright, so a null result means too
             // short, too old, or not a blob at all.
-            if (data == null || data.Length < 264)
+            if (data == null || data.Length < ConfigurationBlob.MinimumSizeBytes)
             {
                 return null;
             }
@@ -162,7 +162,7 @@ namespace ZenvoVo.Platinum.Configuration
 
                 // 24 timing entries of three UInt16 values each, 144 bytes in total, read in
                 // assert, de-assert, count order.
-                ConfigurationBlob.PulseOptions.Timing[] timings = new ConfigurationBlob.PulseOptions.Timing[24];
+                ConfigurationBlob.PulseOptions.Timing[] timings = new ConfigurationBlob.PulseOptions.Timing[ConfigurationBlob.PulseOptions.Timing.ArraySize];
 
                 for (int i = 0; i < timings.Length; i++)
                 {

@@ -21,7 +21,7 @@ public class PlatinumBulkDevice : UsbBulkDevice, IPlatinumBulkDevice
     public ServerResponse ReadServerResponse(TimeSpan? timeOut)
     {
         var readTimeout = timeOut ?? TimeSpan.FromMilliseconds(ReadTimeout);
-        var buffer = new byte[6];
+        var buffer = new byte[ServerResponse.ExpectedSize];
 
         var readResult = ReadTimed(buffer, buffer.Length, readTimeout);
         if (readResult != buffer.Length)

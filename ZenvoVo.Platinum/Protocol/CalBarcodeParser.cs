@@ -6,7 +6,7 @@ public class CalBarcodeParser : NullableParseableParser<CalibrationResult.CalBar
 {
     public override CalibrationResult.CalBarcode? Parse(byte[]? data)
     {
-        if (data == null || data.Length != 2 * 4 + 4 * 2)
+        if (data == null || data.Length != CalibrationResult.CalBarcode.ExpectedSizeBytes)
         {
             return null;
         }

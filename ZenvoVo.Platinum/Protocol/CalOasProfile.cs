@@ -48,9 +48,9 @@ public class CalOasProfileParser : NullableParseableParser<CalOasProfile>
 
         using var stream = new MemoryStream(data);
         using var reader = new BinaryReader(stream);
-        var samples = new List<ushort>(256);
+        var samples = new List<ushort>(CalOasProfile.ExpectedTotalSamples);
 
-        for (var i = 0; i < 256; i++)
+        for (var i = 0; i < CalOasProfile.ExpectedTotalSamples; i++)
         {
             samples.Add(reader.ReadUInt16());
         }

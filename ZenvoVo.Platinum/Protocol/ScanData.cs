@@ -635,7 +635,7 @@ public class ScanMetricsParser : NullableParseableParser<ScanMetrics>
         var monitorVoltages = monitorBytes.DeserializeShort();
 
         // The barcode calibration block takes a fixed 16 bytes.
-        var calBarcodeBytes = reader.ReadBytes(16);
+        var calBarcodeBytes = reader.ReadBytes(CalibrationResult.CalBarcode.ExpectedSizeBytes);
         var barcodeCal = ParserFactory.Instance.Create<CalibrationResult.CalBarcode>().Parse(calBarcodeBytes);
 
         var bezelJam = reader.ReadBoolean();

@@ -64,7 +64,7 @@ internal class CalApp<T> : UsbApp<T> where T : IParseable, new()
         };
 
         CalProfile profile = null;
-        var data = new byte[7692];
+        var data = new byte[CalProfile.ExpectedSizeBytes];
         var read = 0;
         var remaining = data.Length;
         var result = ReturnCode.Success;
@@ -101,7 +101,7 @@ internal class CalApp<T> : UsbApp<T> where T : IParseable, new()
 
             // Only an exact total of 7692 bytes ends the loop with a parsed profile; a reply
             // longer than what remains would overflow the buffer in Array.Copy.
-            if (read == 7692)
+            if (read == CalProfile.ExpectedSizeBytes)
             {
                 profile = ParserFactory.Instance.Create<CalProfile>().Parse(data);
                 break;

@@ -67,7 +67,7 @@ namespace ZenvoVo.Platinum.Client.UsbApp
 
                 }
 
-                return new AppResult<LogEntryMessage> { Result = (ReturnCode)0, Value = new LogEntryMessage { Message = str.ToString() } };
+                return new AppResult<LogEntryMessage> { Result = ReturnCode.Success, Value = new LogEntryMessage { Message = str.ToString() } };
             });
 
         }

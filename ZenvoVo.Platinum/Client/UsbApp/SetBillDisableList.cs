@@ -30,7 +30,7 @@ internal class SetBillDisableList : ConfigApp<ServerResponse>
         // for example, 22 fillers make 72.
         while( payload.Count < 72 )
         {
-            payload.AddRange( new byte[ 3 ] );
+            payload.AddRange( new byte[ BillIdEnableMask.Size ] );
         }
 
         AddCommand( () => Execute( new AppCommand( ModuleId )

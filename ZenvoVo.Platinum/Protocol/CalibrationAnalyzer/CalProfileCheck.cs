@@ -50,8 +50,8 @@ namespace ZenvoVo.Platinum.Protocol.CalibrationAnalyzer
             {
                 // Sized for five PGA curves per wavelength. A sixth curve would index past these
                 // arrays.
-                ushort[] mins = new ushort[5];
-                ushort[] maxs = new ushort[5];
+                ushort[] mins = new ushort[CalProfile.AfeSensorCount];
+                ushort[] maxs = new ushort[CalProfile.AfeSensorCount];
                 foreach ((ushort[] pga, int pIndex) in data.Select((data, index) => (data, index)))
                 {
                     IEnumerable<string> pgaErrors = EvaluatePgaOut((pga, pIndex), wIndex);
@@ -99,7 +99,7 @@ namespace ZenvoVo.Platinum.Protocol.CalibrationAnalyzer
             List<string> errors = new(15);
             var (pga, pgaIndex) = pgaOut;
             // A curve must hold exactly 256 points, which makes four sections of 64.
-            if (pga == null || pga.Length != 256) return new[] { "PGA is null or empty" };
+            if (pga == null || pga.Length != CalProfile.SampleCount) return new[] { "PGA is null or empty" };
 
             const ushort MinimumPGAValue = 10;
             const ushort MaximumPGAValue = 4000;
