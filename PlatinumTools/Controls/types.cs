@@ -558,8 +558,8 @@ namespace PlatinumTools.Models.Configuration
     public interface IConfigurable<T>
     {
         bool ShowInUi { get; init; }
-        ToolsModes RequiredUserMode { get; init; }
-        ToolsModes ActualUserMode { get; init; }
+        ZenvoVo.Dongle.ToolsModes RequiredUserMode { get; init; }
+        ZenvoVo.Dongle.ToolsModes ActualUserMode { get; init; }
         ConfigurationGroups ShowWith { get; init; }
         Revlev MinimumFirmware { get; init; }
         IEnumerable<ValueContainer<T>> Choices { get; init; }
